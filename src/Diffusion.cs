@@ -1,0 +1,459 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using HPPH;
+using HPPH.SkiaSharp;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using StableDiffusion.NET;
+using QuantizationType = StableDiffusion.NET.Quantization;
+using SamplerType = StableDiffusion.NET.Sampler;
+
+namespace Cyvivex.Image;
+
+/// <summary>
+/// Wraps the StableDiffusion.NET DiffusionModel lifecycle.
+///
+/// Key types from StableDiffusion.NET:
+///   StableDiffusion.NET.DiffusionModel
+///   StableDiffusion.NET.DiffusionModelParameter
+///   StableDiffusion.NET.ImageGenerationParameter
+///   StableDiffusion.NET.VideoGenerationParameter
+///   StableDiffusion.NET.Quantization   (enum, distinct from Cyvivex.Image.Types.Quantization)
+///   StableDiffusion.NET.Sampler        (enum, distinct from Cyvivex.Image.Types.Sampler)
+/// </summary>
+public static partial class Diffusion
+{
+    // ------------------------------------------------------------------
+    // Type mapping helpers
+    // ------------------------------------------------------------------
+
+    public static SamplerType mapSampler(Types.Sampler sampler)
+    {
+        // Any sampler not listed falls back to Euler instead of throwing.
+        if (sampler.IsEuler) return SamplerType.Euler;
+        if (sampler.IsEulerA) return SamplerType.Euler_A;
+        if (sampler.IsHeun) return SamplerType.Heun;
+        if (sampler.IsDpm2) return SamplerType.DPM2;
+        if (sampler.IsDpmpp2sa) return SamplerType.DPMPP2SA;
+        if (sampler.IsLcm) return SamplerType.LCM;
+        return SamplerType.Euler;
+    }
+
+    public static QuantizationType mapQuantization(Types.Quantization quant)
+    {
+        // QuantNone and any unlisted case both map to Unspecified.
+        if (quant.IsQuantNone) return QuantizationType.Unspecified;
+        if (quant.IsF32) return QuantizationType.F32;
+        if (quant.IsF16) return QuantizationType.F16;
+        if (quant.IsQ8_0) return QuantizationType.Q8_0;
+        if (quant.IsQ5_1) return QuantizationType.Q5_1;
+        if (quant.IsQ4_0) return QuantizationType.Q4_0;
+        return QuantizationType.Unspecified;
+    }
+
+    // ------------------------------------------------------------------
+    // Parameter validation
+    // ------------------------------------------------------------------
+
+    public static void validateTextToImageParams(Types.TextToImageParams p)
+    {
+        // Steps and cfgScale must be strictly positive; zero is rejected as well as negatives.
+        if (p.steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
+        if (p.cfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
+        ImageIO.validateDimensions(p.size.width, p.size.height);
+    }
+
+    public static void validateImageToImageParams(Types.ImageToImageParams p)
+    {
+        if (p.steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
+        if (p.cfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
+        // Strength is inclusive at both ends; 0 and 1 are accepted.
+        if (p.strength < 0f || p.strength > 1f)
+            throw new Types.ImageException(Types.ImageError.NewInvalidStrength(p.strength));
+        // Size is optional for image-to-image, and dimensions are checked only when one is given.
+        if (p.size is { } size)
+            ImageIO.validateDimensions(size.Value.width, size.Value.height);
+    }
+
+    // ------------------------------------------------------------------
+    // Sampling & generation (text-to-image)
+    // ------------------------------------------------------------------
+
+    public static ImageGenerationParameter buildTextToImageParameter(
+        Types.TextToImageParams p) =>
+        ImageGenerationParameter.TextToImage(p.prompt)
+            .WithNegativePrompt(p.negativePrompt)
+            .WithSize(p.size.width, p.size.height)
+            .WithSeed(p.seed)
+            .WithClipSkip(p.clipSkip)
+            .WithSampler(mapSampler(p.sampler))
+            .WithSteps(p.steps)
+            .WithCfg(p.cfgScale);
+
+    /// <summary>
+    /// Cached model session state. Access to the cache is serialized through cacheLock.
+    /// </summary>
+    internal static readonly object cacheLock = new();
+    /// <summary>
+    /// Caching is off by default, and no model is cached until one is stored under cacheLock.
+    /// </summary>
+    internal static bool cachingEnabled = false;
+    internal static FSharpOption<DiffusionModelHandle>? cachedModel = null;
+
+    public static Types.GeneratedImage textToImage(
+        DiffusionModelHandle handle,
+        Types.TextToImageParams p)
+    {
+        validateTextToImageParams(p);
+        var param = buildTextToImageParameter(p);
+
+        // The LoRA comes from the handle's config rather than the request, so every run on a
+        // handle uses the same add-on weights. It is added after the parameter is built because
+        // the builder knows nothing of the handle.
+        if (handle.config.lora is { } lora)
+            param.Loras.Add(new Lora(lora.Value));
+
+        // Only the GenerateImage call is timed. Validation, LoRA setup and PNG encoding are left
+        // out of the elapsed milliseconds.
+        var sw = Stopwatch.StartNew();
+        var image = handle.model.GenerateImage(param);
+        sw.Stop();
+
+        if (image is null)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed("Model returned null image"));
+
+        // The seed and steps reported are the requested values, not anything read back from the
+        // model.
+        return new Types.GeneratedImage(
+            image.ToPng(),
+            image.Width,
+            image.Height,
+            p.seed,
+            p.steps,
+            sw.ElapsedMilliseconds);
+    }
+
+    // ------------------------------------------------------------------
+    // Image-to-image
+    // ------------------------------------------------------------------
+
+    public static Types.GeneratedImage imageToImage(
+        DiffusionModelHandle handle,
+        Types.ImageToImageParams p)
+    {
+        validateImageToImageParams(p);
+        // The init image is loaded after validation, so invalid settings fail before any file I/O.
+        var initImage = ImageIO.loadImage(p.image);
+        var param = buildImageToImageParameter(p, initImage);
+
+        if (handle.config.lora is { } lora)
+            param.Loras.Add(new Lora(lora.Value));
+
+        var sw = Stopwatch.StartNew();
+        var resultImage = handle.model.GenerateImage(param);
+        sw.Stop();
+
+        if (resultImage is null)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed("Model returned null image"));
+
+        return new Types.GeneratedImage(
+            resultImage.ToPng(),
+            resultImage.Width,
+            resultImage.Height,
+            p.seed,
+            p.steps,
+            sw.ElapsedMilliseconds);
+    }
+
+    // ------------------------------------------------------------------
+    // Text-to-video
+    // ------------------------------------------------------------------
+
+    public static void validateTextToVideoParams(Types.TextToVideoParams p)
+    {
+        if (p.steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
+        if (p.cfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
+        // Frame count and fps have no dedicated error case, so they are reported as
+        // GenerationFailed with the offending value in the message.
+        if (p.frameCount <= 0)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed(
+                    $"FrameCount must be positive (got {p.frameCount})"));
+        if (p.fps <= 0)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed(
+                    $"Fps must be positive (got {p.fps})"));
+        ImageIO.validateDimensions(p.size.width, p.size.height);
+    }
+
+    public static void validateImageToVideoParams(Types.ImageToVideoParams p)
+    {
+        if (p.steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
+        if (p.cfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
+        if (p.frameCount <= 0)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed(
+                    $"FrameCount must be positive (got {p.frameCount})"));
+        if (p.fps <= 0)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed(
+                    $"Fps must be positive (got {p.fps})"));
+        ImageIO.validateDimensions(p.size.width, p.size.height);
+    }
+
+    public static VideoGenerationParameter buildTextToVideoParameter(
+        Types.TextToVideoParams p) =>
+        VideoGenerationParameter.TextToVideo(p.prompt)
+            .WithNegativePrompt(p.negativePrompt)
+            .WithSize(p.size.width, p.size.height)
+            .WithSeed(p.seed)
+            .WithSampler(mapSampler(p.sampler))
+            .WithSteps(p.steps)
+            .WithCfg(p.cfgScale)
+            .WithFrameCount(p.frameCount);
+
+    /// <summary>
+    /// Image-to-video starts from the text-to-video builder and adds the init image. The init image
+    /// does not set the output size; WithSize still takes it from p.size.
+    /// </summary>
+    public static VideoGenerationParameter buildImageToVideoParameter(
+        Types.ImageToVideoParams p,
+        Image<ColorRGB> initImage) =>
+        VideoGenerationParameter.TextToVideo(p.prompt)
+            .WithNegativePrompt(p.negativePrompt)
+            .WithInitImage(initImage)
+            .WithSize(p.size.width, p.size.height)
+            .WithSeed(p.seed)
+            .WithSampler(mapSampler(p.sampler))
+            .WithSteps(p.steps)
+            .WithCfg(p.cfgScale)
+            .WithFrameCount(p.frameCount);
+
+    internal static Types.GeneratedVideo framesToVideo(
+        Image<ColorRGB>[] frames,
+        int fps,
+        long seed,
+        int steps,
+        long elapsedMs)
+    {
+        // A null or empty result becomes a GenerationFailed error. The check also guarantees that
+        // frames[0] below exists.
+        if (frames is null || frames.Length == 0)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed("Model returned no video frames"));
+
+        var pngs = new byte[frames.Length][];
+        for (int i = 0; i < pngs.Length; i++)
+            pngs[i] = frames[i].ToPng();
+
+        // Width and height come from the first frame only, and frame count is the actual number
+        // returned, which may differ from the frameCount requested.
+        return new Types.GeneratedVideo(
+            ListModule.OfArray(pngs),
+            frames[0].Width,
+            frames[0].Height,
+            frames.Length,
+            fps,
+            seed,
+            steps,
+            elapsedMs);
+    }
+
+    public static Types.GeneratedVideo textToVideo(
+        DiffusionModelHandle handle,
+        Types.TextToVideoParams p)
+    {
+        validateTextToVideoParams(p);
+        // The capability check comes after parameter validation, so bad settings are reported
+        // before an unsupported model.
+        if (!handle.model.SupportsVideoGeneration)
+            throw new Types.ImageException(
+                Types.ImageError.NewVideoNotSupported(handle.config.modelPath));
+
+        var param = buildTextToVideoParameter(p);
+        var sw = Stopwatch.StartNew();
+        var frames = handle.model.GenerateVideo(param);
+        sw.Stop();
+        return framesToVideo(frames, p.fps, p.seed, p.steps, sw.ElapsedMilliseconds);
+    }
+
+    public static Types.GeneratedVideo imageToVideo(
+        DiffusionModelHandle handle,
+        Types.ImageToVideoParams p)
+    {
+        validateImageToVideoParams(p);
+        if (!handle.model.SupportsVideoGeneration)
+            throw new Types.ImageException(
+                Types.ImageError.NewVideoNotSupported(handle.config.modelPath));
+
+        var initImage = ImageIO.loadImage(p.image);
+        var param = buildImageToVideoParameter(p, initImage);
+        var sw = Stopwatch.StartNew();
+        var frames = handle.model.GenerateVideo(param);
+        sw.Stop();
+        return framesToVideo(frames, p.fps, p.seed, p.steps, sw.ElapsedMilliseconds);
+    }
+
+    // ------------------------------------------------------------------
+    // Video-to-Video (VACE conditioning)
+    // ------------------------------------------------------------------
+
+    public static void validateVideoToVideoParams(Types.VideoToVideoParams p)
+    {
+        if (p.steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
+        if (p.cfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
+        if (p.frameCount <= 0)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed(
+                    $"FrameCount must be positive (got {p.frameCount})"));
+        if (p.fps <= 0)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed(
+                    $"Fps must be positive (got {p.fps})"));
+        ImageIO.validateDimensions(p.size.width, p.size.height);
+    }
+
+    /// <summary>
+    /// Builds the VACE video-to-video generation parameter. The caller is
+    /// responsible for decoding the source control frames beforehand — pure
+    /// function, so it's trivially testable.
+    /// </summary>
+    public static VideoGenerationParameter buildVideoToVideoParameter(
+        Types.VideoToVideoParams p,
+        Image<ColorRGB>[] controlFrames) =>
+        VideoGenerationParameter.TextToVideo(p.prompt)
+            .WithNegativePrompt(p.negativePrompt)
+            .WithControlFrames([.. controlFrames])
+            .WithVaceStrength(p.conditioningStrength)
+            .WithSize(p.size.width, p.size.height)
+            .WithSeed(p.seed)
+            .WithSampler(mapSampler(p.sampler))
+            .WithSteps(p.steps)
+            .WithCfg(p.cfgScale)
+            .WithFrameCount(p.frameCount);
+
+    /// <summary>
+    /// Orchestrates video-to-video: extracts frames from the source, keeps an evenly
+    /// spaced sample, writes each to a temp directory and loads it as an Image, runs the
+    /// existing generation engine with VACE control frames, and cleans up the temp directory.
+    /// </summary>
+    public static Types.GeneratedVideo videoToVideo(
+        DiffusionModelHandle handle,
+        Types.VideoToVideoParams p)
+    {
+        validateVideoToVideoParams(p);
+        if (!handle.model.SupportsVideoGeneration)
+            throw new Types.ImageException(
+                Types.ImageError.NewVideoNotSupported(handle.config.modelPath));
+
+        var allFrames = VideoIO.extractFrames(p.sourceVideoPath, p.frameCount);
+        // Sampling is bounded by frameCount, so the number of control frames never exceeds the
+        // number of frames requested.
+        var sampled = VideoIO.sampleEvenly(p.frameCount, allFrames);
+        // An empty sample would hand the model no control frames, so this fails early with the
+        // source path in the message.
+        if (sampled.IsEmpty)
+            throw new Types.ImageException(
+                Types.ImageError.NewGenerationFailed(
+                    $"No control frames found in source: {p.sourceVideoPath}"));
+
+        // A fresh GUID per call keeps concurrent video-to-video runs from sharing or clobbering
+        // each other's control-frame files.
+        var tmp = Path.Combine(Path.GetTempPath(), $"cyvivex-vace-{Guid.NewGuid():N}");
+        var dir = Directory.CreateDirectory(tmp);
+        // Declared outside the try so the loaded images outlive the temp directory; each frame is
+        // fully loaded before the directory is deleted in the finally block.
+        Image<ColorRGB>[] controlImages;
+        try
+        {
+            // The collection expression forces the lazy Select to run inside the try, so every
+            // file is written and read before cleanup. A deferred sequence would be enumerated
+            // after the directory was gone.
+            controlImages = [
+                .. sampled.Select((png, i) =>
+                {
+                    // A six-digit zero-padded index keeps the file names unique and in sample
+                    // order, for example cf_000000.png, cf_000001.png.
+                    var fp = Path.Combine(tmp, $"cf_{i:D6}.png");
+                    File.WriteAllBytes(fp, png);
+                    return ImageIO.loadImage(fp);
+                })];
+        }
+        finally
+        {
+            // Cleanup runs whether loading succeeded or threw. A failed delete is swallowed so it
+            // never hides the original exception or fails an otherwise good run.
+            try { Directory.Delete(tmp, recursive: true); }
+            catch (Exception) { /* best effort */ }
+        }
+
+        var param = buildVideoToVideoParameter(p, controlImages);
+        var sw = Stopwatch.StartNew();
+        var frames = handle.model.GenerateVideo(param);
+        sw.Stop();
+        return framesToVideo(frames, p.fps, p.seed, p.steps, sw.ElapsedMilliseconds);
+    }
+
+    // ------------------------------------------------------------------
+    // Progress reporting — SD.NET exposes its Progress event on the static
+    // StableDiffusionCpp class, not per-model. One handler forwards to a
+    // mutable callback slot so users can swap callbacks without re-subscribing.
+    // ------------------------------------------------------------------
+
+    internal static FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>? progressCallback = null;
+    /// <summary>
+    /// Tracks whether the single shared handler has already been attached, so it is subscribed only
+    /// once. progressSync guards this flag together with the callback slot.
+    /// </summary>
+    internal static bool progressHandlerRegistered = false;
+    internal static readonly object progressSync = new();
+
+    /// <summary>
+    /// Any exception from loading the model is rewrapped as ModelLoadFailed, keeping only the
+    /// message. Parameter building happens outside the try, so its errors pass through unwrapped.
+    /// </summary>
+    internal static DiffusionModelHandle createHandle(Types.DiffusionModelConfig config, bool cacheOwned)
+    {
+        var modelParam = buildModelParameter(config);
+        try
+        {
+            var model = new DiffusionModel(modelParam);
+            // cacheOwned is recorded on the handle so that cached and caller-owned handles can be
+            // told apart later.
+            return new DiffusionModelHandle(model, config, FSharpOption<bool>.Some(cacheOwned));
+        }
+        catch (Exception e)
+        {
+            throw new Types.ImageException(Types.ImageError.NewModelLoadFailed(e.Message));
+        }
+    }
+
+    // ------------------------------------------------------------------
+    // DiffusionModelHandle — wraps a loaded model for resource management
+    // ------------------------------------------------------------------
+
+    /// <summary>
+    /// Live inference session. Owns a StableDiffusion.NET.DiffusionModel.
+    /// </summary>
+    [Serializable]
+    public partial class DiffusionModelHandle : IDisposable
+    {
+        internal DiffusionModel model = null!;
+        internal Types.DiffusionModelConfig config = null!;
+        internal bool cacheOwned = false;
+    }
+}

@@ -1,0 +1,1581 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+
+using Operators = Microsoft.FSharp.Core.Operators;
+
+namespace Cyvivex.Image
+{
+  [CompilationMapping(SourceConstructFlags.Module)]
+  public static partial class Program
+  {
+    /// <summary>
+    /// Turns every ImageError case into the one-line message shown to the user. Tags 0 to 14 follow
+    /// the declaration order of the union cases, so reordering the union changes which branch each
+    /// tag takes.
+    /// </summary>
+    public static string formatImageError(Types.ImageError error)
+    {
+      Types.ImageError imageError = error;
+      switch (imageError.Tag)
+      {
+        case 0:
+        // The default label shares the ModelNotFound branch. Any tag outside 0 to 14 reaches this
+        // cast.
+        default:
+        {
+          Types.ImageError.ModelNotFound modelNotFound = (Types.ImageError.ModelNotFound)imageError;
+          string path = modelNotFound._path;
+          // The message names a sample model download and a demo script, so a first run without a
+          // model tells the user what to fetch.
+          return string.Concat(new string[]
+          {
+            "Model not found at '",
+            path,
+            "'. ",
+            "Download a Stable Diffusion GGUF model, e.g.: ",
+            "https://huggingface.co/second-state/stable-diffusion-v1-5-GGUF/resolve/main/stable-diffusion-v1-5-pruned-emaonly-Q4_0.gguf ",
+            "or run the demo script: dotnet fsi examples/image-demo.fsx"
+          });
+        }
+        case 1:
+        {
+          Types.ImageError.ModelLoadFailed modelLoadFailed = (Types.ImageError.ModelLoadFailed)imageError;
+          string reason = modelLoadFailed._reason;
+          return "Failed to load model: " + reason;
+        }
+        case 2:
+        {
+          Types.ImageError.InvalidDimensions invalidDimensions = (Types.ImageError.InvalidDimensions)imageError;
+          int width = invalidDimensions._width;
+          string reason = invalidDimensions._reason;
+          int height = invalidDimensions._height;
+          // The arguments fill the placeholders in order: width, height, reason. An example result
+          // is "Invalid dimensions 513x512: must be a multiple of 8".
+          return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<int, int, string>>("Invalid dimensions %d%P()x%d%P(): %s%P()", new object[]
+          {
+            width,
+            height,
+            reason
+          }, null));
+        }
+        case 3:
+        {
+          Types.ImageError.InvalidStrength invalidStrength = (Types.ImageError.InvalidStrength)imageError;
+          float value = invalidStrength._value;
+          // %g prints the float in its shortest general form, for example "1.5" or "-0.2".
+          return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, float>("Invalid strength value: %g%P(). Must be between 0.0 and 1.0", new object[]
+          {
+            value
+          }, null));
+        }
+        case 4:
+        {
+          Types.ImageError.InvalidCfgScale invalidCfgScale = (Types.ImageError.InvalidCfgScale)imageError;
+          float value = invalidCfgScale._value;
+          return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, float>("Invalid CFG scale value: %g%P(). Must be positive", new object[]
+          {
+            value
+          }, null));
+        }
+        case 5:
+        {
+          Types.ImageError.InvalidSteps invalidSteps = (Types.ImageError.InvalidSteps)imageError;
+          int value = invalidSteps._value;
+          return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, int>("Invalid step count: %d%P(). Must be at least 1", new object[]
+          {
+            value
+          }, null));
+        }
+        case 6:
+        {
+          Types.ImageError.SourceImageNotFound sourceImageNotFound = (Types.ImageError.SourceImageNotFound)imageError;
+          string path = sourceImageNotFound._path;
+          return "Source image not found at '" + path + "'";
+        }
+        case 7:
+        {
+          Types.ImageError.SourceImageInvalid sourceImageInvalid = (Types.ImageError.SourceImageInvalid)imageError;
+          string path = sourceImageInvalid._path;
+          string reason = sourceImageInvalid._reason;
+          return "Source image '" + path + "' is invalid: " + reason;
+        }
+        case 8:
+        {
+          return "Caption model is not loaded. Load a model before captioning.";
+        }
+        case 9:
+        {
+          return "Diffusion model is not loaded. Load a model before generating.";
+        }
+        case 10:
+        {
+          Types.ImageError.GenerationFailed generationFailed = (Types.ImageError.GenerationFailed)imageError;
+          string reason = generationFailed._reason;
+          return "Image generation failed: " + reason;
+        }
+        case 11:
+        {
+          Types.ImageError.CaptionFailed captionFailed = (Types.ImageError.CaptionFailed)imageError;
+          string reason = captionFailed._reason;
+          return "Captioning failed: " + reason;
+        }
+        case 12:
+        {
+          Types.ImageError.UnsupportedImageFormat unsupportedImageFormat = (Types.ImageError.UnsupportedImageFormat)imageError;
+          string path = unsupportedImageFormat._path;
+          string format = unsupportedImageFormat._format;
+          return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, string>>("Unsupported image format '%s%P()' for file '%s%P()'", new object[]
+          {
+            format,
+            path
+          }, null));
+        }
+        case 13:
+        {
+          Types.ImageError.OutputDirectoryMissing outputDirectoryMissing = (Types.ImageError.OutputDirectoryMissing)imageError;
+          string path = outputDirectoryMissing._path;
+          return "Output directory does not exist: '" + path + "'";
+        }
+        case 14:
+        {
+          Types.ImageError.VideoNotSupported videoNotSupported = (Types.ImageError.VideoNotSupported)imageError;
+          string modelPath = videoNotSupported._modelPath;
+          // The hint separates still-image commands from video ones, so the user can either switch
+          // model or switch command.
+          return string.Concat(new string[]
+          {
+            "The loaded model '",
+            modelPath,
+            "' does not support video generation. ",
+            "Load a video model (e.g. a Wan2.1/2.2 text-to-video or image-to-video GGUF), ",
+            "or use txt2img / img2img for still images."
+          });
+        }
+      }
+    }
+
+    public static string formatProgress(Types.GenerationProgress progress)
+    {
+      // The bar is 20 characters wide. filled is 20 times the value, truncated toward zero. For
+      // example, 0.37 gives 7 '=' and 13 spaces. The value must stay within 0 to 1: above 1,
+      // spaces goes negative and the string constructor throws ArgumentOutOfRangeException, and
+      // below 0 filled itself is negative.
+      int filled = (int)(20 * progress.ou);
+      int spaces = 20 - filled;
+      string bar = new string('=', filled) + new string(' ', spaces);
+      // The leading carriage return rewinds the cursor, so each update overwrites the previous one
+      // on the same console line. No newline is written here, so whoever prints the last update
+      // must end the line. Typical output is "Generating... [=======             ] Step 7/20 (2.5
+      // it/s)".
+      return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, int, int, float>>("\rGenerating... [%s%P()] Step %d%P()/%d%P() (%.1f%P() it/s)", new object[]
+      {
+        bar,
+        progress.os,
+        progress.ot,
+        progress.ov
+      }, null));
+    }
+
+    /// <summary>
+    /// The output directory is created on demand, and CreateDirectory also creates any missing
+    /// parent directories. The file name is prefix, underscore, current UTC ticks, then the
+    /// extension, for example "prefix_&lt;ticks&gt;.png". Two saves within the same tick share a
+    /// name, and the later one replaces the earlier.
+    /// </summary>
+    internal static string saveOutputImage(string prefix, Config.CliConfig cliCfg, Types.GeneratedImage result)
+    {
+      string outputDir = cliCfg.kn;
+
+      if (!Directory.Exists(outputDir))
+      {
+        DirectoryInfo dir = Directory.CreateDirectory(outputDir);
+      }
+
+      // Only the exact lowercase string "jpeg" selects the .jpg extension. Every other value,
+      // including null, gives .png.
+      string ext = string.Equals(cliCfg.ko, "jpeg") ? ".jpg" : ".png";
+      string fileName = PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, long, string>>("%s%P()_%d%P()%s%P()", new object[]
+      {
+        prefix,
+        DateTime.UtcNow.Ticks,
+        ext
+      }, null));
+      string outputPath = Path.Combine(outputDir, fileName);
+      // The bytes are prepared from the same format string that picked the extension, so the two
+      // stay consistent only while both read the same setting.
+      byte[] preparedData = Program.prepareOutputData(cliCfg.ko, result.ny);
+      ImageIO.saveImage(outputPath, preparedData);
+      return outputPath;
+    }
+
+    internal static void printGenerationResult(string outputPath, Types.GeneratedImage result)
+    {
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Image saved: %s")).Invoke(outputPath);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d")).Invoke(result.nz).Invoke(result.oa);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Seed: %d")).Invoke(result.ob);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("  Steps: %d")).Invoke(result.oc);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Time: %dms")).Invoke(result.od);
+    }
+
+    /// <summary>
+    /// Builds the command body as a closure over args and runs it through runWithErrorHandling. The
+    /// exit code comes from there, whether the run succeeds or fails.
+    /// </summary>
+    public static int runTextToImage(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.TextToImageRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    public static int runImageToImage(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.ImageToImageRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    /// <summary>
+    /// The stem carries no extension. writeVideo receives the format and the stem and decides the
+    /// final file or folder name under outputDir. The tick stamp makes repeated runs produce
+    /// distinct stems.
+    /// </summary>
+    internal static VideoIO.VideoWriteResult saveOutputVideo(string prefix, Config.CliConfig cliCfg, Types.GeneratedVideo video)
+    {
+      string outputDir = cliCfg.kn;
+      if (!Directory.Exists(outputDir))
+        Directory.CreateDirectory(outputDir);
+
+      VideoIO.VideoFormat format = VideoIO.parseVideoFormat(cliCfg.ko);
+      string stem = PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, long>>("%s%P()_%d%P()", new object[]
+      {
+        prefix,
+        DateTime.UtcNow.Ticks
+      }, null));
+
+      // This only warns; the option value is still passed to writeVideo unchanged. The note goes
+      // to stderr, so stdout carries only the result lines.
+      if (OptionModule.IsSome(cliCfg.kq))
+      {
+        bool ignoresAudio = format.Equals(VideoIO.VideoFormat.ImageSequence, LanguagePrimitives.GenericEqualityComparer)
+          ? true
+          : format.Equals(VideoIO.VideoFormat.Gif, LanguagePrimitives.GenericEqualityComparer);
+        if (ignoresAudio)
+          PrintfModule.PrintFormatLineToTextWriter<Unit>(Console.Error, new PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>("Note: --audio is only muxed into mp4/webp output; ignored for the current --format."));
+      }
+      return VideoIO.writeVideo(format, video, outputDir, stem, cliCfg.kq);
+    }
+
+    internal static void printVideoResult(VideoIO.VideoWriteResult result, Types.GeneratedVideo video)
+    {
+      // Any result that is not WroteSequence is cast to WroteFile. A new result case added to
+      // VideoWriteResult would fail that cast.
+      if (result is VideoIO.VideoWriteResult.WroteSequence)
+      {
+        VideoIO.VideoWriteResult.WroteSequence wroteSeq = (VideoIO.VideoWriteResult.WroteSequence)result;
+        bool fellBack = wroteSeq._fellBack;
+        string dir = wroteSeq._dir;
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<string, int>>("Frames saved: %s (%d PNG frames)")).Invoke(dir).Invoke(video.oh);
+        // The fallback notes go to stderr. The frame count and summary lines on stdout are printed
+        // the same way in both cases.
+        if (fellBack)
+        {
+          PrintfModule.PrintFormatLineToTextWriter<Unit>(Console.Error, new PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>("Note: ffmpeg not found — wrote an image sequence instead of a single video file."));
+          PrintfModule.PrintFormatLineToTextWriter<Unit>(Console.Error, new PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>("      Install ffmpeg (see README) and re-run with --format mp4|gif|webp, or set CYVIVEX_FFMPEG=<path>."));
+        }
+      }
+      else
+      {
+        VideoIO.VideoWriteResult.WroteFile wroteFile = (VideoIO.VideoWriteResult.WroteFile)result;
+        string path = wroteFile._path;
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Video saved: %s")).Invoke(path);
+      }
+
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d")).Invoke(video.of).Invoke(video.og);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Frames: %d @ %d fps")).Invoke(video.oh).Invoke(video.oi);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Seed: %d")).Invoke(video.oj);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Time: %dms")).Invoke(video.ol);
+    }
+
+    public static int runTextToVideo(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.TextToVideoRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    public static int runImageToVideo(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.ImageToVideoRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    public static int runVideoToVideo(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.VideoToVideoRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    public static int runCaption(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.CaptionRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    public static int runInfo(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.InfoRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    /// <summary>
+    /// Used by main before dispatch, so help never loads a model or touches the file system.
+    /// </summary>
+    internal static bool hasHelp(FSharpList<string> args)
+    {
+      return ListModule.Exists<string>(Program.HelpFlagPredicate.Instance, args);
+    }
+
+    public static int runScratch(string[] args)
+    {
+      FSharpFunc<Unit, int> block = new Program.ScratchRun(args);
+      return Program.runWithErrorHandling(block);
+    }
+
+    [global::Microsoft.FSharp.Core.EntryPointAttribute]
+    public static int main(string[] args)
+    {
+      FSharpList<string> argList = ArrayModule.ToList<string>(args);
+      // A non-empty argument list is needed before the first token is inspected. With no
+      // arguments, control falls through to the usage text with exit code 0.
+      if (argList.TailOrNull != null)
+      {
+        FSharpList<string> list = argList;
+        // Command names are matched by exact, case-sensitive ordinal comparison. "TXT2IMG" is an
+        // unknown command.
+        if (string.Equals(list.HeadOrDefault, "--mcp-server"))
+        {
+          // Starting the server ignores any arguments after --mcp-server.
+          return Program.runMcpServer();
+        }
+        else if (string.Equals(list.HeadOrDefault, "txt2img"))
+        {
+          // hasHelp scans every argument after the command, so --help or -h anywhere in that tail
+          // prints help and exits 0 without running the command, even if it was meant as a value.
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printTxt2ImgHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runTextToImage(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (string.Equals(list.HeadOrDefault, "img2img"))
+        {
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printImg2ImgHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runImageToImage(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (string.Equals(list.HeadOrDefault, "txt2video"))
+        {
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printTxt2VideoHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runTextToVideo(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (string.Equals(list.HeadOrDefault, "img2video"))
+        {
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printImg2VideoHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runImageToVideo(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (string.Equals(list.HeadOrDefault, "vid2vid"))
+        {
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printVid2VidHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runVideoToVideo(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (string.Equals(list.HeadOrDefault, "caption"))
+        {
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printCaptionHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runCaption(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (string.Equals(list.HeadOrDefault, "scratch"))
+        {
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printScratchHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runScratch(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (string.Equals(list.HeadOrDefault, "info"))
+        {
+          if (Program.hasHelp(list.TailOrNull))
+          {
+            Program.printInfoHelp();
+            return 0;
+          }
+          else
+          {
+            FSharpList<string> tail = list.TailOrNull;
+            return Program.runInfo(ListModule.ToArray<string>(tail));
+          }
+        }
+        else if (!string.Equals(list.HeadOrDefault, "--help") && !string.Equals(list.HeadOrDefault, "-h"))
+        {
+          string unknownCommand = list.HeadOrDefault;
+          PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Error: Unknown command '%s'")).Invoke(unknownCommand);
+          Program.printUsage();
+          return 1;
+        }
+      }
+
+      Program.printUsage();
+      return 0;
+    }
+
+    /// <summary>
+    /// Parsed values come back through the ref cells, so callers must fill them with defaults
+    /// before the call. The list is walked one flag at a time. --gpu and --verbose consume one
+    /// token; every other known flag consumes two.
+    /// </summary>
+    internal static void parseScratchArgs(FSharpRef<string> modelPath, FSharpRef<string> tokenizerDir, FSharpRef<bool> gpu, FSharpRef<string> outputDir, FSharpRef<bool> verbose, FSharpRef<ScratchSdPipeline.ScratchGenerateParams> p, FSharpList<string> args)
+    {
+      while (args.TailOrNull != null)
+      {
+        string flag = args.HeadOrDefault;
+        FSharpList<string> tail = args.TailOrNull;
+
+        if (string.Equals(flag, "--gpu"))
+        {
+          gpu.contents = true;
+          args = tail;
+          continue;
+        }
+        if (string.Equals(flag, "--verbose"))
+        {
+          verbose.contents = true;
+          args = tail;
+          continue;
+        }
+        // A value-taking flag in the last position has nothing after it and is skipped without
+        // error. --gpu and --verbose are tested before this check, so they still work as the final
+        // token.
+        if (tail.TailOrNull == null)
+        {
+          args = tail;
+          continue;
+        }
+
+        string value = tail.HeadOrDefault;
+        // Each option rebuilds the whole params record from the current one and changes only its
+        // own position. Flags can therefore come in any order, and a repeated flag keeps its last
+        // value. When adding a field, every constructor call below must be widened in the same
+        // position.
+        ScratchSdPipeline.ScratchGenerateParams currP = p.contents;
+        if (string.Equals(flag, "--model"))
+        {
+          modelPath.contents = value;
+        }
+        else if (string.Equals(flag, "--clip-tokenizer"))
+        {
+          tokenizerDir.contents = value;
+        }
+        else if (string.Equals(flag, "--prompt"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(value, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--negative"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, value, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--steps"))
+        {
+          // Numbers are parsed with the invariant culture, so "7.5" means the same on every
+          // locale. Malformed text throws FormatException, and out-of-range text throws
+          // OverflowException; nothing here catches either.
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, int.Parse(value, CultureInfo.InvariantCulture), currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--cfg"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture), currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--seed"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, long.Parse(value, CultureInfo.InvariantCulture), currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--width"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, int.Parse(value, CultureInfo.InvariantCulture), currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--height"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, int.Parse(value, CultureInfo.InvariantCulture), currP.fq, currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--image"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, FSharpOption<string>.Some(value), currP.fr, currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--strength"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture), currP.fs, currP.ft);
+        }
+        else if (string.Equals(flag, "--sampler"))
+        {
+          ScratchSdPipeline.ScratchSamplerKind sampler;
+          // Sampler names are compared after lowercasing, so "DDIM" and "ddim" both select Ddim.
+          // Any other name stops parsing with an exception that lists the accepted names.
+          string s = value.ToLowerInvariant();
+          if (string.Equals(s, "ddpm"))
+          {
+            sampler = ScratchSdPipeline.ScratchSamplerKind.Ddpm;
+          }
+          else if (string.Equals(s, "ddim"))
+          {
+            sampler = ScratchSdPipeline.ScratchSamplerKind.Ddim;
+          }
+          else
+          {
+            string msg = "Unknown scratch sampler: " + s + " (expected ddim or ddpm)";
+            throw new Exception(msg);
+          }
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, sampler, currP.ft);
+        }
+        else if (string.Equals(flag, "--preview-every"))
+        {
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, int.Parse(value, CultureInfo.InvariantCulture));
+        }
+        else if (string.Equals(flag, "--output"))
+        {
+          outputDir.contents = value;
+        }
+        else
+        {
+          // An unrecognised flag skips only itself. If it was followed by a value, that value is
+          // read as the next flag and usually skipped the same way.
+          args = tail;
+          continue;
+        }
+
+        // Skips past both the flag and its value.
+        args = tail.TailOrNull;
+      }
+    }
+
+    [Serializable]
+    internal sealed class ImageSizePrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal ImageSizePrinterTail(FSharpFunc<int, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(int arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    /// <summary>
+    /// First stage of a curried printer for two ints. Each Invoke wraps the partly applied
+    /// continuation in the next stage.
+    /// </summary>
+    [Serializable]
+    internal sealed class ImageSizePrinter : FSharpFunc<int, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal ImageSizePrinter(FSharpFunc<int, FSharpFunc<int, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      {
+        return new Program.ImageSizePrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    /// <summary>
+    /// Stateless, so it is shared as a single instance. Every progress report is forwarded to
+    /// printProgress.
+    /// </summary>
+    [Serializable]
+    internal sealed class TextToImageProgressHandler : FSharpFunc<Types.GenerationProgress, Unit>
+    {
+      [DebuggerNonUserCode]
+      internal TextToImageProgressHandler()
+      {
+      }
+
+      public override Unit Invoke(Types.GenerationProgress progress)
+      {
+        Program.printProgress(progress);
+        return null;
+      }
+
+      internal static readonly Program.TextToImageProgressHandler Instance = new Program.TextToImageProgressHandler();
+    }
+
+    [Serializable]
+    internal sealed class TripleIntPrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo3;
+
+      [DebuggerNonUserCode]
+      internal TripleIntPrinterTail(FSharpFunc<int, Unit> clo3)
+      {
+        this.clo3 = clo3;
+      }
+
+      public override Unit Invoke(int arg30)
+      {
+        this.clo3.Invoke(arg30);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class TripleIntPrinterMid : FSharpFunc<int, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, Unit>> clo2;
+
+      [DebuggerNonUserCode]
+      internal TripleIntPrinterMid(FSharpFunc<int, FSharpFunc<int, Unit>> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(int arg20)
+      {
+        return new Program.TripleIntPrinterTail(this.clo2.Invoke(arg20));
+      }
+    }
+
+    /// <summary>
+    /// Three-argument curried printer: each stage takes one int and returns the next stage, and the
+    /// last stage returns unit.
+    /// </summary>
+    [Serializable]
+    internal sealed class TripleIntPrinter : FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>> clo1;
+
+      [DebuggerNonUserCode]
+      internal TripleIntPrinter(FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, FSharpFunc<int, Unit>> Invoke(int arg10)
+      {
+        return new Program.TripleIntPrinterMid(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed class IntLongLongPrinterTail : FSharpFunc<long, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<long, Unit> clo3;
+
+      [DebuggerNonUserCode]
+      internal IntLongLongPrinterTail(FSharpFunc<long, Unit> clo3)
+      {
+        this.clo3 = clo3;
+      }
+
+      public override Unit Invoke(long arg30)
+      {
+        this.clo3.Invoke(arg30);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class IntLongLongPrinterMid : FSharpFunc<long, FSharpFunc<long, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<long, FSharpFunc<long, Unit>> clo2;
+
+      [DebuggerNonUserCode]
+      internal IntLongLongPrinterMid(FSharpFunc<long, FSharpFunc<long, Unit>> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override FSharpFunc<long, Unit> Invoke(long arg20)
+      {
+        return new Program.IntLongLongPrinterTail(this.clo2.Invoke(arg20));
+      }
+    }
+
+    /// <summary>
+    /// Curried printer taking an int followed by two longs. Each stage must keep the argument type
+    /// of its format position.
+    /// </summary>
+    [Serializable]
+    internal sealed class IntLongLongPrinter : FSharpFunc<int, FSharpFunc<long, FSharpFunc<long, Unit>>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<long, FSharpFunc<long, Unit>>> clo1;
+
+      [DebuggerNonUserCode]
+      internal IntLongLongPrinter(FSharpFunc<int, FSharpFunc<long, FSharpFunc<long, Unit>>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<long, FSharpFunc<long, Unit>> Invoke(int arg10)
+      {
+        return new Program.IntLongLongPrinterMid(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class TextToImageRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal TextToImageRun(string[] args)
+      {
+        this.args = args;
+      }
+    }
+
+    [Serializable]
+    internal sealed class ImageToImageProgressHandler : FSharpFunc<Types.GenerationProgress, Unit>
+    {
+      [DebuggerNonUserCode]
+      internal ImageToImageProgressHandler()
+      {
+      }
+
+      public override Unit Invoke(Types.GenerationProgress progress)
+      {
+        Program.printProgress(progress);
+        return null;
+      }
+
+      internal static readonly Program.ImageToImageProgressHandler Instance = new Program.ImageToImageProgressHandler();
+    }
+
+    [Serializable]
+    internal sealed class StringFloatPrinterTail : FSharpFunc<float, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<float, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal StringFloatPrinterTail(FSharpFunc<float, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(float arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class StringFloatPrinter : FSharpFunc<string, FSharpFunc<float, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<string, FSharpFunc<float, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal StringFloatPrinter(FSharpFunc<string, FSharpFunc<float, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<float, Unit> Invoke(string arg10)
+      {
+        return new Program.StringFloatPrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class ImageToImageRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal ImageToImageRun(string[] args)
+      {
+        this.args = args;
+      }
+    }
+
+    [Serializable]
+    internal sealed class FramesSavedPrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal FramesSavedPrinterTail(FSharpFunc<int, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(int arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class FramesSavedPrinter : FSharpFunc<string, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<string, FSharpFunc<int, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal FramesSavedPrinter(FSharpFunc<string, FSharpFunc<int, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(string arg10)
+      {
+        return new Program.FramesSavedPrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed class VideoSizePrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal VideoSizePrinterTail(FSharpFunc<int, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(int arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class VideoSizePrinter : FSharpFunc<int, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal VideoSizePrinter(FSharpFunc<int, FSharpFunc<int, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      {
+        return new Program.VideoSizePrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed class VideoFramesPrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal VideoFramesPrinterTail(FSharpFunc<int, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(int arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class VideoFramesPrinter : FSharpFunc<int, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal VideoFramesPrinter(FSharpFunc<int, FSharpFunc<int, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      {
+        return new Program.VideoFramesPrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed class TextToVideoProgressHandler : FSharpFunc<Types.GenerationProgress, Unit>
+    {
+      [DebuggerNonUserCode]
+      internal TextToVideoProgressHandler()
+      {
+      }
+
+      public override Unit Invoke(Types.GenerationProgress progress)
+      {
+        Program.printProgress(progress);
+        return null;
+      }
+
+      internal static readonly Program.TextToVideoProgressHandler Instance = new Program.TextToVideoProgressHandler();
+    }
+
+    [Serializable]
+    internal sealed class QuadIntPrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo4;
+
+      [DebuggerNonUserCode]
+      internal QuadIntPrinterTail(FSharpFunc<int, Unit> clo4)
+      {
+        this.clo4 = clo4;
+      }
+
+      public override Unit Invoke(int arg40)
+      {
+        this.clo4.Invoke(arg40);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class QuadIntPrinterThird : FSharpFunc<int, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, Unit>> clo3;
+
+      [DebuggerNonUserCode]
+      internal QuadIntPrinterThird(FSharpFunc<int, FSharpFunc<int, Unit>> clo3)
+      {
+        this.clo3 = clo3;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(int arg30)
+      {
+        return new Program.QuadIntPrinterTail(this.clo3.Invoke(arg30));
+      }
+    }
+
+    [Serializable]
+    internal sealed class QuadIntPrinterSecond : FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>> clo2;
+
+      [DebuggerNonUserCode]
+      internal QuadIntPrinterSecond(FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override FSharpFunc<int, FSharpFunc<int, Unit>> Invoke(int arg20)
+      {
+        return new Program.QuadIntPrinterThird(this.clo2.Invoke(arg20));
+      }
+    }
+
+    [Serializable]
+    internal sealed class QuadIntPrinter : FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>> clo1;
+
+      [DebuggerNonUserCode]
+      internal QuadIntPrinter(FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>> Invoke(int arg10)
+      {
+        return new Program.QuadIntPrinterSecond(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class TextToVideoRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal TextToVideoRun(string[] args)
+      {
+        this.args = args;
+      }
+    }
+
+    [Serializable]
+    internal sealed class ImageToVideoProgressHandler : FSharpFunc<Types.GenerationProgress, Unit>
+    {
+      [DebuggerNonUserCode]
+      internal ImageToVideoProgressHandler()
+      {
+      }
+
+      public override Unit Invoke(Types.GenerationProgress progress)
+      {
+        Program.printProgress(progress);
+        return null;
+      }
+
+      internal static readonly Program.ImageToVideoProgressHandler Instance = new Program.ImageToVideoProgressHandler();
+    }
+
+    [Serializable]
+    internal sealed class ImageToVideoStringIntPrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal ImageToVideoStringIntPrinterTail(FSharpFunc<int, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(int arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class ImageToVideoStringIntPrinter : FSharpFunc<string, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<string, FSharpFunc<int, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal ImageToVideoStringIntPrinter(FSharpFunc<string, FSharpFunc<int, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(string arg10)
+      {
+        return new Program.ImageToVideoStringIntPrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class ImageToVideoRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal ImageToVideoRun(string[] args)
+      {
+        this.args = args;
+      }
+    }
+
+    [Serializable]
+    internal sealed class VideoToVideoProgressHandler : FSharpFunc<Types.GenerationProgress, Unit>
+    {
+      [DebuggerNonUserCode]
+      internal VideoToVideoProgressHandler()
+      {
+      }
+
+      public override Unit Invoke(Types.GenerationProgress progress)
+      {
+        Program.printProgress(progress);
+        return null;
+      }
+
+      internal static readonly Program.VideoToVideoProgressHandler Instance = new Program.VideoToVideoProgressHandler();
+    }
+
+    [Serializable]
+    internal sealed class VideoToVideoStringIntPrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal VideoToVideoStringIntPrinterTail(FSharpFunc<int, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(int arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class VideoToVideoStringIntPrinter : FSharpFunc<string, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<string, FSharpFunc<int, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal VideoToVideoStringIntPrinter(FSharpFunc<string, FSharpFunc<int, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(string arg10)
+      {
+        return new Program.VideoToVideoStringIntPrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class VideoToVideoRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal VideoToVideoRun(string[] args)
+      {
+        this.args = args;
+      }
+    }
+
+    /// <summary>
+    /// Last stage of a curried formatter that returns the finished string instead of writing it.
+    /// </summary>
+    [Serializable]
+    internal sealed class StringIntLongFormatterTail : FSharpFunc<long, string>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<long, string> clo3;
+
+      [DebuggerNonUserCode]
+      internal StringIntLongFormatterTail(FSharpFunc<long, string> clo3)
+      {
+        this.clo3 = clo3;
+      }
+
+      public override string Invoke(long arg30)
+      {
+        return this.clo3.Invoke(arg30);
+      }
+    }
+
+    [Serializable]
+    internal sealed class StringIntLongFormatterMid : FSharpFunc<int, FSharpFunc<long, string>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<long, string>> clo2;
+
+      [DebuggerNonUserCode]
+      internal StringIntLongFormatterMid(FSharpFunc<int, FSharpFunc<long, string>> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override FSharpFunc<long, string> Invoke(int arg20)
+      {
+        return new Program.StringIntLongFormatterTail(this.clo2.Invoke(arg20));
+      }
+    }
+
+    [Serializable]
+    internal sealed class StringIntLongFormatter : FSharpFunc<string, FSharpFunc<int, FSharpFunc<long, string>>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<string, FSharpFunc<int, FSharpFunc<long, string>>> clo1;
+
+      [DebuggerNonUserCode]
+      internal StringIntLongFormatter(FSharpFunc<string, FSharpFunc<int, FSharpFunc<long, string>>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, FSharpFunc<long, string>> Invoke(string arg10)
+      {
+        return new Program.StringIntLongFormatterMid(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class CaptionRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal CaptionRun(string[] args)
+      {
+        this.args = args;
+      }
+    }
+
+    [Serializable]
+    internal sealed class InfoRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal InfoRun(string[] args)
+      {
+        this.args = args;
+      }
+
+      /// <summary>
+      /// Info only reads file-system metadata. It never opens or parses the model, so any existing
+      /// file is reported, whatever its contents.
+      /// </summary>
+      public override int Invoke(Unit unitVar0)
+      {
+        FSharpList<string> argList = ArrayModule.ToList<string>(this.args);
+        string path = Config.parseInfoArgs(argList);
+
+        // A missing path argument and a path that does not exist both raise ModelNotFound.
+        // formatImageError then shows the same download hint for either.
+        if (string.IsNullOrEmpty(path))
+          throw new Types.ImageException(Types.ImageError.NewModelNotFound(""));
+
+        if (!File.Exists(path))
+          throw new Types.ImageException(Types.ImageError.NewModelNotFound(path));
+
+        FileInfo fileInfo = new FileInfo(path);
+        // Converts bytes to binary megabytes. For example, 2,147,483,648 bytes / 1,048,576 =
+        // 2048.0 MB. The long is promoted to double, so sizes well beyond 4 GB print correctly.
+        double mb = fileInfo.Length / (1024d * 1024d);
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Model: %s")).Invoke(path);
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("  File: %s")).Invoke(fileInfo.Name);
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<double, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<double, Unit>, TextWriter, Unit, Unit, double>("  Size: %.1f MB")).Invoke(mb);
+        // LastWriteTime is in local time. In a custom format string, ':' is the culture's time
+        // separator, while '-' is a literal.
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("  Modified: %s")).Invoke(fileInfo.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"));
+        return 0;
+      }
+    }
+
+    [Serializable]
+    internal sealed class HelpFlagPredicate : FSharpFunc<string, bool>
+    {
+      [DebuggerNonUserCode]
+      internal HelpFlagPredicate()
+      {
+      }
+
+      /// <summary>
+      /// Only the exact strings "--help" and "-h" count as help. The comparison is ordinal and
+      /// case-sensitive, so "-H" is passed through to the command.
+      /// </summary>
+      public override bool Invoke(string a)
+      {
+        if (string.Equals(a, "--help"))
+          return true;
+        return string.Equals(a, "-h");
+      }
+
+      /// <summary>
+      /// The predicate holds no state, so one shared instance serves every call.
+      /// </summary>
+      internal static readonly Program.HelpFlagPredicate Instance = new Program.HelpFlagPredicate();
+    }
+
+    [Serializable]
+    internal sealed class ScratchProgressHandler : FSharpFunc<ScratchSdPipeline.ScratchProgress, Unit>
+    {
+      public FSharpRef<string> outputDir;
+      /// <summary>
+      /// A single stamp is taken per run so that every preview file of that run shares the same
+      /// prefix.
+      /// </summary>
+      public long runStamp;
+
+      [DebuggerNonUserCode]
+      internal ScratchProgressHandler(FSharpRef<string> outputDir, long runStamp)
+      {
+        this.outputDir = outputDir;
+        this.runStamp = runStamp;
+      }
+
+      /// <summary>
+      /// Step counts go to stderr with a leading carriage return, so each one overwrites the
+      /// previous one on the same line. A newline is written only when the two counters are equal,
+      /// which leaves the final step visible.
+      /// </summary>
+      public override Unit Invoke(ScratchSdPipeline.ScratchProgress progress)
+      {
+        Console.Error.Write(PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<int, int>>("\rDenoising... step %d%P()/%d%P()", new object[]
+        {
+          progress.fu,
+          progress.fv
+        }, null)));
+        if (Operators.Equals(progress.fu, progress.fv))
+        {
+          Console.Error.WriteLine();
+        }
+        FSharpOption<byte[]> previewOpt = progress.fw;
+        // A null option is None here, so no preview is written for this step.
+        if (previewOpt == null)
+        {
+          return null;
+        }
+        FSharpOption<byte[]> some = previewOpt;
+        byte[] pngBytes = some.Value;
+        // The directory is read from the ref cell at call time, not at construction time. It must
+        // exist by then, or File.WriteAllBytes throws DirectoryNotFoundException. %03d zero-pads
+        // the step, so step 7 becomes "step007" and the files sort in step order up to 999. The
+        // shared run stamp groups all previews of one run.
+        File.WriteAllBytes(Path.Combine(this.outputDir.contents, PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<long, int>>("scratch_%d%P()_preview_step%03d%P().png", new object[]
+        {
+          this.runStamp,
+          progress.fu
+        }, null))), pngBytes);
+        return null;
+      }
+    }
+
+    [Serializable]
+    internal sealed class ScratchSizePrinterTail : FSharpFunc<int, Unit>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, Unit> clo2;
+
+      [DebuggerNonUserCode]
+      internal ScratchSizePrinterTail(FSharpFunc<int, Unit> clo2)
+      {
+        this.clo2 = clo2;
+      }
+
+      public override Unit Invoke(int arg20)
+      {
+        this.clo2.Invoke(arg20);
+        return null;
+      }
+    }
+
+    /// <summary>
+    /// Curried two-int printer for the scratch size line. Same staging as the other size printers.
+    /// </summary>
+    [Serializable]
+    internal sealed class ScratchSizePrinter : FSharpFunc<int, FSharpFunc<int, Unit>>
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      public FSharpFunc<int, FSharpFunc<int, Unit>> clo1;
+
+      [DebuggerNonUserCode]
+      internal ScratchSizePrinter(FSharpFunc<int, FSharpFunc<int, Unit>> clo1)
+      {
+        this.clo1 = clo1;
+      }
+
+      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      {
+        return new Program.ScratchSizePrinterTail(this.clo1.Invoke(arg10));
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class ScratchRun : FSharpFunc<Unit, int>
+    {
+      public string[] args;
+
+      [DebuggerNonUserCode]
+      internal ScratchRun(string[] args)
+      {
+        this.args = args;
+      }
+    }
+
+    /// <summary>
+    /// Exposes runTextToImage as a first-class string[] -&gt; int function. The instance holds no
+    /// state, so one shared copy serves every caller.
+    /// </summary>
+    [Serializable]
+    internal sealed class TextToImageCommand : FSharpFunc<string[], int>
+    {
+      [DebuggerNonUserCode]
+      internal TextToImageCommand()
+      {
+      }
+
+      public override int Invoke(string[] args)
+      {
+        int result = Program.runTextToImage(args);
+        return result;
+      }
+
+      internal static readonly Program.TextToImageCommand Instance = new Program.TextToImageCommand();
+    }
+
+    [Serializable]
+    internal sealed class ImageToImageCommand : FSharpFunc<string[], int>
+    {
+      [DebuggerNonUserCode]
+      internal ImageToImageCommand()
+      {
+      }
+
+      public override int Invoke(string[] args)
+      {
+        int result = Program.runImageToImage(args);
+        return result;
+      }
+
+      internal static readonly Program.ImageToImageCommand Instance = new Program.ImageToImageCommand();
+    }
+
+    [Serializable]
+    internal sealed class TextToVideoCommand : FSharpFunc<string[], int>
+    {
+      [DebuggerNonUserCode]
+      internal TextToVideoCommand()
+      {
+      }
+
+      public override int Invoke(string[] args)
+      {
+        int result = Program.runTextToVideo(args);
+        return result;
+      }
+
+      internal static readonly Program.TextToVideoCommand Instance = new Program.TextToVideoCommand();
+    }
+
+    [Serializable]
+    internal sealed class ImageToVideoCommand : FSharpFunc<string[], int>
+    {
+      [DebuggerNonUserCode]
+      internal ImageToVideoCommand()
+      {
+      }
+
+      public override int Invoke(string[] args)
+      {
+        int result = Program.runImageToVideo(args);
+        return result;
+      }
+
+      internal static readonly Program.ImageToVideoCommand Instance = new Program.ImageToVideoCommand();
+    }
+
+    [Serializable]
+    internal sealed class VideoToVideoCommand : FSharpFunc<string[], int>
+    {
+      [DebuggerNonUserCode]
+      internal VideoToVideoCommand()
+      {
+      }
+
+      public override int Invoke(string[] args)
+      {
+        int result = Program.runVideoToVideo(args);
+        return result;
+      }
+
+      internal static readonly Program.VideoToVideoCommand Instance = new Program.VideoToVideoCommand();
+    }
+
+    [Serializable]
+    internal sealed class CaptionCommand : FSharpFunc<string[], int>
+    {
+      [DebuggerNonUserCode]
+      internal CaptionCommand()
+      {
+      }
+
+      public override int Invoke(string[] args)
+      {
+        int result = Program.runCaption(args);
+        return result;
+      }
+
+      internal static readonly Program.CaptionCommand Instance = new Program.CaptionCommand();
+    }
+
+    /// <summary>
+    /// Same adapter for the scratch command: arguments pass straight through, and the exit code
+    /// comes back unchanged.
+    /// </summary>
+    [Serializable]
+    internal sealed class ScratchCommand : FSharpFunc<string[], int>
+    {
+      [DebuggerNonUserCode]
+      internal ScratchCommand()
+      {
+      }
+
+      public override int Invoke(string[] args)
+      {
+        int result = Program.runScratch(args);
+        return result;
+      }
+
+      internal static readonly Program.ScratchCommand Instance = new Program.ScratchCommand();
+    }
+  }
+}

@@ -1,0 +1,207 @@
+using System;
+using System.Collections;
+using System.Runtime.Serialization;
+using Microsoft.FSharp.Core;
+
+namespace Cyvivex.Image
+{
+    /// Shared types for Cyvivex.Image: error types and parameter types.
+    public static partial class Types
+    {
+        /// Error types for image operations.
+        public partial class ImageError
+        {
+            /// Image format not supported.
+            public partial class UnsupportedImageFormat : Types.ImageError
+            {
+                public string path => _path;
+
+                public string format => _format;
+            }
+
+            /// Output directory does not exist.
+            [Serializable]
+            public class OutputDirectoryMissing : Types.ImageError
+            {
+                internal readonly string _path;
+
+                internal OutputDirectoryMissing(string _path) : base(13)
+                {
+                    this._path = _path;
+                }
+
+                public string path => _path;
+            }
+
+            /// Video output is not supported by the current model.
+            [Serializable]
+            public class VideoNotSupported : Types.ImageError
+            {
+                internal readonly string _modelPath;
+
+                /// <summary>
+                /// The error carries only the model path that lacked video support.
+                /// </summary>
+                internal VideoNotSupported(string _modelPath) : base(14)
+                {
+                    this._modelPath = _modelPath;
+                }
+
+                public string modelPath => _modelPath;
+            }
+        }
+
+        /// Exception wrapper for errors raised through exceptions instead of Result.
+        [Serializable]
+        public class ImageException : Exception, IStructuralEquatable
+        {
+            /// <summary>
+            /// The error payload. Only the one-argument constructor sets it. The parameterless and
+            /// serialization constructors leave it null, and hashing and equality read through it.
+            /// </summary>
+            internal Types.ImageError data0;
+
+            public ImageException(Types.ImageError data0)
+            {
+                this.data0 = data0;
+            }
+
+            public ImageException()
+            {
+            }
+
+            protected ImageException(SerializationInfo info, StreamingContext context) : base(info, context)
+            {
+            }
+
+            public Types.ImageError Data0 => data0;
+
+            /// <summary>
+            /// The text is rebuilt on every access by printing the whole exception with F#'s %+A
+            /// structural formatter, so it shows the payload case and its fields.
+            /// </summary>
+            public override string Message =>
+                ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Types.ImageException, string>>(
+                    new PrintfFormat<FSharpFunc<Types.ImageException, string>, Unit, string, string, Types.ImageException>("%+A"))
+                    .Invoke(this);
+
+            public int GetHashCode(IEqualityComparer comp)
+            {
+                int hash = 0;
+                // Because hash starts at 0, both shift terms are 0. The result is just the
+                // constant plus the payload's hash, wrapping on overflow. For example, a payload
+                // hash of 0 gives -1640531527.
+                hash = -1640531527 + (Data0.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                return hash;
+            }
+
+            /// <summary>
+            /// Routes through the F# generic comparer so this agrees with the structural Equals
+            /// overloads.
+            /// </summary>
+            public override int GetHashCode()
+            {
+                return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+            }
+
+            /// <summary>
+            /// Equality looks only at the error payload. Message, stack trace and inner exception
+            /// are ignored, so two separately thrown exceptions carrying equal errors compare
+            /// equal.
+            /// </summary>
+            public bool Equals(Exception obj, IEqualityComparer comp)
+            {
+                // Any other Exception type, and null, compare unequal here rather than throwing.
+                if (obj is Types.ImageException other)
+                {
+                    return Data0.Equals(other.Data0, comp);
+                }
+                return false;
+            }
+
+            public bool Equals(object obj, IEqualityComparer comp)
+            {
+                // Non-Exception objects are rejected before the typed overload runs, so a
+                // non-exception argument is never cast.
+                return obj is Exception exception && Equals(exception, comp);
+            }
+
+            public bool Equals(Exception obj)
+            {
+                if (obj is Types.ImageException other)
+                {
+                    return Data0.Equals(other.Data0);
+                }
+                return false;
+            }
+
+            public override bool Equals(object obj)
+            {
+                return obj is Exception exception && Equals(exception);
+            }
+        }
+
+        /// Pre-defined CaptionParams defaults for common captioning scenarios.
+        public static class CaptionDefaults
+        {
+            /// Standard caption, suitable for general captioning.
+            public static Types.CaptionParams standard => d.o.Image.Types.po;
+
+            /// Brief caption for concise description.
+            public static Types.CaptionParams brief => d.o.Image.Types.pp;
+
+            /// Detailed caption for richer descriptions.
+            public static Types.CaptionParams detailed => d.o.Image.Types.pq;
+        }
+
+        /// Pre-defined VideoToVideoParams defaults.
+        public static class VideoToVideoDefaults
+        {
+            /// Standard video-to-video.
+            public static Types.VideoToVideoParams standard => d.o.Image.Types.pn;
+        }
+
+        /// Pre-defined ImageToVideoParams defaults.
+        public static class ImageToVideoDefaults
+        {
+            /// Standard image-to-video.
+            public static Types.ImageToVideoParams standard => d.o.Image.Types.pm;
+        }
+
+        /// Pre-defined TextToVideoParams defaults.
+        public static class TextToVideoDefaults
+        {
+            /// Standard text-to-video.
+            public static Types.TextToVideoParams standard => d.o.Image.Types.pl;
+        }
+
+        /// Pre-defined ImageToImageParams defaults for common image-to-image operations.
+        public static class ImageToImageDefaults
+        {
+            /// Standard image-to-image.
+            public static Types.ImageToImageParams standard => d.o.Image.Types.pk;
+        }
+
+        /// Pre-defined TextToImageParams defaults for common scenarios.
+        public static class TextToImageDefaults
+        {
+            /// SD 1.5 defaults.
+            public static Types.TextToImageParams sd15 => d.o.Image.Types.ph;
+
+            /// SDXL defaults.
+            public static Types.TextToImageParams sdxl => d.o.Image.Types.pi;
+
+            /// Flux defaults.
+            public static Types.TextToImageParams flux => d.o.Image.Types.pj;
+        }
+
+        /// Pre-defined DiffusionModelConfig bundles.
+        public static partial class DiffusionModelConfigs
+        {
+            /// Default CPU model config.
+            public static Types.DiffusionModelConfig defaultCpu => d.o.Image.Types.pe;
+
+            internal static int cachedScheduleConstants => d.o.Image.Types.pf;
+        }
+    }
+}

@@ -1,0 +1,593 @@
+using System;
+using System.Collections;
+using Microsoft.FSharp.Core;
+
+namespace Cyvivex.Image;
+
+public static partial class Types
+{
+    /// <summary>
+    /// Folds the fields in a fixed order with hash = -1640531527 + (field + (hash &lt;&lt; 6) +
+    /// (hash &gt;&gt; 2)). Only oe is hashed through comp; the other fields use their own hash.
+    /// Reordering the steps changes every result.
+    /// </summary>
+    internal static int GeneratedVideoGetHashCode(IEqualityComparer comp, GeneratedVideo @this, Unit unitVar = null)
+    {
+        int hash = 0;
+        // Here hash is still 0, so both shift terms vanish and this step yields the constant plus
+        // ol's hash. Overflow wraps because C# arithmetic is unchecked by default. The >> keeps
+        // the sign, and the trailing | 0 leaves the value unchanged.
+        hash = -1640531527 + (@this.ol.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.ok + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.oj.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.oi + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.oh + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.og + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.of + ((hash << 6) + (hash >> 2))) | 0;
+        // The last field goes through the structural comparer, so the same comp has to be used
+        // when these hashes are compared with equality results.
+        return -1640531527 + (@this.oe.GetHashCode(comp) + ((hash << 6) + (hash >> 2))) | 0;
+    }
+
+    internal static int ImageErrorCompareTo(ImageError @this, ImageError obj, Unit unitVar = null)
+    {
+        // Precondition: obj has the same Tag as @this. Each case casts obj to its own case type,
+        // so a mismatched tag throws InvalidCastException instead of returning an order. Cases of
+        // different tags have to be ordered by tag before this is called.
+        switch(@this.Tag)
+        {
+            case 0:
+                ImageError.ModelNotFound modelNotFound = (ImageError.ModelNotFound)@this;
+                ImageError.ModelNotFound modelNotFound2 = (ImageError.ModelNotFound)obj;
+                IComparer genericComparer = LanguagePrimitives.GenericComparer;
+                // CompareOrdinal compares UTF-16 code units and does not depend on culture. A null
+                // path sorts before any non-null one, and two nulls compare equal.
+                return string.CompareOrdinal(modelNotFound._path, modelNotFound2._path);
+            case 1:
+                ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
+                ImageError.ModelLoadFailed modelLoadFailed2 = (ImageError.ModelLoadFailed)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(modelLoadFailed._reason, modelLoadFailed2._reason);
+            case 2:
+                // Field order fixes the sort. Width decides first, height only when widths match,
+                // and reason only when both sizes match.
+                ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
+                ImageError.InvalidDimensions invalidDimensions2 = (ImageError.InvalidDimensions)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                // Branch-free three-way compare. It yields -1, 0 or 1 without subtracting, so it
+                // cannot overflow. Example: width int.MinValue against 1 gives 0 - 1 = -1, whereas
+                // int.MinValue - 1 would wrap to int.MaxValue and report the wrong sign.
+                int num = ((invalidDimensions._width > invalidDimensions2._width) ? 1 : 0) - ((invalidDimensions._width < invalidDimensions2._width) ? 1 : 0);
+                if (num != 0)
+                {
+                    return num;
+                }
+                genericComparer = LanguagePrimitives.GenericComparer;
+                num = ((invalidDimensions._height > invalidDimensions2._height) ? 1 : 0) - ((invalidDimensions._height < invalidDimensions2._height) ? 1 : 0);
+                if (num != 0)
+                {
+                    return num;
+                }
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(invalidDimensions._reason, invalidDimensions2._reason);
+            case 3:
+                ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
+                ImageError.InvalidStrength invalidStrength2 = (ImageError.InvalidStrength)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                float value = invalidStrength._value;
+                float value2 = invalidStrength2._value;
+                // Ordinary values are settled by < and >. The == test catches equal pairs,
+                // including 0.0 against -0.0.
+                if (value < value2)
+                {
+                    return -1;
+                }
+                if (value > value2)
+                {
+                    return 1;
+                }
+                if (value == value2)
+                {
+                    return 0;
+                }
+                // Reached only when none of <, > or == holds, which means at least one side is
+                // NaN. The F# generic comparer then decides where NaN sorts.
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(genericComparer, value, value2);
+            case 4:
+                ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
+                ImageError.InvalidCfgScale invalidCfgScale2 = (ImageError.InvalidCfgScale)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                value = invalidCfgScale._value;
+                value2 = invalidCfgScale2._value;
+                if (value < value2)
+                {
+                    return -1;
+                }
+                if (value > value2)
+                {
+                    return 1;
+                }
+                if (value == value2)
+                {
+                    return 0;
+                }
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(genericComparer, value, value2);
+            case 5:
+                ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
+                ImageError.InvalidSteps invalidSteps2 = (ImageError.InvalidSteps)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                num = invalidSteps._value;
+                int num2 = invalidSteps2._value;
+                return ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
+            case 6:
+                ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
+                ImageError.SourceImageNotFound sourceImageNotFound2 = (ImageError.SourceImageNotFound)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(sourceImageNotFound._path, sourceImageNotFound2._path);
+            case 7:
+                ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
+                ImageError.SourceImageInvalid sourceImageInvalid2 = (ImageError.SourceImageInvalid)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                // The path decides first. The reason only breaks ties between equal paths.
+                num = string.CompareOrdinal(sourceImageInvalid._path, sourceImageInvalid2._path);
+                if (num != 0)
+                {
+                    return num;
+                }
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(sourceImageInvalid._reason, sourceImageInvalid2._reason);
+            case 10:
+                ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
+                ImageError.GenerationFailed generationFailed2 = (ImageError.GenerationFailed)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(generationFailed._reason, generationFailed2._reason);
+            case 11:
+                ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
+                ImageError.CaptionFailed captionFailed2 = (ImageError.CaptionFailed)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(captionFailed._reason, captionFailed2._reason);
+            case 12:
+                ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
+                ImageError.UnsupportedImageFormat unsupportedImageFormat2 = (ImageError.UnsupportedImageFormat)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                // The path decides first. The format only breaks ties between equal paths.
+                num = string.CompareOrdinal(unsupportedImageFormat._path, unsupportedImageFormat2._path);
+                if (num != 0)
+                {
+                    return num;
+                }
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(unsupportedImageFormat._format, unsupportedImageFormat2._format);
+            case 13:
+                ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
+                ImageError.OutputDirectoryMissing outputDirectoryMissing2 = (ImageError.OutputDirectoryMissing)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(outputDirectoryMissing._path, outputDirectoryMissing2._path);
+            case 14:
+                ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
+                ImageError.VideoNotSupported videoNotSupported2 = (ImageError.VideoNotSupported)obj;
+                genericComparer = LanguagePrimitives.GenericComparer;
+                return string.CompareOrdinal(videoNotSupported._modelPath, videoNotSupported2._modelPath);
+            // Tags with no case here, such as 8 and 9, have no field compared, so two values with
+            // the same tag compare as 0.
+            default:
+                return 0;
+        }
+    }
+
+    /// <summary>
+    /// Same tag precondition as ImageErrorCompareTo. The only difference is that comp, not the
+    /// default generic comparer, settles the NaN cases.
+    /// </summary>
+    internal static int ImageErrorCompareToWithComparer(IComparer comp, ImageError @this, ImageError objTemp, Unit unitVar = null)
+    {
+        switch (@this.Tag)
+        {
+            case 0:
+                ImageError.ModelNotFound modelNotFound = (ImageError.ModelNotFound)@this;
+                ImageError.ModelNotFound modelNotFound2 = (ImageError.ModelNotFound)objTemp;
+                return string.CompareOrdinal(modelNotFound._path, modelNotFound2._path);
+            case 1:
+                ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
+                ImageError.ModelLoadFailed modelLoadFailed2 = (ImageError.ModelLoadFailed)objTemp;
+                return string.CompareOrdinal(modelLoadFailed._reason, modelLoadFailed2._reason);
+            case 2:
+                ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
+                ImageError.InvalidDimensions invalidDimensions2 = (ImageError.InvalidDimensions)objTemp;
+                int num = ((invalidDimensions._width > invalidDimensions2._width) ? 1 : 0) - ((invalidDimensions._width < invalidDimensions2._width) ? 1 : 0);
+                if (num != 0)
+                {
+                    return num;
+                }
+                num = ((invalidDimensions._height > invalidDimensions2._height) ? 1 : 0) - ((invalidDimensions._height < invalidDimensions2._height) ? 1 : 0);
+                if (num != 0)
+                {
+                    return num;
+                }
+                return string.CompareOrdinal(invalidDimensions._reason, invalidDimensions2._reason);
+            case 3:
+                ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
+                ImageError.InvalidStrength invalidStrength2 = (ImageError.InvalidStrength)objTemp;
+                float value = invalidStrength._value;
+                float value2 = invalidStrength2._value;
+                if (value < value2)
+                {
+                    return -1;
+                }
+                if (value > value2)
+                {
+                    return 1;
+                }
+                if (value == value2)
+                {
+                    return 0;
+                }
+                // Same NaN fallback as in ImageErrorCompareTo, but the caller's comparer decides
+                // where NaN sorts, so the result can differ from the default comparer's.
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, value, value2);
+            case 4:
+                ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
+                ImageError.InvalidCfgScale invalidCfgScale2 = (ImageError.InvalidCfgScale)objTemp;
+                value = invalidCfgScale._value;
+                value2 = invalidCfgScale2._value;
+                if (value < value2)
+                {
+                    return -1;
+                }
+                if (value > value2)
+                {
+                    return 1;
+                }
+                if (value == value2)
+                {
+                    return 0;
+                }
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, value, value2);
+            case 5:
+                ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
+                ImageError.InvalidSteps invalidSteps2 = (ImageError.InvalidSteps)objTemp;
+                num = invalidSteps._value;
+                int num2 = invalidSteps2._value;
+                return ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
+            case 6:
+                ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
+                ImageError.SourceImageNotFound sourceImageNotFound2 = (ImageError.SourceImageNotFound)objTemp;
+                return string.CompareOrdinal(sourceImageNotFound._path, sourceImageNotFound2._path);
+            case 7:
+                ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
+                ImageError.SourceImageInvalid sourceImageInvalid2 = (ImageError.SourceImageInvalid)objTemp;
+                num = string.CompareOrdinal(sourceImageInvalid._path, sourceImageInvalid2._path);
+                if (num != 0)
+                {
+                    return num;
+                }
+                return string.CompareOrdinal(sourceImageInvalid._reason, sourceImageInvalid2._reason);
+            case 10:
+                ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
+                ImageError.GenerationFailed generationFailed2 = (ImageError.GenerationFailed)objTemp;
+                return string.CompareOrdinal(generationFailed._reason, generationFailed2._reason);
+            case 11:
+                ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
+                ImageError.CaptionFailed captionFailed2 = (ImageError.CaptionFailed)objTemp;
+                return string.CompareOrdinal(captionFailed._reason, captionFailed2._reason);
+            case 12:
+                ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
+                ImageError.UnsupportedImageFormat unsupportedImageFormat2 = (ImageError.UnsupportedImageFormat)objTemp;
+                num = string.CompareOrdinal(unsupportedImageFormat._path, unsupportedImageFormat2._path);
+                if (num != 0)
+                {
+                    return num;
+                }
+                return string.CompareOrdinal(unsupportedImageFormat._format, unsupportedImageFormat2._format);
+            case 13:
+                ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
+                ImageError.OutputDirectoryMissing outputDirectoryMissing2 = (ImageError.OutputDirectoryMissing)objTemp;
+                return string.CompareOrdinal(outputDirectoryMissing._path, outputDirectoryMissing2._path);
+            case 14:
+                ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
+                ImageError.VideoNotSupported videoNotSupported2 = (ImageError.VideoNotSupported)objTemp;
+                return string.CompareOrdinal(videoNotSupported._modelPath, videoNotSupported2._modelPath);
+            default:
+                return 0;
+        }
+    }
+
+    internal static int ImageErrorGetHashCode(IEqualityComparer comp, ImageError @this, Unit unitVar = null)
+    {
+        int num = 0;
+        // Each case seeds num with its own tag, so cases holding equal field values still hash
+        // apart. Worked example, InvalidSteps with value 3: (5 << 6) + (5 >> 2) = 321, plus 3 is
+        // 324, plus -1640531527 gives -1640531203.
+        switch(@this.Tag)
+        {
+            case 0:
+                ImageError.ModelNotFound modelNotFound = (ImageError.ModelNotFound)@this;
+                num = 0;
+                // A null string adds 0 rather than throwing. string.GetHashCode is randomized per
+                // process on .NET, so these hashes must not be stored or compared across runs.
+                num = -1640531527 + ((modelNotFound._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 1:
+                ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
+                num = 1;
+                num = -1640531527 + ((modelLoadFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 2:
+                ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
+                num = 2;
+                // Fields fold in the reverse of the compare order: reason, then height, then
+                // width. Any reordering changes every hash value, so hashes from before and after
+                // such a change do not match.
+                num = -1640531527 + ((invalidDimensions._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + (invalidDimensions._height + ((num << 6) + (num >> 2))) | 0;
+                num = -1640531527 + (invalidDimensions._width + ((num << 6) + (num >> 2))) | 0;
+                return num;
+            case 3:
+                ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
+                num = 3;
+                // The float is hashed through comp, so the comparer passed in decides how NaN and
+                // -0.0 hash. Hashes built with different comparers are not interchangeable.
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, invalidStrength._value) + ((num << 6) + (num >> 2))) | 0;
+                return num;
+            case 4:
+                ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
+                num = 4;
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, invalidCfgScale._value) + ((num << 6) + (num >> 2))) | 0;
+                return num;
+            case 5:
+                ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
+                num = 5;
+                num = -1640531527 + (invalidSteps._value + ((num << 6) + (num >> 2))) | 0;
+                return num;
+            case 6:
+                ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
+                num = 6;
+                num = -1640531527 + ((sourceImageNotFound._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 7:
+                ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
+                num = 7;
+                num = -1640531527 + ((sourceImageInvalid._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((sourceImageInvalid._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 10:
+                ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
+                num = 10;
+                num = -1640531527 + ((generationFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 11:
+                ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
+                num = 11;
+                num = -1640531527 + ((captionFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 12:
+                ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
+                num = 12;
+                num = -1640531527 + ((unsupportedImageFormat._format?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((unsupportedImageFormat._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 13:
+                ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
+                num = 13;
+                num = -1640531527 + ((outputDirectoryMissing._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            case 14:
+                ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
+                num = 14;
+                num = -1640531527 + ((videoNotSupported._modelPath?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                return num;
+            default:
+                // Tags without a case hash to the bare tag. This matches equality, which returns
+                // true for them once the tags match.
+                return @this._tag;
+        }
+    }
+
+    internal static bool ImageErrorEqualsWithComparer(ImageError @this, ImageError obj, Unit unitVar = null)
+    {
+        switch (@this.Tag)
+        {
+            case 0:
+                ImageError.ModelNotFound modelNotFound = (ImageError.ModelNotFound)@this;
+                ImageError.ModelNotFound modelNotFound2 = (ImageError.ModelNotFound)obj;
+                // Static string.Equals is ordinal and null-safe. Two nulls are equal, and null is
+                // never equal to a non-null string.
+                return string.Equals(modelNotFound._path, modelNotFound2._path);
+            case 1:
+                ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
+                ImageError.ModelLoadFailed modelLoadFailed2 = (ImageError.ModelLoadFailed)obj;
+                return string.Equals(modelLoadFailed._reason, modelLoadFailed2._reason);
+            case 2:
+                ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
+                ImageError.InvalidDimensions invalidDimensions2 = (ImageError.InvalidDimensions)obj;
+                // Both dimensions must match before the reason is looked at, so a size mismatch
+                // returns false without any string comparison.
+                if (invalidDimensions._width == invalidDimensions2._width && invalidDimensions._height == invalidDimensions2._height)
+                {
+                    return string.Equals(invalidDimensions._reason, invalidDimensions2._reason);
+                }
+                return false;
+            case 3:
+                ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
+                ImageError.InvalidStrength invalidStrength2 = (ImageError.InvalidStrength)obj;
+                // Plain IEEE == here: NaN never equals NaN, unlike ImageErrorEquals, which treats
+                // two NaNs as equal. 0.0 and -0.0 compare equal in both.
+                return invalidStrength._value == invalidStrength2._value;
+            case 4:
+                ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
+                ImageError.InvalidCfgScale invalidCfgScale2 = (ImageError.InvalidCfgScale)obj;
+                return invalidCfgScale._value == invalidCfgScale2._value;
+            case 5:
+                ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
+                ImageError.InvalidSteps invalidSteps2 = (ImageError.InvalidSteps)obj;
+                return invalidSteps._value == invalidSteps2._value;
+            case 6:
+                ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
+                ImageError.SourceImageNotFound sourceImageNotFound2 = (ImageError.SourceImageNotFound)obj;
+                return string.Equals(sourceImageNotFound._path, sourceImageNotFound2._path);
+            case 7:
+                ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
+                ImageError.SourceImageInvalid sourceImageInvalid2 = (ImageError.SourceImageInvalid)obj;
+                if (string.Equals(sourceImageInvalid._path, sourceImageInvalid2._path))
+                {
+                    return string.Equals(sourceImageInvalid._reason, sourceImageInvalid2._reason);
+                }
+                return false;
+            case 10:
+                ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
+                ImageError.GenerationFailed generationFailed2 = (ImageError.GenerationFailed)obj;
+                return string.Equals(generationFailed._reason, generationFailed2._reason);
+            case 11:
+                ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
+                ImageError.CaptionFailed captionFailed2 = (ImageError.CaptionFailed)obj;
+                return string.Equals(captionFailed._reason, captionFailed2._reason);
+            case 12:
+                ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
+                ImageError.UnsupportedImageFormat unsupportedImageFormat2 = (ImageError.UnsupportedImageFormat)obj;
+                if (string.Equals(unsupportedImageFormat._path, unsupportedImageFormat2._path))
+                {
+                    return string.Equals(unsupportedImageFormat._format, unsupportedImageFormat2._format);
+                }
+                return false;
+            case 13:
+                ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
+                ImageError.OutputDirectoryMissing outputDirectoryMissing2 = (ImageError.OutputDirectoryMissing)obj;
+                return string.Equals(outputDirectoryMissing._path, outputDirectoryMissing2._path);
+            case 14:
+                ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
+                ImageError.VideoNotSupported videoNotSupported2 = (ImageError.VideoNotSupported)obj;
+                return string.Equals(videoNotSupported._modelPath, videoNotSupported2._modelPath);
+            // Tags not listed have no field compared, so a matching tag alone makes them equal.
+            default:
+                return true;
+        }
+    }
+
+    /// <summary>
+    /// Same tag precondition as ImageErrorEqualsWithComparer. This variant treats two NaN float
+    /// values as equal.
+    /// </summary>
+    internal static bool ImageErrorEquals(ImageError @this, ImageError obj, Unit unitVar = null)
+    {
+        switch (@this.Tag)
+        {
+            case 0:
+                ImageError.ModelNotFound modelNotFound = (ImageError.ModelNotFound)@this;
+                ImageError.ModelNotFound modelNotFound2 = (ImageError.ModelNotFound)obj;
+                return string.Equals(modelNotFound._path, modelNotFound2._path);
+            case 1:
+                ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
+                ImageError.ModelLoadFailed modelLoadFailed2 = (ImageError.ModelLoadFailed)obj;
+                return string.Equals(modelLoadFailed._reason, modelLoadFailed2._reason);
+            case 2:
+                ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
+                ImageError.InvalidDimensions invalidDimensions2 = (ImageError.InvalidDimensions)obj;
+                if (invalidDimensions._width == invalidDimensions2._width && invalidDimensions._height == invalidDimensions2._height)
+                {
+                    return string.Equals(invalidDimensions._reason, invalidDimensions2._reason);
+                }
+                return false;
+            case 3:
+                ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
+                ImageError.InvalidStrength invalidStrength2 = (ImageError.InvalidStrength)obj;
+                float value = invalidStrength._value;
+                float value2 = invalidStrength2._value;
+                if (value == value2)
+                {
+                    return true;
+                }
+                // IEEE == never holds for NaN, so this branch makes two NaN strengths equal and
+                // keeps Equals reflexive, which dictionary and set keys need.
+                // ImageErrorEqualsWithComparer uses plain == instead, so there NaN never equals
+                // NaN.
+                if (float.IsNaN(value))
+                {
+                    return float.IsNaN(value2);
+                }
+                return false;
+            case 4:
+                ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
+                ImageError.InvalidCfgScale invalidCfgScale2 = (ImageError.InvalidCfgScale)obj;
+                value = invalidCfgScale._value;
+                value2 = invalidCfgScale2._value;
+                if (value == value2)
+                {
+                    return true;
+                }
+                if (float.IsNaN(value))
+                {
+                    return float.IsNaN(value2);
+                }
+                return false;
+            case 5:
+                ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
+                ImageError.InvalidSteps invalidSteps2 = (ImageError.InvalidSteps)obj;
+                return invalidSteps._value == invalidSteps2._value;
+            case 6:
+                ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
+                ImageError.SourceImageNotFound sourceImageNotFound2 = (ImageError.SourceImageNotFound)obj;
+                return string.Equals(sourceImageNotFound._path, sourceImageNotFound2._path);
+            case 7:
+                ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
+                ImageError.SourceImageInvalid sourceImageInvalid2 = (ImageError.SourceImageInvalid)obj;
+                if (string.Equals(sourceImageInvalid._path, sourceImageInvalid2._path))
+                {
+                    return string.Equals(sourceImageInvalid._reason, sourceImageInvalid2._reason);
+                }
+                return false;
+            case 10:
+                ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
+                ImageError.GenerationFailed generationFailed2 = (ImageError.GenerationFailed)obj;
+                return string.Equals(generationFailed._reason, generationFailed2._reason);
+            case 11:
+                ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
+                ImageError.CaptionFailed captionFailed2 = (ImageError.CaptionFailed)obj;
+                return string.Equals(captionFailed._reason, captionFailed2._reason);
+            case 12:
+                ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
+                ImageError.UnsupportedImageFormat unsupportedImageFormat2 = (ImageError.UnsupportedImageFormat)obj;
+                if (string.Equals(unsupportedImageFormat._path, unsupportedImageFormat2._path))
+                {
+                    return string.Equals(unsupportedImageFormat._format, unsupportedImageFormat2._format);
+                }
+                return false;
+            case 13:
+                ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
+                ImageError.OutputDirectoryMissing outputDirectoryMissing2 = (ImageError.OutputDirectoryMissing)obj;
+                return string.Equals(outputDirectoryMissing._path, outputDirectoryMissing2._path);
+            case 14:
+                ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
+                ImageError.VideoNotSupported videoNotSupported2 = (ImageError.VideoNotSupported)obj;
+                return string.Equals(videoNotSupported._modelPath, videoNotSupported2._modelPath);
+            // As in ImageErrorEqualsWithComparer, unlisted tags are equal once their tags match.
+            default:
+                return true;
+        }
+    }
+
+    [Serializable]
+    public partial struct ImageSize : IEquatable<ImageSize>, IStructuralEquatable, IComparable<ImageSize>, IComparable, IStructuralComparable
+    {
+        /// <summary>
+        /// Width and Height expose the fields read-only, but code inside the assembly can still
+        /// write the fields directly after construction.
+        /// </summary>
+        internal int _width;
+
+        internal int _height;
+
+        public readonly int Width => this._width;
+
+        public readonly int Height => this._height;
+
+        /// <summary>
+        /// Stores width and height exactly as given. There is no range check, so zero or negative
+        /// sizes are accepted here.
+        /// </summary>
+        public ImageSize(int width, int height)
+        {
+            this._width = width;
+            this._height = height;
+        }
+    }
+}
