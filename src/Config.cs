@@ -265,55 +265,55 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--prompt"))
                 {
-                    imgParams = new Types.TextToImageParams(value, imgParams.lt, imgParams.lu, imgParams.lv, imgParams.lw, imgParams.lx, imgParams.ly, imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(value, imgParams.negativePrompt, imgParams.size, imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--negative"))
                 {
-                    imgParams = new Types.TextToImageParams(imgParams.ls, value, imgParams.lu, imgParams.lv, imgParams.lw, imgParams.lx, imgParams.ly, imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, value, imgParams.size, imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--width"))
                 {
-                    var size = imgParams.lu;
+                    var size = imgParams.size;
                     // Only the first ImageSize argument changes; the second is copied from the
                     // current size, so --width and --height compose in either order. Starting from
                     // ImageSize(512, 512), "--height 768 --width 1024" yields ImageSize(1024,
                     // 768).
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, new Types.ImageSize(parseInt(value), size.lk), imgParams.lv, imgParams.lw, imgParams.lx, imgParams.ly, imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, new Types.ImageSize(parseInt(value), size.Height), imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--height"))
                 {
-                    var size = imgParams.lu;
+                    var size = imgParams.size;
                     // Mirrors --width by keeping the first ImageSize argument, lj, and replacing
                     // the second. No range or multiple-of check is applied, so "--height 0" or a
                     // negative number is stored unchanged.
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, new Types.ImageSize(size.lj, parseInt(value)), imgParams.lv, imgParams.lw, imgParams.lx, imgParams.ly, imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, new Types.ImageSize(size.Width, parseInt(value)), imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--steps"))
                 {
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, imgParams.lu, parseInt(value), imgParams.lw, imgParams.lx, imgParams.ly, imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, parseInt(value), imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--cfg"))
                 {
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, imgParams.lu, imgParams.lv, parseFloat(value), imgParams.lx, imgParams.ly, imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, imgParams.steps, parseFloat(value), imgParams.seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--seed"))
                 {
                     // Uses parseLong, so seeds beyond the int range are accepted. A negative seed
                     // such as "-1" parses and is stored as is.
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, imgParams.lu, imgParams.lv, imgParams.lw, parseLong(value), imgParams.ly, imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, imgParams.steps, imgParams.cfgScale, parseLong(value), imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--sampler"))
                 {
                     // parseSampler throws on an unknown name, which ends the whole parse rather
                     // than leaving the previous sampler in place.
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, imgParams.lu, imgParams.lv, imgParams.lw, imgParams.lx, parseSampler(value), imgParams.lz, imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, imgParams.steps, imgParams.cfgScale, imgParams.seed, parseSampler(value), imgParams.clipSkip, imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--batch"))
@@ -321,12 +321,12 @@ namespace Cyvivex.Image
                     // Fills the ninth argument, ma, while --clip-skip below fills the eighth, lz.
                     // The branch order here does not follow constructor order, so match positions
                     // carefully when editing.
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, imgParams.lu, imgParams.lv, imgParams.lw, imgParams.lx, imgParams.ly, imgParams.lz, parseInt(value));
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, parseInt(value));
                     args = next;
                 }
                 else if (string.Equals(flag, "--clip-skip"))
                 {
-                    imgParams = new Types.TextToImageParams(imgParams.ls, imgParams.lt, imgParams.lu, imgParams.lv, imgParams.lw, imgParams.lx, imgParams.ly, parseInt(value), imgParams.ma);
+                    imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, parseInt(value), imgParams.batchCount);
                     args = next;
                 }
                 else if (string.Equals(flag, "--quantization"))
@@ -415,21 +415,21 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--prompt"))
                 {
-                    imgParams = new Types.ImageToImageParams(value, imgParams.mc, imgParams.md, imgParams.me, imgParams.mf, imgParams.mg, imgParams.mh, imgParams.mi, imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(value, imgParams._negativePrompt, imgParams._sourceImagePath, imgParams._strength, imgParams._steps, imgParams._cfgScale, imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--source"))
                 {
                     // Stores the path as the third argument, md, exactly as typed; it is not
                     // opened or checked here.
-                    imgParams = new Types.ImageToImageParams(imgParams.mb, imgParams.mc, value, imgParams.me, imgParams.mf, imgParams.mg, imgParams.mh, imgParams.mi, imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(imgParams._prompt, imgParams._negativePrompt, value, imgParams._strength, imgParams._steps, imgParams._cfgScale, imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--strength"))
                 {
                     // No range is enforced here: "0.75" is stored as 0.75f, and "1.5" is stored
                     // unchanged.
-                    imgParams = new Types.ImageToImageParams(imgParams.mb, imgParams.mc, imgParams.md, parseFloat(value), imgParams.mf, imgParams.mg, imgParams.mh, imgParams.mi, imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(imgParams._prompt, imgParams._negativePrompt, imgParams._sourceImagePath, parseFloat(value), imgParams._steps, imgParams._cfgScale, imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--negative"))
@@ -437,27 +437,27 @@ namespace Cyvivex.Image
                     // Writes the second argument, mc, even though --source, the third, is matched
                     // earlier in the chain. Branch order does not matter because each flag name is
                     // distinct.
-                    imgParams = new Types.ImageToImageParams(imgParams.mb, value, imgParams.md, imgParams.me, imgParams.mf, imgParams.mg, imgParams.mh, imgParams.mi, imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(imgParams._prompt, value, imgParams._sourceImagePath, imgParams._strength, imgParams._steps, imgParams._cfgScale, imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--steps"))
                 {
-                    imgParams = new Types.ImageToImageParams(imgParams.mb, imgParams.mc, imgParams.md, imgParams.me, parseInt(value), imgParams.mg, imgParams.mh, imgParams.mi, imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(imgParams._prompt, imgParams._negativePrompt, imgParams._sourceImagePath, imgParams._strength, parseInt(value), imgParams._cfgScale, imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--cfg"))
                 {
-                    imgParams = new Types.ImageToImageParams(imgParams.mb, imgParams.mc, imgParams.md, imgParams.me, imgParams.mf, parseFloat(value), imgParams.mh, imgParams.mi, imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(imgParams._prompt, imgParams._negativePrompt, imgParams._sourceImagePath, imgParams._strength, imgParams._steps, parseFloat(value), imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--seed"))
                 {
-                    imgParams = new Types.ImageToImageParams(imgParams.mb, imgParams.mc, imgParams.md, imgParams.me, imgParams.mf, imgParams.mg, parseLong(value), imgParams.mi, imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(imgParams._prompt, imgParams._negativePrompt, imgParams._sourceImagePath, imgParams._strength, imgParams._steps, imgParams._cfgScale, parseLong(value), imgParams._sampler, imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--sampler"))
                 {
-                    imgParams = new Types.ImageToImageParams(imgParams.mb, imgParams.mc, imgParams.md, imgParams.me, imgParams.mf, imgParams.mg, imgParams.mh, parseSampler(value), imgParams.mj);
+                    imgParams = new Types.ImageToImageParams(imgParams._prompt, imgParams._negativePrompt, imgParams._sourceImagePath, imgParams._strength, imgParams._steps, imgParams._cfgScale, imgParams._seed, parseSampler(value), imgParams._outputSize);
                     args = next;
                 }
                 else if (string.Equals(flag, "--quantization"))
@@ -528,58 +528,58 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--prompt"))
                 {
-                    vidParams = new Types.TextToVideoParams(value, vidParams.ml, vidParams.mm, vidParams.mn, vidParams.mo, vidParams.mp, vidParams.mq, vidParams.mr, vidParams.ms);
+                    vidParams = new Types.TextToVideoParams(value, vidParams._negativePrompt, vidParams._size, vidParams._steps, vidParams._cfgScale, vidParams._seed, vidParams._sampler, vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--negative"))
                 {
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, value, vidParams.mm, vidParams.mn, vidParams.mo, vidParams.mp, vidParams.mq, vidParams.mr, vidParams.ms);
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, value, vidParams._size, vidParams._steps, vidParams._cfgScale, vidParams._seed, vidParams._sampler, vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--width"))
                 {
-                    var size = vidParams.mm;
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, new Types.ImageSize(parseInt(value), size.lk), vidParams.mn, vidParams.mo, vidParams.mp, vidParams.mq, vidParams.mr, vidParams.ms);
+                    var size = vidParams._size;
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, new Types.ImageSize(parseInt(value), size.Height), vidParams._steps, vidParams._cfgScale, vidParams._seed, vidParams._sampler, vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--height"))
                 {
-                    var size = vidParams.mm;
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, new Types.ImageSize(size.lj, parseInt(value)), vidParams.mn, vidParams.mo, vidParams.mp, vidParams.mq, vidParams.mr, vidParams.ms);
+                    var size = vidParams._size;
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, new Types.ImageSize(size.Width, parseInt(value)), vidParams._steps, vidParams._cfgScale, vidParams._seed, vidParams._sampler, vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--steps"))
                 {
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, vidParams.mm, parseInt(value), vidParams.mo, vidParams.mp, vidParams.mq, vidParams.mr, vidParams.ms);
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, vidParams._size, parseInt(value), vidParams._cfgScale, vidParams._seed, vidParams._sampler, vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--cfg"))
                 {
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, vidParams.mm, vidParams.mn, parseFloat(value), vidParams.mp, vidParams.mq, vidParams.mr, vidParams.ms);
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, vidParams._size, vidParams._steps, parseFloat(value), vidParams._seed, vidParams._sampler, vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--seed"))
                 {
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, vidParams.mm, vidParams.mn, vidParams.mo, parseLong(value), vidParams.mq, vidParams.mr, vidParams.ms);
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, vidParams._size, vidParams._steps, vidParams._cfgScale, parseLong(value), vidParams._sampler, vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--sampler"))
                 {
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, vidParams.mm, vidParams.mn, vidParams.mo, vidParams.mp, parseSampler(value), vidParams.mr, vidParams.ms);
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, vidParams._size, vidParams._steps, vidParams._cfgScale, vidParams._seed, parseSampler(value), vidParams._frameCount, vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--frames"))
                 {
                     // Unlike --threads, no lower bound is applied, so "0" or a negative frame
                     // count is stored as given.
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, vidParams.mm, vidParams.mn, vidParams.mo, vidParams.mp, vidParams.mq, parseInt(value), vidParams.ms);
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, vidParams._size, vidParams._steps, vidParams._cfgScale, vidParams._seed, vidParams._sampler, parseInt(value), vidParams._fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--fps"))
                 {
                     // Fills the ninth and last argument, ms. Frames and fps are independent
                     // integers here, and no duration is derived from them.
-                    vidParams = new Types.TextToVideoParams(vidParams.mk, vidParams.ml, vidParams.mm, vidParams.mn, vidParams.mo, vidParams.mp, vidParams.mq, vidParams.mr, parseInt(value));
+                    vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, vidParams._size, vidParams._steps, vidParams._cfgScale, vidParams._seed, vidParams._sampler, vidParams._frameCount, parseInt(value));
                     args = next;
                 }
                 else if (string.Equals(flag, "--quantization"))
@@ -660,64 +660,64 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--prompt"))
                 {
-                    vidParams = new Types.ImageToVideoParams(value, vidParams.mu, vidParams.mv, vidParams.mw, vidParams.mx, vidParams.my, vidParams.mz, vidParams.na, vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(value, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--source"))
                 {
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, value, vidParams.mw, vidParams.mx, vidParams.my, vidParams.mz, vidParams.na, vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, value, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--negative"))
                 {
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, value, vidParams.mv, vidParams.mw, vidParams.mx, vidParams.my, vidParams.mz, vidParams.na, vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, value, vidParams.sourceImagePath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--width"))
                 {
-                    var size = vidParams.mw;
+                    var size = vidParams.size;
                     // Reads and rebuilds the fourth argument, mw, which is where size sits in this
                     // record. Copying the third-position pattern from the text-to-video parser
                     // here would overwrite the source path instead.
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, new Types.ImageSize(parseInt(value), size.lk), vidParams.mx, vidParams.my, vidParams.mz, vidParams.na, vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, new Types.ImageSize(parseInt(value), size.Height), vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--height"))
                 {
-                    var size = vidParams.mw;
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, new Types.ImageSize(size.lj, parseInt(value)), vidParams.mx, vidParams.my, vidParams.mz, vidParams.na, vidParams.nb, vidParams.nc);
+                    var size = vidParams.size;
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, new Types.ImageSize(size.Width, parseInt(value)), vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--steps"))
                 {
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, vidParams.mw, parseInt(value), vidParams.my, vidParams.mz, vidParams.na, vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, parseInt(value), vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--cfg"))
                 {
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, vidParams.mw, vidParams.mx, parseFloat(value), vidParams.mz, vidParams.na, vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, vidParams.steps, parseFloat(value), vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--seed"))
                 {
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, vidParams.mw, vidParams.mx, vidParams.my, parseLong(value), vidParams.na, vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, vidParams.steps, vidParams.cfgScale, parseLong(value), vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--sampler"))
                 {
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, vidParams.mw, vidParams.mx, vidParams.my, vidParams.mz, parseSampler(value), vidParams.nb, vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, parseSampler(value), vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--frames"))
                 {
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, vidParams.mw, vidParams.mx, vidParams.my, vidParams.mz, vidParams.na, parseInt(value), vidParams.nc);
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, parseInt(value), vidParams.fps);
                     args = next;
                 }
                 else if (string.Equals(flag, "--fps"))
                 {
                     // --fps writes the tenth argument, nc, and --frames just above writes the
                     // ninth, nb.
-                    vidParams = new Types.ImageToVideoParams(vidParams.mt, vidParams.mu, vidParams.mv, vidParams.mw, vidParams.mx, vidParams.my, vidParams.mz, vidParams.na, vidParams.nb, parseInt(value));
+                    vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, parseInt(value));
                     args = next;
                 }
                 else if (string.Equals(flag, "--quantization"))
@@ -816,13 +816,13 @@ namespace Cyvivex.Image
                 else if (string.Equals(flag, "--width"))
                 {
                     var size = vidParams.ng;
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, new Types.ImageSize(parseInt(value), size.lk), vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, new Types.ImageSize(parseInt(value), size.Height), vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
                     args = next;
                 }
                 else if (string.Equals(flag, "--height"))
                 {
                     var size = vidParams.ng;
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, new Types.ImageSize(size.lj, parseInt(value)), vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, new Types.ImageSize(size.Width, parseInt(value)), vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
                     args = next;
                 }
                 else if (string.Equals(flag, "--steps"))
@@ -944,38 +944,38 @@ namespace Cyvivex.Image
                     // The image path is stored as a plain string in the first argument, nr.
                     // --video and --audio below wrap their paths in Some, so only those two can be
                     // absent.
-                    captionParams = new Types.CaptionParams(value, captionParams.ns, captionParams.nt, captionParams.nu, captionParams.nv, captionParams.nw, captionParams.nx);
+                    captionParams = new Types.CaptionParams(value, captionParams.videoPath, captionParams.audioPath, captionParams.frameSamples, captionParams.detail, captionParams.maxTokens, captionParams.customPrompt);
                     args = next;
                 }
                 else if (string.Equals(flag, "--video"))
                 {
-                    captionParams = new Types.CaptionParams(captionParams.nr, FSharpOption<string>.Some(value), captionParams.nt, captionParams.nu, captionParams.nv, captionParams.nw, captionParams.nx);
+                    captionParams = new Types.CaptionParams(captionParams.imagePath, FSharpOption<string>.Some(value), captionParams.audioPath, captionParams.frameSamples, captionParams.detail, captionParams.maxTokens, captionParams.customPrompt);
                     args = next;
                 }
                 else if (string.Equals(flag, "--audio"))
                 {
                     // Unlike the video parsers, --audio here goes into CaptionParams as the third
                     // argument, nt, and leaves CliConfig.audioPath untouched.
-                    captionParams = new Types.CaptionParams(captionParams.nr, captionParams.ns, FSharpOption<string>.Some(value), captionParams.nu, captionParams.nv, captionParams.nw, captionParams.nx);
+                    captionParams = new Types.CaptionParams(captionParams.imagePath, captionParams.videoPath, FSharpOption<string>.Some(value), captionParams.frameSamples, captionParams.detail, captionParams.maxTokens, captionParams.customPrompt);
                     args = next;
                 }
                 else if (string.Equals(flag, "--frame-samples"))
                 {
                     // Stored as parsed, with no clamping; "0" or a negative sample count passes
                     // through unchanged.
-                    captionParams = new Types.CaptionParams(captionParams.nr, captionParams.ns, captionParams.nt, parseInt(value), captionParams.nv, captionParams.nw, captionParams.nx);
+                    captionParams = new Types.CaptionParams(captionParams.imagePath, captionParams.videoPath, captionParams.audioPath, parseInt(value), captionParams.detail, captionParams.maxTokens, captionParams.customPrompt);
                     args = next;
                 }
                 else if (string.Equals(flag, "--detail"))
                 {
                     // parseCaptionDetail throws on anything other than brief, standard or
                     // detailed, ending the parse.
-                    captionParams = new Types.CaptionParams(captionParams.nr, captionParams.ns, captionParams.nt, captionParams.nu, parseCaptionDetail(value), captionParams.nw, captionParams.nx);
+                    captionParams = new Types.CaptionParams(captionParams.imagePath, captionParams.videoPath, captionParams.audioPath, captionParams.frameSamples, parseCaptionDetail(value), captionParams.maxTokens, captionParams.customPrompt);
                     args = next;
                 }
                 else if (string.Equals(flag, "--max-tokens"))
                 {
-                    captionParams = new Types.CaptionParams(captionParams.nr, captionParams.ns, captionParams.nt, captionParams.nu, captionParams.nv, parseInt(value), captionParams.nx);
+                    captionParams = new Types.CaptionParams(captionParams.imagePath, captionParams.videoPath, captionParams.audioPath, captionParams.frameSamples, captionParams.detail, parseInt(value), captionParams.customPrompt);
                     args = next;
                 }
                 else if (string.Equals(flag, "--prompt"))
@@ -983,7 +983,7 @@ namespace Cyvivex.Image
                     // Here the prompt is optional and is stored as Some(value) in the last
                     // argument, nx. The diffusion parsers instead store their prompt as a plain
                     // string.
-                    captionParams = new Types.CaptionParams(captionParams.nr, captionParams.ns, captionParams.nt, captionParams.nu, captionParams.nv, captionParams.nw, FSharpOption<string>.Some(value));
+                    captionParams = new Types.CaptionParams(captionParams.imagePath, captionParams.videoPath, captionParams.audioPath, captionParams.frameSamples, captionParams.detail, captionParams.maxTokens, FSharpOption<string>.Some(value));
                     args = next;
                 }
                 else if (string.Equals(flag, "--output"))
@@ -1032,6 +1032,12 @@ namespace Cyvivex.Image
 
             return modelPath;
         }
+
+        /// <summary>
+        /// The model path of `info --model PATH`, or "" when no --model is given; the last --model
+        /// wins, as in parseModelPath.
+        /// </summary>
+        internal static string parseInfoArgs(FSharpList<string> args) => parseModelPath("", args);
 
         /// <summary>
         /// Immutable output-settings record: four fields set once in the constructor and read
@@ -1225,6 +1231,8 @@ namespace Cyvivex.Image
             /// </summary>
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
             public static CliConfig standard => standardConfig;
+
+            internal static CliConfig standardConfig => global::Cyvivex.Image.StartupCode.Config.DefaultCliConfig;
         }
     }
 }

@@ -36,15 +36,15 @@ public static partial class Diffusion
         if (sampler.IsEulerA) return SamplerType.Euler_A;
         if (sampler.IsHeun) return SamplerType.Heun;
         if (sampler.IsDpm2) return SamplerType.DPM2;
-        if (sampler.IsDpmpp2sa) return SamplerType.DPMPP2SA;
+        if (sampler.IsDpmPlusPlus2s) return SamplerType.DPMPP2SA;
         if (sampler.IsLcm) return SamplerType.LCM;
         return SamplerType.Euler;
     }
 
     public static QuantizationType mapQuantization(Types.Quantization quant)
     {
-        // QuantNone and any unlisted case both map to Unspecified.
-        if (quant.IsQuantNone) return QuantizationType.Unspecified;
+        // Native and any unlisted case both map to Unspecified.
+        if (quant.IsNative) return QuantizationType.Unspecified;
         if (quant.IsF32) return QuantizationType.F32;
         if (quant.IsF16) return QuantizationType.F16;
         if (quant.IsQ8_0) return QuantizationType.Q8_0;
@@ -64,21 +64,21 @@ public static partial class Diffusion
             throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
         if (p.cfgScale <= 0)
             throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
-        ImageIO.validateDimensions(p.size.width, p.size.height);
+        ImageIO.validateDimensions(p.size.Width, p.size.Height);
     }
 
     public static void validateImageToImageParams(Types.ImageToImageParams p)
     {
-        if (p.steps <= 0)
-            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
-        if (p.cfgScale <= 0)
-            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
+        if (p._steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p._steps));
+        if (p._cfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p._cfgScale));
         // Strength is inclusive at both ends; 0 and 1 are accepted.
-        if (p.strength < 0f || p.strength > 1f)
-            throw new Types.ImageException(Types.ImageError.NewInvalidStrength(p.strength));
+        if (p._strength < 0f || p._strength > 1f)
+            throw new Types.ImageException(Types.ImageError.NewInvalidStrength(p._strength));
         // Size is optional for image-to-image, and dimensions are checked only when one is given.
-        if (p.size is { } size)
-            ImageIO.validateDimensions(size.Value.width, size.Value.height);
+        if (p._outputSize is { } size)
+            ImageIO.validateDimensions(size.Value.Width, size.Value.Height);
     }
 
     // ------------------------------------------------------------------
@@ -89,12 +89,32 @@ public static partial class Diffusion
         Types.TextToImageParams p) =>
         ImageGenerationParameter.TextToImage(p.prompt)
             .WithNegativePrompt(p.negativePrompt)
-            .WithSize(p.size.width, p.size.height)
+            .WithSize(p.size.Width, p.size.Height)
             .WithSeed(p.seed)
             .WithClipSkip(p.clipSkip)
             .WithSampler(mapSampler(p.sampler))
             .WithSteps(p.steps)
             .WithCfg(p.cfgScale);
+
+    /// <summary>
+    /// The init image sets the output size unless a size is given, so WithSize is called only then.
+    /// </summary>
+    public static ImageGenerationParameter buildImageToImageParameter(
+        Types.ImageToImageParams p,
+        Image<ColorRGB> initImage)
+    {
+        var param = ImageGenerationParameter.TextToImage(p._prompt)
+            .WithNegativePrompt(p._negativePrompt)
+            .WithInitImage(initImage)
+            .WithStrength(p._strength)
+            .WithSeed(p._seed)
+            .WithSampler(mapSampler(p._sampler))
+            .WithSteps(p._steps)
+            .WithCfg(p._cfgScale);
+        if (p._outputSize is { } size)
+            param = param.WithSize(size.Value.Width, size.Value.Height);
+        return param;
+    }
 
     /// <summary>
     /// Cached model session state. Access to the cache is serialized through cacheLock.
@@ -116,7 +136,7 @@ public static partial class Diffusion
         // The LoRA comes from the handle's config rather than the request, so every run on a
         // handle uses the same add-on weights. It is added after the parameter is built because
         // the builder knows nothing of the handle.
-        if (handle.config.lora is { } lora)
+        if (handle.config.LoraPath is { } lora)
             param.Loras.Add(new Lora(lora.Value));
 
         // Only the GenerateImage call is timed. Validation, LoRA setup and PNG encoding are left
@@ -150,10 +170,10 @@ public static partial class Diffusion
     {
         validateImageToImageParams(p);
         // The init image is loaded after validation, so invalid settings fail before any file I/O.
-        var initImage = ImageIO.loadImage(p.image);
+        var initImage = ImageIO.loadImage(p._sourceImagePath);
         var param = buildImageToImageParameter(p, initImage);
 
-        if (handle.config.lora is { } lora)
+        if (handle.config.LoraPath is { } lora)
             param.Loras.Add(new Lora(lora.Value));
 
         var sw = Stopwatch.StartNew();
@@ -168,8 +188,8 @@ public static partial class Diffusion
             resultImage.ToPng(),
             resultImage.Width,
             resultImage.Height,
-            p.seed,
-            p.steps,
+            p._seed,
+            p._steps,
             sw.ElapsedMilliseconds);
     }
 
@@ -179,21 +199,21 @@ public static partial class Diffusion
 
     public static void validateTextToVideoParams(Types.TextToVideoParams p)
     {
-        if (p.steps <= 0)
-            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
-        if (p.cfgScale <= 0)
-            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
+        if (p._steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p._steps));
+        if (p._cfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p._cfgScale));
         // Frame count and fps have no dedicated error case, so they are reported as
         // GenerationFailed with the offending value in the message.
-        if (p.frameCount <= 0)
+        if (p._frameCount <= 0)
             throw new Types.ImageException(
                 Types.ImageError.NewGenerationFailed(
-                    $"FrameCount must be positive (got {p.frameCount})"));
-        if (p.fps <= 0)
+                    $"FrameCount must be positive (got {p._frameCount})"));
+        if (p._fps <= 0)
             throw new Types.ImageException(
                 Types.ImageError.NewGenerationFailed(
-                    $"Fps must be positive (got {p.fps})"));
-        ImageIO.validateDimensions(p.size.width, p.size.height);
+                    $"Fps must be positive (got {p._fps})"));
+        ImageIO.validateDimensions(p._size.Width, p._size.Height);
     }
 
     public static void validateImageToVideoParams(Types.ImageToVideoParams p)
@@ -210,19 +230,19 @@ public static partial class Diffusion
             throw new Types.ImageException(
                 Types.ImageError.NewGenerationFailed(
                     $"Fps must be positive (got {p.fps})"));
-        ImageIO.validateDimensions(p.size.width, p.size.height);
+        ImageIO.validateDimensions(p.size.Width, p.size.Height);
     }
 
     public static VideoGenerationParameter buildTextToVideoParameter(
         Types.TextToVideoParams p) =>
-        VideoGenerationParameter.TextToVideo(p.prompt)
-            .WithNegativePrompt(p.negativePrompt)
-            .WithSize(p.size.width, p.size.height)
-            .WithSeed(p.seed)
-            .WithSampler(mapSampler(p.sampler))
-            .WithSteps(p.steps)
-            .WithCfg(p.cfgScale)
-            .WithFrameCount(p.frameCount);
+        VideoGenerationParameter.TextToVideo(p._prompt)
+            .WithNegativePrompt(p._negativePrompt)
+            .WithSize(p._size.Width, p._size.Height)
+            .WithSeed(p._seed)
+            .WithSampler(mapSampler(p._sampler))
+            .WithSteps(p._steps)
+            .WithCfg(p._cfgScale)
+            .WithFrameCount(p._frameCount);
 
     /// <summary>
     /// Image-to-video starts from the text-to-video builder and adds the init image. The init image
@@ -234,7 +254,7 @@ public static partial class Diffusion
         VideoGenerationParameter.TextToVideo(p.prompt)
             .WithNegativePrompt(p.negativePrompt)
             .WithInitImage(initImage)
-            .WithSize(p.size.width, p.size.height)
+            .WithSize(p.size.Width, p.size.Height)
             .WithSeed(p.seed)
             .WithSampler(mapSampler(p.sampler))
             .WithSteps(p.steps)
@@ -280,13 +300,13 @@ public static partial class Diffusion
         // before an unsupported model.
         if (!handle.model.SupportsVideoGeneration)
             throw new Types.ImageException(
-                Types.ImageError.NewVideoNotSupported(handle.config.modelPath));
+                Types.ImageError.NewVideoNotSupported(handle.config.ModelPath));
 
         var param = buildTextToVideoParameter(p);
         var sw = Stopwatch.StartNew();
         var frames = handle.model.GenerateVideo(param);
         sw.Stop();
-        return framesToVideo(frames, p.fps, p.seed, p.steps, sw.ElapsedMilliseconds);
+        return framesToVideo(frames, p._fps, p._seed, p._steps, sw.ElapsedMilliseconds);
     }
 
     public static Types.GeneratedVideo imageToVideo(
@@ -296,9 +316,9 @@ public static partial class Diffusion
         validateImageToVideoParams(p);
         if (!handle.model.SupportsVideoGeneration)
             throw new Types.ImageException(
-                Types.ImageError.NewVideoNotSupported(handle.config.modelPath));
+                Types.ImageError.NewVideoNotSupported(handle.config.ModelPath));
 
-        var initImage = ImageIO.loadImage(p.image);
+        var initImage = ImageIO.loadImage(p.sourceImagePath);
         var param = buildImageToVideoParameter(p, initImage);
         var sw = Stopwatch.StartNew();
         var frames = handle.model.GenerateVideo(param);
@@ -312,19 +332,19 @@ public static partial class Diffusion
 
     public static void validateVideoToVideoParams(Types.VideoToVideoParams p)
     {
-        if (p.steps <= 0)
-            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
-        if (p.cfgScale <= 0)
-            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfgScale));
-        if (p.frameCount <= 0)
+        if (p.Steps <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.Steps));
+        if (p.CfgScale <= 0)
+            throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.CfgScale));
+        if (p.FrameCount <= 0)
             throw new Types.ImageException(
                 Types.ImageError.NewGenerationFailed(
-                    $"FrameCount must be positive (got {p.frameCount})"));
-        if (p.fps <= 0)
+                    $"FrameCount must be positive (got {p.FrameCount})"));
+        if (p.Fps <= 0)
             throw new Types.ImageException(
                 Types.ImageError.NewGenerationFailed(
-                    $"Fps must be positive (got {p.fps})"));
-        ImageIO.validateDimensions(p.size.width, p.size.height);
+                    $"Fps must be positive (got {p.Fps})"));
+        ImageIO.validateDimensions(p.Size.Width, p.Size.Height);
     }
 
     /// <summary>
@@ -335,16 +355,16 @@ public static partial class Diffusion
     public static VideoGenerationParameter buildVideoToVideoParameter(
         Types.VideoToVideoParams p,
         Image<ColorRGB>[] controlFrames) =>
-        VideoGenerationParameter.TextToVideo(p.prompt)
-            .WithNegativePrompt(p.negativePrompt)
+        VideoGenerationParameter.TextToVideo(p.Prompt)
+            .WithNegativePrompt(p.NegativePrompt)
             .WithControlFrames([.. controlFrames])
-            .WithVaceStrength(p.conditioningStrength)
-            .WithSize(p.size.width, p.size.height)
-            .WithSeed(p.seed)
-            .WithSampler(mapSampler(p.sampler))
-            .WithSteps(p.steps)
-            .WithCfg(p.cfgScale)
-            .WithFrameCount(p.frameCount);
+            .WithVaceStrength(p.ConditioningStrength)
+            .WithSize(p.Size.Width, p.Size.Height)
+            .WithSeed(p.Seed)
+            .WithSampler(mapSampler(p.Sampler))
+            .WithSteps(p.Steps)
+            .WithCfg(p.CfgScale)
+            .WithFrameCount(p.FrameCount);
 
     /// <summary>
     /// Orchestrates video-to-video: extracts frames from the source, keeps an evenly
@@ -358,19 +378,34 @@ public static partial class Diffusion
         validateVideoToVideoParams(p);
         if (!handle.model.SupportsVideoGeneration)
             throw new Types.ImageException(
-                Types.ImageError.NewVideoNotSupported(handle.config.modelPath));
+                Types.ImageError.NewVideoNotSupported(handle.config.ModelPath));
 
-        var allFrames = VideoIO.extractFrames(p.sourceVideoPath, p.frameCount);
+        var allFrames = VideoIO.extractFrames(p.SourceVideoPath, p.FrameCount);
         // Sampling is bounded by frameCount, so the number of control frames never exceeds the
         // number of frames requested.
-        var sampled = VideoIO.sampleEvenly(p.frameCount, allFrames);
+        var sampled = VideoIO.sampleEvenly(p.FrameCount, allFrames);
         // An empty sample would hand the model no control frames, so this fails early with the
         // source path in the message.
         if (sampled.IsEmpty)
             throw new Types.ImageException(
                 Types.ImageError.NewGenerationFailed(
-                    $"No control frames found in source: {p.sourceVideoPath}"));
+                    $"No control frames found in source: {p.SourceVideoPath}"));
 
+        var controlImages = loadFrames(sampled);
+
+        var param = buildVideoToVideoParameter(p, controlImages);
+        var sw = Stopwatch.StartNew();
+        var frames = handle.model.GenerateVideo(param);
+        sw.Stop();
+        return framesToVideo(frames, p.Fps, p.Seed, p.Steps, sw.ElapsedMilliseconds);
+    }
+
+    /// <summary>
+    /// Loads PNG frames as images through a temp directory, since ImageIO.loadImage reads files.
+    /// Video-to-video and captioning both use it for frames taken from a video.
+    /// </summary>
+    internal static Image<ColorRGB>[] loadFrames(FSharpList<byte[]> sampled)
+    {
         // A fresh GUID per call keeps concurrent video-to-video runs from sharing or clobbering
         // each other's control-frame files.
         var tmp = Path.Combine(Path.GetTempPath(), $"cyvivex-vace-{Guid.NewGuid():N}");
@@ -400,12 +435,7 @@ public static partial class Diffusion
             try { Directory.Delete(tmp, recursive: true); }
             catch (Exception) { /* best effort */ }
         }
-
-        var param = buildVideoToVideoParameter(p, controlImages);
-        var sw = Stopwatch.StartNew();
-        var frames = handle.model.GenerateVideo(param);
-        sw.Stop();
-        return framesToVideo(frames, p.fps, p.seed, p.steps, sw.ElapsedMilliseconds);
+        return controlImages;
     }
 
     // ------------------------------------------------------------------
@@ -421,6 +451,65 @@ public static partial class Diffusion
     /// </summary>
     internal static bool progressHandlerRegistered = false;
     internal static readonly object progressSync = new();
+
+    /// <summary>
+    /// Makes callback the one that receives progress, attaching the shared handler on first use.
+    /// </summary>
+    public static void setProgressCallback(FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>> callback)
+    {
+        lock (progressSync)
+        {
+            progressCallback = callback;
+            if (!progressHandlerRegistered)
+            {
+                StableDiffusionCpp.Progress += forwardProgress;
+                progressHandlerRegistered = true;
+            }
+        }
+    }
+
+    static void forwardProgress(object sender, StableDiffusionProgressEventArgs e)
+    {
+        FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>? callback;
+        lock (progressSync)
+            callback = progressCallback;
+        if (callback is { } some)
+            some.Value.Invoke(new Types.GenerationProgress(
+                e.Step, e.Steps, (float)e.Step / e.Steps, e.IterationsPerSecond, (long)e.Elapsed.TotalMilliseconds));
+    }
+
+    internal static DiffusionModelParameter buildModelParameter(Types.DiffusionModelConfig config) =>
+        new DiffusionModelParameter
+        {
+            ModelPath = config.ll,
+            VaePath = config.lm is { } vae ? vae.Value : "",
+            ThreadCount = config.lp,
+            FlashAttention = config.lq,
+            Quantization = mapQuantization(config.lo),
+        };
+
+    /// <summary>
+    /// An empty or missing model path raises ModelNotFound before anything is loaded. With caching
+    /// on, a config equal to the cached one gets the cached handle, and another config replaces
+    /// it, freeing the old model; with caching off the caller owns the new handle.
+    /// </summary>
+    public static DiffusionModelHandle loadModel(Types.DiffusionModelConfig config)
+    {
+        if (string.IsNullOrEmpty(config.ll) || !File.Exists(config.ll))
+            throw new Types.ImageException(Types.ImageError.NewModelNotFound(config.ll ?? ""));
+        lock (cacheLock)
+        {
+            if (!cachingEnabled)
+                return createHandle(config, false);
+            if (cachedModel is { } cached && cached.Value.config.Equals(config))
+                return cached.Value;
+            cachedModel?.Value.model.Dispose();
+            cachedModel = null;
+            var handle = createHandle(config, true);
+            cachedModel = FSharpOption<DiffusionModelHandle>.Some(handle);
+            return handle;
+        }
+    }
 
     /// <summary>
     /// Any exception from loading the model is rewrapped as ModelLoadFailed, keeping only the
@@ -455,5 +544,22 @@ public static partial class Diffusion
         internal DiffusionModel model = null!;
         internal Types.DiffusionModelConfig config = null!;
         internal bool cacheOwned = false;
+
+        public DiffusionModelHandle(DiffusionModel model, Types.DiffusionModelConfig config, FSharpOption<bool> cacheOwned)
+        {
+            this.model = model;
+            this.config = config;
+            this.cacheOwned = cacheOwned is { } owned && owned.Value;
+        }
+
+        /// <summary>
+        /// A cache-owned model stays loaded for the next call; the cache frees it when it is
+        /// replaced.
+        /// </summary>
+        public void Dispose()
+        {
+            if (!cacheOwned)
+                model.Dispose();
+        }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using HPPH;
+using HPPH.SkiaSharp;
 using Microsoft.FSharp.Collections;
 
 namespace Cyvivex.Image
@@ -25,6 +27,37 @@ namespace Cyvivex.Image
                 throw new Types.ImageException(Types.ImageError.NewUnsupportedImageFormat(path, ext));
             }
             File.WriteAllBytes(path, data);
+        }
+
+        /// <summary>
+        /// Sizes must be positive multiples of 8, the latent grid the models work on.
+        /// </summary>
+        public static void validateDimensions(int width, int height)
+        {
+            if (width <= 0 || height <= 0)
+            {
+                throw new Types.ImageException(Types.ImageError.NewInvalidDimensions(width, height, "must be positive"));
+            }
+            if (width % 8 != 0 || height % 8 != 0)
+            {
+                throw new Types.ImageException(Types.ImageError.NewInvalidDimensions(width, height, "must be a multiple of 8"));
+            }
+        }
+
+        public static Image<ColorRGB> loadImage(string path)
+        {
+            if (!File.Exists(path))
+            {
+                throw new Types.ImageException(Types.ImageError.NewSourceImageNotFound(path));
+            }
+            try
+            {
+                return ImageHelper.LoadImage(path);
+            }
+            catch (Exception e)
+            {
+                throw new Types.ImageException(Types.ImageError.NewSourceImageInvalid(path, e.Message));
+            }
         }
     }
 }

@@ -164,7 +164,7 @@ namespace Cyvivex.Image
       // example, 0.37 gives 7 '=' and 13 spaces. The value must stay within 0 to 1: above 1,
       // spaces goes negative and the string constructor throws ArgumentOutOfRangeException, and
       // below 0 filled itself is negative.
-      int filled = (int)(20 * progress.ou);
+      int filled = (int)(20 * progress.ProgressFraction);
       int spaces = 20 - filled;
       string bar = new string('=', filled) + new string(' ', spaces);
       // The leading carriage return rewinds the cursor, so each update overwrites the previous one
@@ -174,10 +174,250 @@ namespace Cyvivex.Image
       return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, int, int, float>>("\rGenerating... [%s%P()] Step %d%P()/%d%P() (%.1f%P() it/s)", new object[]
       {
         bar,
-        progress.os,
-        progress.ot,
-        progress.ov
+        progress.CurrentStep,
+        progress.TotalSteps,
+        progress.IterationsPerSecond
       }, null));
+    }
+
+    /// <summary>
+    /// Writes the progress bar to stderr, which leaves stdout to the result lines, and ends the line
+    /// at the last step.
+    /// </summary>
+    internal static void printProgress(Types.GenerationProgress progress)
+    {
+      Console.Error.Write(Program.formatProgress(progress));
+      if (progress.CurrentStep >= progress.TotalSteps)
+      {
+        Console.Error.WriteLine();
+      }
+    }
+
+    /// <summary>
+    /// Runs a command body. An ImageException is shown through formatImageError and any other
+    /// exception by its message, both on stderr with exit code 1.
+    /// </summary>
+    internal static int runWithErrorHandling(FSharpFunc<Unit, int> block)
+    {
+      try
+      {
+        return block.Invoke(null);
+      }
+      catch (Types.ImageException e)
+      {
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Error: %s")).Invoke(Program.formatImageError(e.Data0));
+        return 1;
+      }
+      catch (Exception e)
+      {
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Error: %s")).Invoke(e.Message);
+        return 1;
+      }
+    }
+
+    /// <summary>
+    /// The engine hands back PNG bytes. "jpeg", the same test saveOutputImage makes for the .jpg
+    /// extension, re-encodes them as JPEG; any other format keeps the PNG.
+    /// </summary>
+    internal static byte[] prepareOutputData(string format, byte[] png)
+    {
+      if (!string.Equals(format, "jpeg"))
+      {
+        return png;
+      }
+      using SkiaSharp.SKBitmap bitmap = SkiaSharp.SKBitmap.Decode(png);
+      using SkiaSharp.SKData jpeg = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 90);
+      return jpeg.ToArray();
+    }
+
+    static void printLines(string[] lines)
+    {
+      foreach (string line in lines)
+      {
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(line);
+      }
+    }
+
+    internal static void printUsage()
+    {
+      Program.printLines(new string[]
+      {
+        "Cyvivex.Image - images, videos and captions from diffusion and captioning models",
+        "",
+        "Usage: cyvivex-image <command> [options]",
+        "",
+        "Commands:",
+        "  txt2img      Generate images from a text prompt",
+        "  img2img      Generate an image from a source image and a prompt",
+        "  txt2video    Generate a video from a text prompt",
+        "  img2video    Generate a video starting from an image",
+        "  vid2vid      Generate a video conditioned on a source video's frames",
+        "  caption      Describe an image (and video frames, audio) in text",
+        "  scratch      Run the built-in Stable Diffusion 1.5 pipeline (TorchSharp)",
+        "  info         Show a model file's details",
+        "  --mcp-server Serve the commands as MCP tools on stdin/stdout",
+        "  --help, -h   Show this help",
+        "",
+        "Run 'cyvivex-image <command> --help' for a command's options."
+      });
+    }
+
+    static readonly string[] modelHelp = new string[]
+    {
+      "  --model PATH         Diffusion model file (GGUF or safetensors), required",
+      "  --quantization Q     native|none, f32, f16, q8_0|q8, q5_1|q5, q4_0|q4 (default: native)",
+      "  --threads N          CPU threads, at least 1 (default: processor count)",
+      "  --gpu                Use the GPU"
+    };
+
+    static readonly string[] outputHelp = new string[]
+    {
+      "  --output DIR         Output folder, created when missing (default: output)",
+      "  --verbose            Print extra details"
+    };
+
+    static readonly string[] samplerHelp = new string[]
+    {
+      "  --negative TEXT      Negative prompt (default: empty)",
+      "  --seed N             Seed, -1 for random (default: -1)",
+      "  --sampler S          euler, euler_a|eulera, heun, dpm2, dpm++2s|dpmpp2s, lcm (default: euler)"
+    };
+
+    static readonly string[] videoHelp = new string[]
+    {
+      "  --width N            Width, a multiple of 8 (default: 512)",
+      "  --height N           Height, a multiple of 8 (default: 512)",
+      "  --steps N            Sampling steps (default: 20)",
+      "  --cfg F              CFG scale (default: 6)",
+      "  --frames N           Frame count (default: 16)",
+      "  --fps N              Frames per second (default: 8)",
+      "  --vae PATH           Separate VAE file",
+      "  --format F           mp4, gif, webp (with ffmpeg) or png frames (default: png)",
+      "  --audio PATH         Audio muxed into mp4 output"
+    };
+
+    static void printHelp(string usage, string[][] sections)
+    {
+      Program.printLines(new string[] { "Usage: cyvivex-image " + usage, "", "Options:" });
+      foreach (string[] section in sections)
+      {
+        Program.printLines(section);
+      }
+    }
+
+    internal static void printTxt2ImgHelp()
+    {
+      Program.printHelp("txt2img --model PATH --prompt TEXT [options]", new string[][]
+      {
+        Program.modelHelp,
+        new string[]
+        {
+          "  --prompt TEXT        Prompt, required",
+          "  --width N            Width, a multiple of 8 (default: 512)",
+          "  --height N           Height, a multiple of 8 (default: 512)",
+          "  --steps N            Sampling steps (default: 20)",
+          "  --cfg F              CFG scale (default: 7)",
+          "  --batch N            Number of images (default: 1)",
+          "  --clip-skip N        CLIP layers to skip (default: 1)",
+          "  --vae PATH           Separate VAE file",
+          "  --lora PATH          LoRA weights applied to each image",
+          "  --format F           png or jpeg (default: png)"
+        },
+        Program.samplerHelp,
+        Program.outputHelp
+      });
+    }
+
+    internal static void printImg2ImgHelp()
+    {
+      Program.printHelp("img2img --model PATH --source IMAGE --prompt TEXT [options]", new string[][]
+      {
+        Program.modelHelp,
+        new string[]
+        {
+          "  --source IMAGE       Source image (PNG or JPEG), required",
+          "  --prompt TEXT        Prompt, required",
+          "  --strength F         How far to move from the source, 0.0 to 1.0 (default: 0.75)",
+          "  --steps N            Sampling steps (default: 20)",
+          "  --cfg F              CFG scale (default: 7)",
+          "  --format F           png or jpeg (default: png)"
+        },
+        Program.samplerHelp,
+        Program.outputHelp
+      });
+    }
+
+    internal static void printTxt2VideoHelp()
+    {
+      Program.printHelp("txt2video --model PATH --prompt TEXT [options]", new string[][]
+      {
+        Program.modelHelp,
+        new string[] { "  --prompt TEXT        Prompt, required" },
+        Program.videoHelp,
+        Program.samplerHelp,
+        Program.outputHelp
+      });
+    }
+
+    internal static void printImg2VideoHelp()
+    {
+      Program.printHelp("img2video --model PATH --source IMAGE --prompt TEXT [options]", new string[][]
+      {
+        Program.modelHelp,
+        new string[]
+        {
+          "  --source IMAGE       First-frame image (PNG or JPEG), required",
+          "  --prompt TEXT        Prompt, required"
+        },
+        Program.videoHelp,
+        Program.samplerHelp,
+        Program.outputHelp
+      });
+    }
+
+    internal static void printVid2VidHelp()
+    {
+      Program.printHelp("vid2vid --model PATH --source VIDEO --prompt TEXT [options]", new string[][]
+      {
+        Program.modelHelp,
+        new string[]
+        {
+          "  --source VIDEO       Source video whose frames condition the output (needs ffmpeg), required",
+          "  --prompt TEXT        Prompt, required",
+          "  --vace-strength F    How strongly the source frames condition the output (default: 1)"
+        },
+        Program.videoHelp,
+        Program.samplerHelp,
+        Program.outputHelp
+      });
+    }
+
+    internal static void printCaptionHelp()
+    {
+      Program.printHelp("caption --model PATH --image IMAGE [options]", new string[][]
+      {
+        new string[]
+        {
+          "  --model PATH         Captioning model file, required",
+          "  --image IMAGE        Image to describe (PNG or JPEG), required",
+          "  --video VIDEO        Video whose frames are described too (needs ffmpeg)",
+          "  --frame-samples N    Frames taken evenly from the video (default: 8)",
+          "  --audio PATH         Audio handed to the model with the pictures",
+          "  --detail D           brief, standard or detailed (default: standard)",
+          "  --max-tokens N       Longest answer in tokens (default: 256)",
+          "  --prompt TEXT        Own question instead of the detail level's",
+          "  --gpu                Use the GPU",
+          "  --verbose            Print extra details"
+        }
+      });
+    }
+
+    internal static void printInfoHelp()
+    {
+      Program.printHelp("info --model PATH", new string[][]
+      {
+        new string[] { "  --model PATH         Model file to describe: path, name, size and modification time" }
+      });
     }
 
     /// <summary>
@@ -188,7 +428,7 @@ namespace Cyvivex.Image
     /// </summary>
     internal static string saveOutputImage(string prefix, Config.CliConfig cliCfg, Types.GeneratedImage result)
     {
-      string outputDir = cliCfg.kn;
+      string outputDir = cliCfg.outputPath;
 
       if (!Directory.Exists(outputDir))
       {
@@ -197,7 +437,7 @@ namespace Cyvivex.Image
 
       // Only the exact lowercase string "jpeg" selects the .jpg extension. Every other value,
       // including null, gives .png.
-      string ext = string.Equals(cliCfg.ko, "jpeg") ? ".jpg" : ".png";
+      string ext = string.Equals(cliCfg.outputFormat, "jpeg") ? ".jpg" : ".png";
       string fileName = PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, long, string>>("%s%P()_%d%P()%s%P()", new object[]
       {
         prefix,
@@ -207,7 +447,7 @@ namespace Cyvivex.Image
       string outputPath = Path.Combine(outputDir, fileName);
       // The bytes are prepared from the same format string that picked the extension, so the two
       // stay consistent only while both read the same setting.
-      byte[] preparedData = Program.prepareOutputData(cliCfg.ko, result.ny);
+      byte[] preparedData = Program.prepareOutputData(cliCfg.outputFormat, result.imageData);
       ImageIO.saveImage(outputPath, preparedData);
       return outputPath;
     }
@@ -215,10 +455,10 @@ namespace Cyvivex.Image
     internal static void printGenerationResult(string outputPath, Types.GeneratedImage result)
     {
       PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Image saved: %s")).Invoke(outputPath);
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d")).Invoke(result.nz).Invoke(result.oa);
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Seed: %d")).Invoke(result.ob);
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("  Steps: %d")).Invoke(result.oc);
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Time: %dms")).Invoke(result.od);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d")).Invoke(result.width).Invoke(result.height);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Seed: %d")).Invoke(result.seed);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("  Steps: %d")).Invoke(result.steps);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Time: %dms")).Invoke(result.generationTimeMs);
     }
 
     /// <summary>
@@ -244,11 +484,11 @@ namespace Cyvivex.Image
     /// </summary>
     internal static VideoIO.VideoWriteResult saveOutputVideo(string prefix, Config.CliConfig cliCfg, Types.GeneratedVideo video)
     {
-      string outputDir = cliCfg.kn;
+      string outputDir = cliCfg.outputPath;
       if (!Directory.Exists(outputDir))
         Directory.CreateDirectory(outputDir);
 
-      VideoIO.VideoFormat format = VideoIO.parseVideoFormat(cliCfg.ko);
+      VideoIO.VideoFormat format = VideoIO.parseVideoFormat(cliCfg.outputFormat);
       string stem = PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, long>>("%s%P()_%d%P()", new object[]
       {
         prefix,
@@ -257,7 +497,7 @@ namespace Cyvivex.Image
 
       // This only warns; the option value is still passed to writeVideo unchanged. The note goes
       // to stderr, so stdout carries only the result lines.
-      if (OptionModule.IsSome(cliCfg.kq))
+      if (OptionModule.IsSome(cliCfg.audioPath))
       {
         bool ignoresAudio = format.Equals(VideoIO.VideoFormat.ImageSequence, LanguagePrimitives.GenericEqualityComparer)
           ? true
@@ -265,7 +505,7 @@ namespace Cyvivex.Image
         if (ignoresAudio)
           PrintfModule.PrintFormatLineToTextWriter<Unit>(Console.Error, new PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>("Note: --audio is only muxed into mp4/webp output; ignored for the current --format."));
       }
-      return VideoIO.writeVideo(format, video, outputDir, stem, cliCfg.kq);
+      return VideoIO.writeVideo(format, video, outputDir, stem, cliCfg.audioPath);
     }
 
     internal static void printVideoResult(VideoIO.VideoWriteResult result, Types.GeneratedVideo video)
@@ -277,7 +517,7 @@ namespace Cyvivex.Image
         VideoIO.VideoWriteResult.WroteSequence wroteSeq = (VideoIO.VideoWriteResult.WroteSequence)result;
         bool fellBack = wroteSeq._fellBack;
         string dir = wroteSeq._dir;
-        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<string, int>>("Frames saved: %s (%d PNG frames)")).Invoke(dir).Invoke(video.oh);
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<string, int>>("Frames saved: %s (%d PNG frames)")).Invoke(dir).Invoke(video.frameCount);
         // The fallback notes go to stderr. The frame count and summary lines on stdout are printed
         // the same way in both cases.
         if (fellBack)
@@ -293,10 +533,10 @@ namespace Cyvivex.Image
         PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Video saved: %s")).Invoke(path);
       }
 
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d")).Invoke(video.of).Invoke(video.og);
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Frames: %d @ %d fps")).Invoke(video.oh).Invoke(video.oi);
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Seed: %d")).Invoke(video.oj);
-      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Time: %dms")).Invoke(video.ol);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d")).Invoke(video.width).Invoke(video.height);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Frames: %d @ %d fps")).Invoke(video.frameCount).Invoke(video.fps);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Seed: %d")).Invoke(video.seed);
+      PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("  Time: %dms")).Invoke(video.generationTimeMs);
     }
 
     public static int runTextToVideo(string[] args)
@@ -342,6 +582,8 @@ namespace Cyvivex.Image
       FSharpFunc<Unit, int> block = new Program.ScratchRun(args);
       return Program.runWithErrorHandling(block);
     }
+
+    public static int Main(string[] args) => Program.main(args);
 
     [global::Microsoft.FSharp.Core.EntryPointAttribute]
     public static int main(string[] args)
@@ -796,6 +1038,31 @@ namespace Cyvivex.Image
       {
         this.args = args;
       }
+      /// <summary>
+      /// textToImage makes one image per call, so --batch N calls it N times; a fixed seed steps
+      /// up by one per image so that the images differ.
+      /// </summary>
+      public override int Invoke(Unit unitVar0)
+      {
+        Tuple<Types.DiffusionModelConfig, Types.TextToImageParams, Config.CliConfig> parsed = Config.parseTextToImageArgs(Types.DiffusionModelConfigs.defaultCpu, Types.TextToImageDefaults.sd15, Config.CliDefaults.standard, ArrayModule.ToList<string>(this.args));
+        Types.TextToImageParams imgParams = parsed.Item2;
+        Config.CliConfig cliCfg = parsed.Item3;
+        Diffusion.setProgressCallback(FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>.Some(Program.TextToImageProgressHandler.Instance));
+        using Diffusion.DiffusionModelHandle handle = Diffusion.loadModel(parsed.Item1);
+        if (cliCfg.verbose)
+          new Program.TripleIntPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>, TextWriter, Unit, Unit, Tuple<int, int, int>>("Generating %d image(s) at %dx%d"))).Invoke(imgParams.batchCount).Invoke(imgParams.size.Width).Invoke(imgParams.size.Height);
+        for (int i = 0; i < imgParams.batchCount; i++)
+        {
+          long seed = imgParams.seed < 0L ? imgParams.seed : imgParams.seed + i;
+          Types.TextToImageParams p = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, imgParams.steps, imgParams.cfgScale, seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
+          Types.GeneratedImage result = Diffusion.textToImage(handle, p);
+          string outputPath = Program.saveOutputImage("txt2img", cliCfg, result);
+          Program.printGenerationResult(outputPath, result);
+          if (cliCfg.verbose)
+            new Program.IntLongLongPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<long, FSharpFunc<long, Unit>>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<long, FSharpFunc<long, Unit>>>, TextWriter, Unit, Unit, Tuple<int, long, long>>("  Image %d: seed %d, %dms"))).Invoke(i + 1).Invoke(result.seed).Invoke(result.generationTimeMs);
+        }
+        return 0;
+      }
     }
 
     [Serializable]
@@ -861,6 +1128,20 @@ namespace Cyvivex.Image
       internal ImageToImageRun(string[] args)
       {
         this.args = args;
+      }
+      public override int Invoke(Unit unitVar0)
+      {
+        Tuple<Types.DiffusionModelConfig, Types.ImageToImageParams, Config.CliConfig> parsed = Config.parseImageToImageArgs(Types.DiffusionModelConfigs.defaultCpu, Types.ImageToImageDefaults.standard, Config.CliDefaults.standard, ArrayModule.ToList<string>(this.args));
+        Types.ImageToImageParams imgParams = parsed.Item2;
+        Config.CliConfig cliCfg = parsed.Item3;
+        Diffusion.setProgressCallback(FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>.Some(Program.ImageToImageProgressHandler.Instance));
+        using Diffusion.DiffusionModelHandle handle = Diffusion.loadModel(parsed.Item1);
+        if (cliCfg.verbose)
+          new Program.StringFloatPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<float, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<float, Unit>>, TextWriter, Unit, Unit, Tuple<string, float>>("Source: %s (strength %.2f)"))).Invoke(imgParams._sourceImagePath).Invoke(imgParams._strength);
+        Types.GeneratedImage result = Diffusion.imageToImage(handle, imgParams);
+        string outputPath = Program.saveOutputImage("img2img", cliCfg, result);
+        Program.printGenerationResult(outputPath, result);
+        return 0;
       }
     }
 
@@ -1075,6 +1356,19 @@ namespace Cyvivex.Image
       {
         this.args = args;
       }
+      public override int Invoke(Unit unitVar0)
+      {
+        Tuple<Types.DiffusionModelConfig, Types.TextToVideoParams, Config.CliConfig> parsed = Config.parseTextToVideoArgs(Types.DiffusionModelConfigs.defaultCpu, Types.TextToVideoDefaults.standard, Config.CliDefaults.standard, ArrayModule.ToList<string>(this.args));
+        Types.TextToVideoParams vidParams = parsed.Item2;
+        Config.CliConfig cliCfg = parsed.Item3;
+        Diffusion.setProgressCallback(FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>.Some(Program.TextToVideoProgressHandler.Instance));
+        using Diffusion.DiffusionModelHandle handle = Diffusion.loadModel(parsed.Item1);
+        if (cliCfg.verbose)
+          new Program.QuadIntPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>>>, TextWriter, Unit, Unit, Tuple<int, int, int, int>>("Generating %d frames at %dx%d, %d fps"))).Invoke(vidParams._frameCount).Invoke(vidParams._size.Width).Invoke(vidParams._size.Height).Invoke(vidParams._fps);
+        Types.GeneratedVideo video = Diffusion.textToVideo(handle, vidParams);
+        Program.printVideoResult(Program.saveOutputVideo("txt2video", cliCfg, video), video);
+        return 0;
+      }
     }
 
     [Serializable]
@@ -1141,6 +1435,19 @@ namespace Cyvivex.Image
       {
         this.args = args;
       }
+      public override int Invoke(Unit unitVar0)
+      {
+        Tuple<Types.DiffusionModelConfig, Types.ImageToVideoParams, Config.CliConfig> parsed = Config.parseImageToVideoArgs(Types.DiffusionModelConfigs.defaultCpu, Types.ImageToVideoDefaults.standard, Config.CliDefaults.standard, ArrayModule.ToList<string>(this.args));
+        Types.ImageToVideoParams vidParams = parsed.Item2;
+        Config.CliConfig cliCfg = parsed.Item3;
+        Diffusion.setProgressCallback(FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>.Some(Program.ImageToVideoProgressHandler.Instance));
+        using Diffusion.DiffusionModelHandle handle = Diffusion.loadModel(parsed.Item1);
+        if (cliCfg.verbose)
+          new Program.ImageToVideoStringIntPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<string, int>>("Source: %s (%d frames)"))).Invoke(vidParams.sourceImagePath).Invoke(vidParams.frameCount);
+        Types.GeneratedVideo video = Diffusion.imageToVideo(handle, vidParams);
+        Program.printVideoResult(Program.saveOutputVideo("img2video", cliCfg, video), video);
+        return 0;
+      }
     }
 
     [Serializable]
@@ -1206,6 +1513,19 @@ namespace Cyvivex.Image
       internal VideoToVideoRun(string[] args)
       {
         this.args = args;
+      }
+      public override int Invoke(Unit unitVar0)
+      {
+        Tuple<Types.DiffusionModelConfig, Types.VideoToVideoParams, Config.CliConfig> parsed = Config.parseVideoToVideoArgs(Types.DiffusionModelConfigs.defaultCpu, Types.VideoToVideoDefaults.standard, Config.CliDefaults.standard, ArrayModule.ToList<string>(this.args));
+        Types.VideoToVideoParams vidParams = parsed.Item2;
+        Config.CliConfig cliCfg = parsed.Item3;
+        Diffusion.setProgressCallback(FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>.Some(Program.VideoToVideoProgressHandler.Instance));
+        using Diffusion.DiffusionModelHandle handle = Diffusion.loadModel(parsed.Item1);
+        if (cliCfg.verbose)
+          new Program.VideoToVideoStringIntPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<string, int>>("Source video: %s (up to %d control frames)"))).Invoke(vidParams.nf).Invoke(vidParams.nl);
+        Types.GeneratedVideo video = Diffusion.videoToVideo(handle, vidParams);
+        Program.printVideoResult(Program.saveOutputVideo("vid2vid", cliCfg, video), video);
+        return 0;
       }
     }
 
@@ -1275,6 +1595,16 @@ namespace Cyvivex.Image
       internal CaptionRun(string[] args)
       {
         this.args = args;
+      }
+
+      public override int Invoke(Unit unitVar0)
+      {
+        Tuple<Types.CaptionModelConfig, Types.CaptionParams, Config.CliConfig> parsed = Config.parseCaptionArgs(new Types.CaptionModelConfig("", false), Types.CaptionDefaults.standard, Config.CliDefaults.standard, ArrayModule.ToList<string>(this.args));
+        using MultimodalRuntime.MultimodalModel model = Caption.loadModel(parsed.Item1);
+        Types.CaptionResult result = Caption.caption(model, parsed.Item2);
+        string text = new Program.StringIntLongFormatter(ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<string, FSharpFunc<int, FSharpFunc<long, string>>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<int, FSharpFunc<long, string>>>, Unit, string, string, Tuple<string, int, long>>("%s\n  Tokens: %d\n  Time: %dms"))).Invoke(result.Text).Invoke(result.TokenCount).Invoke(result.GenerationTimeMs);
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("%s")).Invoke(text);
+        return 0;
       }
     }
 

@@ -27,6 +27,38 @@ public static partial class Types
             this.lq = useFlashAttention;
             this.lr = gpuEnabled;
         }
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal readonly string ll;
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal readonly FSharpOption<string> lm;
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal readonly FSharpOption<string> ln;
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal readonly global::Cyvivex.Image.Types.Quantization lo;
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal readonly int lp;
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal readonly bool lq;
+        [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        internal readonly bool lr;
+        [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
+        public string ModelPath
+        {
+            [global::System.Diagnostics.DebuggerNonUserCode()]
+            get
+            {
+                return this.ll;
+            }
+        }
+        [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
+        public FSharpOption<string> VaePath
+        {
+            [global::System.Diagnostics.DebuggerNonUserCode()]
+            get
+            {
+                return this.lm;
+            }
+        }
         /// <summary>
         /// The CompilationMapping index gives this property's position among the record fields,
         /// matching the constructor's parameter order. FSharp.Core reflection uses it to order

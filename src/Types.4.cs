@@ -46,23 +46,23 @@ namespace Cyvivex.Image
 
                 // Ordinal comparison is culture-independent. A null string sorts before any
                 // non-null string.
-                int result = string.CompareOrdinal(mk, other.mk);
+                int result = string.CompareOrdinal(_prompt, other._prompt);
                 if (result != 0) return result;
-                result = string.CompareOrdinal(ml, other.ml);
+                result = string.CompareOrdinal(_negativePrompt, other._negativePrompt);
                 if (result != 0) return result;
-                result = mm.CompareTo((object)other.mm, comp);
+                result = _size.CompareTo((object)other._size, comp);
                 if (result != 0) return result;
-                result = mn.CompareTo(other.mn);
+                result = _steps.CompareTo(other._steps);
                 if (result != 0) return result;
-                result = CompareTextToVideoSingles(mo, other.mo, comp);
+                result = CompareTextToVideoSingles(_cfgScale, other._cfgScale, comp);
                 if (result != 0) return result;
-                result = mp.CompareTo(other.mp);
+                result = _seed.CompareTo(other._seed);
                 if (result != 0) return result;
-                result = mq.CompareTo((object)other.mq, comp);
+                result = _sampler.CompareTo((object)other._sampler, comp);
                 if (result != 0) return result;
-                result = mr.CompareTo(other.mr);
+                result = _frameCount.CompareTo(other._frameCount);
                 if (result != 0) return result;
-                return ms.CompareTo(other.ms);
+                return _fps.CompareTo(other._fps);
             }
 
             public int GetHashCode(IEqualityComparer comp)
@@ -71,17 +71,17 @@ namespace Cyvivex.Image
                 // randomized per process on .NET, so the result must not be persisted or shared
                 // between runs.
                 int hash = 0;
-                hash = CombineTextToVideoHash(hash, ms);
-                hash = CombineTextToVideoHash(hash, mr);
-                hash = CombineTextToVideoHash(hash, mq.GetHashCode(comp));
+                hash = CombineTextToVideoHash(hash, _fps);
+                hash = CombineTextToVideoHash(hash, _frameCount);
+                hash = CombineTextToVideoHash(hash, _sampler.GetHashCode(comp));
                 // Folds the high 32 bits of the long into the low 32 bits, so values that differ
                 // only above bit 31 still hash differently. For example, 1L << 32 gives 0 ^ 1 = 1.
-                hash = CombineTextToVideoHash(hash, (int)mp ^ (int)(mp >> 32));
-                hash = CombineTextToVideoHash(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, mo));
-                hash = CombineTextToVideoHash(hash, mn);
-                hash = CombineTextToVideoHash(hash, mm.GetHashCode(comp));
-                hash = CombineTextToVideoHash(hash, ml == null ? 0 : ml.GetHashCode());
-                hash = CombineTextToVideoHash(hash, mk == null ? 0 : mk.GetHashCode());
+                hash = CombineTextToVideoHash(hash, (int)_seed ^ (int)(_seed >> 32));
+                hash = CombineTextToVideoHash(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _cfgScale));
+                hash = CombineTextToVideoHash(hash, _steps);
+                hash = CombineTextToVideoHash(hash, _size.GetHashCode(comp));
+                hash = CombineTextToVideoHash(hash, _negativePrompt == null ? 0 : _negativePrompt.GetHashCode());
+                hash = CombineTextToVideoHash(hash, _prompt == null ? 0 : _prompt.GetHashCode());
                 return hash;
             }
 
@@ -101,15 +101,15 @@ namespace Cyvivex.Image
                     return false;
                 }
 
-                return string.Equals(mk, obj.mk)
-                    && string.Equals(ml, obj.ml)
-                    && mm.Equals(obj.mm, comp)
-                    && mn == obj.mn
-                    && mo == obj.mo
-                    && mp == obj.mp
-                    && mq.Equals(obj.mq, comp)
-                    && mr == obj.mr
-                    && ms == obj.ms;
+                return string.Equals(_prompt, obj._prompt)
+                    && string.Equals(_negativePrompt, obj._negativePrompt)
+                    && _size.Equals(obj._size, comp)
+                    && _steps == obj._steps
+                    && _cfgScale == obj._cfgScale
+                    && _seed == obj._seed
+                    && _sampler.Equals(obj._sampler, comp)
+                    && _frameCount == obj._frameCount
+                    && _fps == obj._fps;
             }
 
             public bool Equals(object obj, IEqualityComparer comp)
@@ -128,15 +128,15 @@ namespace Cyvivex.Image
                     return false;
                 }
 
-                return string.Equals(mk, obj.mk)
-                    && string.Equals(ml, obj.ml)
-                    && mm.Equals(obj.mm)
-                    && mn == obj.mn
-                    && (mo == obj.mo || (float.IsNaN(mo) && float.IsNaN(obj.mo)))
-                    && mp == obj.mp
-                    && mq.Equals(obj.mq)
-                    && mr == obj.mr
-                    && ms == obj.ms;
+                return string.Equals(_prompt, obj._prompt)
+                    && string.Equals(_negativePrompt, obj._negativePrompt)
+                    && _size.Equals(obj._size)
+                    && _steps == obj._steps
+                    && (_cfgScale == obj._cfgScale || (float.IsNaN(_cfgScale) && float.IsNaN(obj._cfgScale)))
+                    && _seed == obj._seed
+                    && _sampler.Equals(obj._sampler)
+                    && _frameCount == obj._frameCount
+                    && _fps == obj._fps;
             }
 
             public sealed override bool Equals(object obj)
@@ -370,6 +370,113 @@ namespace Cyvivex.Image
             public ImageSize Size => ng;
             public int Steps => nh;
             public float CfgScale => ni;
+            public long Seed => nj;
+            public Sampler Sampler => nk;
+            public int FrameCount => nl;
+            public int Fps => nm;
+            public float ConditioningStrength => no;
+
+            public VideoToVideoParams(string prompt, string negativePrompt, string sourceVideoPath, ImageSize size, int steps, float cfgScale, long seed, Sampler sampler, int frameCount, int fps, float conditioningStrength)
+            {
+                nd = prompt;
+                ne = negativePrompt;
+                nf = sourceVideoPath;
+                ng = size;
+                nh = steps;
+                ni = cfgScale;
+                nj = seed;
+                nk = sampler;
+                nl = frameCount;
+                nm = fps;
+                no = conditioningStrength;
+            }
+
+            public override string ToString()
+            {
+                var format = new PrintfFormat<FSharpFunc<VideoToVideoParams, string>, Unit, string, string, VideoToVideoParams>("%+A");
+                return ExtraTopLevelOperators.PrintFormatToString(format).Invoke(this);
+            }
+
+            /// <summary>
+            /// Same field order as the constructor; the first non-zero result wins and a null
+            /// argument sorts first. The comparer orders the floats, NaN included.
+            /// </summary>
+            private int CompareWith(VideoToVideoParams other, IComparer comp)
+            {
+                if (other == null)
+                {
+                    return 1;
+                }
+
+                int result = string.CompareOrdinal(nd, other.nd);
+                if (result != 0) return result;
+                result = string.CompareOrdinal(ne, other.ne);
+                if (result != 0) return result;
+                result = string.CompareOrdinal(nf, other.nf);
+                if (result != 0) return result;
+                result = ng.CompareTo((object)other.ng, comp);
+                if (result != 0) return result;
+                result = nh.CompareTo(other.nh);
+                if (result != 0) return result;
+                result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, ni, other.ni);
+                if (result != 0) return result;
+                result = nj.CompareTo(other.nj);
+                if (result != 0) return result;
+                result = nk.CompareTo((object)other.nk, comp);
+                if (result != 0) return result;
+                result = nl.CompareTo(other.nl);
+                if (result != 0) return result;
+                result = nm.CompareTo(other.nm);
+                if (result != 0) return result;
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, no, other.no);
+            }
+
+            public int CompareTo(VideoToVideoParams obj) => CompareWith(obj, LanguagePrimitives.GenericComparer);
+
+            public int CompareTo(object obj) => CompareTo((VideoToVideoParams)obj);
+
+            public int CompareTo(object obj, IComparer comp) => CompareWith((VideoToVideoParams)obj, comp);
+
+            public int GetHashCode(IEqualityComparer comp)
+            {
+                int hash = 0;
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, no) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (nm + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (nl + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (nk.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (((int)nj ^ (int)(nj >> 32)) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, ni) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (nh + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (ng.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + ((nf == null ? 0 : nf.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + ((ne == null ? 0 : ne.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+                return -1640531527 + ((nd == null ? 0 : nd.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+            }
+
+            public sealed override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+            /// <summary>
+            /// Both Equals overloads let NaN equal NaN, so an instance always equals itself.
+            /// </summary>
+            public bool Equals(VideoToVideoParams obj)
+            {
+                return obj != null
+                    && string.Equals(nd, obj.nd)
+                    && string.Equals(ne, obj.ne)
+                    && string.Equals(nf, obj.nf)
+                    && ng.Equals(obj.ng)
+                    && nh == obj.nh
+                    && ni.Equals(obj.ni)
+                    && nj == obj.nj
+                    && nk.Equals(obj.nk)
+                    && nl == obj.nl
+                    && nm == obj.nm
+                    && no.Equals(obj.no);
+            }
+
+            public bool Equals(object obj, IEqualityComparer comp) => obj is VideoToVideoParams other && Equals(other);
+
+            public sealed override bool Equals(object obj) => obj is VideoToVideoParams other && Equals(other);
         }
     }
 }

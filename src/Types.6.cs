@@ -11,9 +11,138 @@ namespace Cyvivex.Image
         /// Error types for image operations.
         public partial class ImageError
         {
+            [Serializable]
+            public class ModelNotFound : Types.ImageError
+            {
+                internal readonly string _path;
+
+                internal ModelNotFound(string _path) : base(0)
+                {
+                    this._path = _path;
+                }
+            }
+
+            [Serializable]
+            public class ModelLoadFailed : Types.ImageError
+            {
+                internal readonly string _reason;
+
+                internal ModelLoadFailed(string _reason) : base(1)
+                {
+                    this._reason = _reason;
+                }
+            }
+
+            [Serializable]
+            public class InvalidDimensions : Types.ImageError
+            {
+                internal readonly int _width;
+
+                internal readonly int _height;
+
+                internal readonly string _reason;
+
+                internal InvalidDimensions(int _width, int _height, string _reason) : base(2)
+                {
+                    this._width = _width;
+                    this._height = _height;
+                    this._reason = _reason;
+                }
+            }
+
+            [Serializable]
+            public class InvalidStrength : Types.ImageError
+            {
+                internal readonly float _value;
+
+                internal InvalidStrength(float _value) : base(3)
+                {
+                    this._value = _value;
+                }
+            }
+
+            [Serializable]
+            public class InvalidCfgScale : Types.ImageError
+            {
+                internal readonly float _value;
+
+                internal InvalidCfgScale(float _value) : base(4)
+                {
+                    this._value = _value;
+                }
+            }
+
+            [Serializable]
+            public class InvalidSteps : Types.ImageError
+            {
+                internal readonly int _value;
+
+                internal InvalidSteps(int _value) : base(5)
+                {
+                    this._value = _value;
+                }
+            }
+
+            [Serializable]
+            public class SourceImageNotFound : Types.ImageError
+            {
+                internal readonly string _path;
+
+                internal SourceImageNotFound(string _path) : base(6)
+                {
+                    this._path = _path;
+                }
+            }
+
+            [Serializable]
+            public class SourceImageInvalid : Types.ImageError
+            {
+                internal readonly string _path;
+
+                internal readonly string _reason;
+
+                internal SourceImageInvalid(string _path, string _reason) : base(7)
+                {
+                    this._path = _path;
+                    this._reason = _reason;
+                }
+            }
+
+            [Serializable]
+            public class GenerationFailed : Types.ImageError
+            {
+                internal readonly string _reason;
+
+                internal GenerationFailed(string _reason) : base(10)
+                {
+                    this._reason = _reason;
+                }
+            }
+
+            [Serializable]
+            public class CaptionFailed : Types.ImageError
+            {
+                internal readonly string _reason;
+
+                internal CaptionFailed(string _reason) : base(11)
+                {
+                    this._reason = _reason;
+                }
+            }
+
             /// Image format not supported.
             public partial class UnsupportedImageFormat : Types.ImageError
             {
+                internal readonly string _path;
+
+                internal readonly string _format;
+
+                internal UnsupportedImageFormat(string _path, string _format) : base(12)
+                {
+                    this._path = _path;
+                    this._format = _format;
+                }
+
                 public string path => _path;
 
                 public string format => _format;
@@ -145,63 +274,63 @@ namespace Cyvivex.Image
         public static class CaptionDefaults
         {
             /// Standard caption, suitable for general captioning.
-            public static Types.CaptionParams standard => d.o.Image.Types.po;
+            public static Types.CaptionParams standard => TypeDefaults.DefaultCaption;
 
             /// Brief caption for concise description.
-            public static Types.CaptionParams brief => d.o.Image.Types.pp;
+            public static Types.CaptionParams brief => TypeDefaults.BriefCaption;
 
             /// Detailed caption for richer descriptions.
-            public static Types.CaptionParams detailed => d.o.Image.Types.pq;
+            public static Types.CaptionParams detailed => TypeDefaults.DetailedCaption;
         }
 
         /// Pre-defined VideoToVideoParams defaults.
         public static class VideoToVideoDefaults
         {
             /// Standard video-to-video.
-            public static Types.VideoToVideoParams standard => d.o.Image.Types.pn;
+            public static Types.VideoToVideoParams standard => TypeDefaults.DefaultVideoToVideo;
         }
 
         /// Pre-defined ImageToVideoParams defaults.
         public static class ImageToVideoDefaults
         {
             /// Standard image-to-video.
-            public static Types.ImageToVideoParams standard => d.o.Image.Types.pm;
+            public static Types.ImageToVideoParams standard => TypeDefaults.DefaultImageToVideo;
         }
 
         /// Pre-defined TextToVideoParams defaults.
         public static class TextToVideoDefaults
         {
             /// Standard text-to-video.
-            public static Types.TextToVideoParams standard => d.o.Image.Types.pl;
+            public static Types.TextToVideoParams standard => TypeDefaults.DefaultTextToVideo;
         }
 
         /// Pre-defined ImageToImageParams defaults for common image-to-image operations.
         public static class ImageToImageDefaults
         {
             /// Standard image-to-image.
-            public static Types.ImageToImageParams standard => d.o.Image.Types.pk;
+            public static Types.ImageToImageParams standard => TypeDefaults.DefaultImageToImage;
         }
 
         /// Pre-defined TextToImageParams defaults for common scenarios.
         public static class TextToImageDefaults
         {
             /// SD 1.5 defaults.
-            public static Types.TextToImageParams sd15 => d.o.Image.Types.ph;
+            public static Types.TextToImageParams sd15 => TypeDefaults.DefaultTextToImage;
 
             /// SDXL defaults.
-            public static Types.TextToImageParams sdxl => d.o.Image.Types.pi;
+            public static Types.TextToImageParams sdxl => TypeDefaults.SdxlTextToImage;
 
             /// Flux defaults.
-            public static Types.TextToImageParams flux => d.o.Image.Types.pj;
+            public static Types.TextToImageParams flux => TypeDefaults.LowCfgTextToImage;
         }
 
         /// Pre-defined DiffusionModelConfig bundles.
         public static partial class DiffusionModelConfigs
         {
             /// Default CPU model config.
-            public static Types.DiffusionModelConfig defaultCpu => d.o.Image.Types.pe;
+            public static Types.DiffusionModelConfig defaultCpu => TypeDefaults.DefaultCpuConfig;
 
-            internal static int cachedScheduleConstants => d.o.Image.Types.pf;
+            internal static int cachedScheduleConstants => TypeDefaults.ProcessorCount;
         }
     }
 }

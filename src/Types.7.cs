@@ -82,11 +82,11 @@ namespace Cyvivex.Image
             Types.Quantization backend = Types.Quantization.Native;
             ProcessorCount = Environment.ProcessorCount;
             int threads;
-            // The thread count is clamped to at least 1, so a zero or negative pu still yields a
-            // single worker thread.
-            if (1 < Types.DiffusionModelConfigs.pu)
+            // The thread count is clamped to at least 1, so a zero or negative ProcessorCount still
+            // yields a single worker thread.
+            if (1 < ProcessorCount)
             {
-                threads = Types.DiffusionModelConfigs.pu;
+                threads = ProcessorCount;
             }
             else
             {
@@ -115,23 +115,8 @@ namespace Cyvivex.Image
             // Brief and detailed captions reuse every field of the standard caption except the
             // detail level and the limit, which is 64 here, 256 in the standard and 1024 in the
             // detailed preset.
-            BriefCaption = new(Types.CaptionDefaults.standard.nr, Types.CaptionDefaults.standard.ns, Types.CaptionDefaults.standard.nt, Types.CaptionDefaults.standard.nu, Types.CaptionDetail.Brief, 64, Types.CaptionDefaults.standard.nx);
-            DetailedCaption = new(Types.CaptionDefaults.standard.nr, Types.CaptionDefaults.standard.ns, Types.CaptionDefaults.standard.nt, Types.CaptionDefaults.standard.nu, Types.CaptionDetail.Detailed, 1024, Types.CaptionDefaults.standard.nx);
+            BriefCaption = new(Types.CaptionDefaults.standard.imagePath, Types.CaptionDefaults.standard.videoPath, Types.CaptionDefaults.standard.audioPath, Types.CaptionDefaults.standard.frameSamples, Types.CaptionDetail.Brief, 64, Types.CaptionDefaults.standard.customPrompt);
+            DetailedCaption = new(Types.CaptionDefaults.standard.imagePath, Types.CaptionDefaults.standard.videoPath, Types.CaptionDefaults.standard.audioPath, Types.CaptionDefaults.standard.frameSamples, Types.CaptionDetail.Detailed, 1024, Types.CaptionDefaults.standard.customPrompt);
         }
-    }
-
-    internal static class ScratchSdTokenizer
-    {
-        internal static readonly FSharpMap<byte, char> ByteToUnicode;
-
-        internal static readonly FSharpList<int> ByteValues;
-
-        internal static readonly FSharpRef<int> NextCodePoint;
-
-        internal static readonly System.Text.RegularExpressions.Regex TokenRegex;
-
-        internal static readonly System.Text.RegularExpressions.Regex WhitespaceRegex;
-
-        internal static int InitState;
     }
 }

@@ -17,16 +17,97 @@ public static partial class Types
         // Here hash is still 0, so both shift terms vanish and this step yields the constant plus
         // ol's hash. Overflow wraps because C# arithmetic is unchecked by default. The >> keeps
         // the sign, and the trailing | 0 leaves the value unchanged.
-        hash = -1640531527 + (@this.ol.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.ok + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.oj.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.oi + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.oh + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.og + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.of + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.generationTimeMs.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.steps + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.seed.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.fps + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.frameCount + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.height + ((hash << 6) + (hash >> 2))) | 0;
+        hash = -1640531527 + (@this.width + ((hash << 6) + (hash >> 2))) | 0;
         // The last field goes through the structural comparer, so the same comp has to be used
         // when these hashes are compared with equality results.
-        return -1640531527 + (@this.oe.GetHashCode(comp) + ((hash << 6) + (hash >> 2))) | 0;
+        return -1640531527 + (@this.frames.GetHashCode(comp) + ((hash << 6) + (hash >> 2))) | 0;
+    }
+
+    /// <summary>
+    /// The rest of GeneratedImage's order once the pixel data and width tie: height, seed, steps,
+    /// then generation time.
+    /// </summary>
+    internal static int ku(GeneratedImage @this, GeneratedImage obj, Unit unitVar = null)
+    {
+        int num = ((@this.height > obj.height) ? 1 : 0) - ((@this.height < obj.height) ? 1 : 0);
+        if (num != 0)
+        {
+            return num;
+        }
+        num = ((@this.seed > obj.seed) ? 1 : 0) - ((@this.seed < obj.seed) ? 1 : 0);
+        if (num != 0)
+        {
+            return num;
+        }
+        num = ((@this.steps > obj.steps) ? 1 : 0) - ((@this.steps < obj.steps) ? 1 : 0);
+        if (num != 0)
+        {
+            return num;
+        }
+        return ((@this.generationTimeMs > obj.generationTimeMs) ? 1 : 0) - ((@this.generationTimeMs < obj.generationTimeMs) ? 1 : 0);
+    }
+
+    /// <summary>
+    /// The comparer overload's tail holds no field that a comparer orders, so it is ku's.
+    /// </summary>
+    internal static int kv(GeneratedImage @this, GeneratedImage obj, Unit unitVar = null) => ku(@this, obj, unitVar);
+
+    internal static int kx(GeneratedVideo @this, GeneratedVideo obj, Unit unitVar = null)
+        => kz(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+
+    /// <summary>
+    /// Frames first, through the comparer, then the scalar fields in constructor order.
+    /// </summary>
+    internal static int kz(IComparer comp, GeneratedVideo @this, GeneratedVideo obj, Unit unitVar = null)
+    {
+        int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, @this.frames, obj.frames);
+        if (num != 0) return num;
+        num = @this.width.CompareTo(obj.width);
+        if (num != 0) return num;
+        num = @this.height.CompareTo(obj.height);
+        if (num != 0) return num;
+        num = @this.frameCount.CompareTo(obj.frameCount);
+        if (num != 0) return num;
+        num = @this.fps.CompareTo(obj.fps);
+        if (num != 0) return num;
+        num = @this.seed.CompareTo(obj.seed);
+        if (num != 0) return num;
+        num = @this.steps.CompareTo(obj.steps);
+        if (num != 0) return num;
+        return @this.generationTimeMs.CompareTo(obj.generationTimeMs);
+    }
+
+    internal static bool lb(GeneratedVideo @this, GeneratedVideo obj, IEqualityComparer comp, Unit unitVar = null)
+        => obj is not null
+            && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.frames, obj.frames)
+            && @this.width == obj.width
+            && @this.height == obj.height
+            && @this.frameCount == obj.frameCount
+            && @this.fps == obj.fps
+            && @this.seed == obj.seed
+            && @this.steps == obj.steps
+            && @this.generationTimeMs == obj.generationTimeMs;
+
+    internal static int lc(GenerationProgress @this, GenerationProgress obj, Unit unitVar = null)
+        => ld(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+
+    /// <summary>
+    /// GenerationProgress's order after the two step counts: fraction, rate, then elapsed time. A
+    /// NaN float is left to the comparer.
+    /// </summary>
+    internal static int ld(IComparer comp, GenerationProgress @this, GenerationProgress obj, Unit unitVar = null)
+    {
+        int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, @this.ProgressFraction, obj.ProgressFraction);
+        if (num != 0) return num;
+        num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, @this.IterationsPerSecond, obj.IterationsPerSecond);
+        if (num != 0) return num;
+        return @this.ElapsedMs.CompareTo(obj.ElapsedMs);
     }
 
     internal static int ImageErrorCompareTo(ImageError @this, ImageError obj, Unit unitVar = null)
@@ -589,5 +670,187 @@ public static partial class Types
             this._width = width;
             this._height = height;
         }
+
+        /// <summary>
+        /// Width decides first and height only when the widths match.
+        /// </summary>
+        public int CompareTo(ImageSize obj)
+        {
+            int num = ((this._width > obj._width) ? 1 : 0) - ((this._width < obj._width) ? 1 : 0);
+            if (num != 0)
+            {
+                return num;
+            }
+            return ((this._height > obj._height) ? 1 : 0) - ((this._height < obj._height) ? 1 : 0);
+        }
+
+        public int CompareTo(object obj) => CompareTo((ImageSize)obj);
+
+        public int CompareTo(object obj, IComparer comp) => CompareTo((ImageSize)obj);
+
+        public int GetHashCode(IEqualityComparer comp)
+        {
+            int num = 0;
+            num = -1640531527 + (this._height + ((num << 6) + (num >> 2)));
+            return -1640531527 + (this._width + ((num << 6) + (num >> 2)));
+        }
+
+        public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+        public bool Equals(ImageSize obj) => this._width == obj._width && this._height == obj._height;
+
+        public bool Equals(object obj, IEqualityComparer comp) => obj is ImageSize size && Equals(size);
+
+        public override bool Equals(object obj) => obj is ImageSize size && Equals(size);
+    }
+
+    /// <summary>
+    /// The shape every field-less union below shares: a case is nothing but its tag, so equality,
+    /// ordering and hashing all go by the tag, in declaration order.
+    /// </summary>
+    [Serializable]
+    public abstract class FieldlessUnion<T> : IEquatable<T>, IStructuralEquatable, IComparable<T>, IComparable, IStructuralComparable where T : FieldlessUnion<T>
+    {
+        internal readonly int _tag;
+
+        internal FieldlessUnion(int _tag)
+        {
+            this._tag = _tag;
+        }
+
+        public int Tag => _tag;
+
+        public int CompareTo(T obj) => obj is null ? 1 : ((_tag > obj._tag) ? 1 : 0) - ((_tag < obj._tag) ? 1 : 0);
+
+        public int CompareTo(object obj) => CompareTo((T)obj);
+
+        public int CompareTo(object obj, IComparer comp) => CompareTo((T)obj);
+
+        public int GetHashCode(IEqualityComparer comp) => _tag;
+
+        public sealed override int GetHashCode() => _tag;
+
+        public bool Equals(T obj) => obj is not null && _tag == obj._tag;
+
+        public bool Equals(object obj, IEqualityComparer comp) => obj is T other && Equals(other);
+
+        public sealed override bool Equals(object obj) => obj is T other && Equals(other);
+    }
+
+    [Serializable]
+    public sealed class Sampler : FieldlessUnion<Sampler>
+    {
+        Sampler(int _tag) : base(_tag)
+        {
+        }
+
+        public static Sampler Euler { get; } = new Sampler(0);
+        public static Sampler EulerA { get; } = new Sampler(1);
+        public static Sampler Heun { get; } = new Sampler(2);
+        public static Sampler Dpm2 { get; } = new Sampler(3);
+        public static Sampler DpmPlusPlus2s { get; } = new Sampler(4);
+        public static Sampler Lcm { get; } = new Sampler(5);
+
+        public bool IsEuler => Tag == 0;
+        public bool IsEulerA => Tag == 1;
+        public bool IsHeun => Tag == 2;
+        public bool IsDpm2 => Tag == 3;
+        public bool IsDpmPlusPlus2s => Tag == 4;
+        public bool IsLcm => Tag == 5;
+    }
+
+    [Serializable]
+    public sealed class Quantization : FieldlessUnion<Quantization>
+    {
+        Quantization(int _tag) : base(_tag)
+        {
+        }
+
+        public static Quantization Native { get; } = new Quantization(0);
+        public static Quantization F32 { get; } = new Quantization(1);
+        public static Quantization F16 { get; } = new Quantization(2);
+        public static Quantization Q8_0 { get; } = new Quantization(3);
+        public static Quantization Q5_1 { get; } = new Quantization(4);
+        public static Quantization Q4_0 { get; } = new Quantization(5);
+
+        public bool IsNative => Tag == 0;
+        public bool IsF32 => Tag == 1;
+        public bool IsF16 => Tag == 2;
+        public bool IsQ8_0 => Tag == 3;
+        public bool IsQ5_1 => Tag == 4;
+        public bool IsQ4_0 => Tag == 5;
+    }
+
+    [Serializable]
+    public sealed class CaptionDetail : FieldlessUnion<CaptionDetail>
+    {
+        CaptionDetail(int _tag) : base(_tag)
+        {
+        }
+
+        public static CaptionDetail Brief { get; } = new CaptionDetail(0);
+        public static CaptionDetail Standard { get; } = new CaptionDetail(1);
+        public static CaptionDetail Detailed { get; } = new CaptionDetail(2);
+
+        public bool IsBrief => Tag == 0;
+        public bool IsStandard => Tag == 1;
+        public bool IsDetailed => Tag == 2;
+    }
+
+    /// <summary>
+    /// The captioning model to load: its path (np) and whether to ask for the GPU (nq).
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class CaptionModelConfig : IEquatable<CaptionModelConfig>, IStructuralEquatable, IComparable<CaptionModelConfig>, IComparable, IStructuralComparable
+    {
+        internal readonly string np;
+
+        internal readonly bool nq;
+
+        public CaptionModelConfig(string modelPath, bool gpuEnabled)
+        {
+            this.np = modelPath;
+            this.nq = gpuEnabled;
+        }
+
+        [CompilationMapping(SourceConstructFlags.Field, 0)]
+        public string ModelPath => np;
+
+        [CompilationMapping(SourceConstructFlags.Field, 1)]
+        public bool GpuEnabled => nq;
+
+        public int CompareTo(CaptionModelConfig obj)
+        {
+            if (obj is null)
+            {
+                return 1;
+            }
+            int num = string.CompareOrdinal(np, obj.np);
+            if (num != 0)
+            {
+                return num;
+            }
+            return (nq ? 1 : 0) - (obj.nq ? 1 : 0);
+        }
+
+        public int CompareTo(object obj) => CompareTo((CaptionModelConfig)obj);
+
+        public int CompareTo(object obj, IComparer comp) => CompareTo((CaptionModelConfig)obj);
+
+        public int GetHashCode(IEqualityComparer comp)
+        {
+            int num = 0;
+            num = -1640531527 + ((nq ? 1 : 0) + ((num << 6) + (num >> 2)));
+            return -1640531527 + ((np?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        }
+
+        public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+        public bool Equals(CaptionModelConfig obj) => obj is not null && string.Equals(np, obj.np) && nq == obj.nq;
+
+        public bool Equals(object obj, IEqualityComparer comp) => obj is CaptionModelConfig other && Equals(other);
+
+        public override bool Equals(object obj) => obj is CaptionModelConfig other && Equals(other);
     }
 }

@@ -29,14 +29,14 @@ namespace Cyvivex.Image
                 int steps,
                 long generationTimeMs)
             {
-                oe = frames;
-                of = width;
-                og = height;
-                oh = frameCount;
-                oi = fps;
-                oj = seed;
-                ok = steps;
-                ol = generationTimeMs;
+                this.frames = frames;
+                this.width = width;
+                this.height = height;
+                this.frameCount = frameCount;
+                this.fps = fps;
+                this.seed = seed;
+                this.steps = steps;
+                this.generationTimeMs = generationTimeMs;
             }
 
             /// <summary>
@@ -68,7 +68,7 @@ namespace Cyvivex.Image
             }
 
             public int GetHashCode(System.Collections.IEqualityComparer comp)
-                => Types.la(comp, this, null);
+                => Types.GeneratedVideoGetHashCode(comp, this);
 
             public sealed override int GetHashCode()
                 => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
@@ -85,14 +85,14 @@ namespace Cyvivex.Image
             /// </summary>
             public bool Equals(GeneratedVideo? obj)
                 => obj is not null
-                    && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpList<byte[]>>(oe, obj.oe)
-                    && of == obj.of
-                    && og == obj.og
-                    && oh == obj.oh
-                    && oi == obj.oi
-                    && oj == obj.oj
-                    && ok == obj.ok
-                    && ol == obj.ol;
+                    && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpList<byte[]>>(frames, obj.frames)
+                    && width == obj.width
+                    && height == obj.height
+                    && frameCount == obj.frameCount
+                    && fps == obj.fps
+                    && seed == obj.seed
+                    && steps == obj.steps
+                    && generationTimeMs == obj.generationTimeMs;
 
             public sealed override bool Equals(object? obj) => obj is GeneratedVideo a && Equals(a);
         }
@@ -417,6 +417,51 @@ namespace Cyvivex.Image
                 => new ImageError.SourceImageInvalid(_path, _reason);
 
             public bool IsSourceImageInvalid => Tag == 7;
+
+            public static ImageError NewGenerationFailed(string _reason) => new ImageError.GenerationFailed(_reason);
+
+            public static ImageError NewCaptionFailed(string _reason) => new ImageError.CaptionFailed(_reason);
+
+            public static ImageError NewUnsupportedImageFormat(string _path, string _format)
+                => new ImageError.UnsupportedImageFormat(_path, _format);
+
+            public static ImageError NewOutputDirectoryMissing(string _path) => new ImageError.OutputDirectoryMissing(_path);
+
+            public static ImageError NewVideoNotSupported(string _modelPath) => new ImageError.VideoNotSupported(_modelPath);
+
+            public int Tag => _tag;
+
+            /// <summary>
+            /// Cases of different tags are ordered by tag; the helpers in Types.cs compare the
+            /// fields of two cases with the same tag.
+            /// </summary>
+            public int CompareTo(ImageError obj)
+            {
+                if (obj is null) return 1;
+                if (_tag != obj._tag) return ((_tag > obj._tag) ? 1 : 0) - ((_tag < obj._tag) ? 1 : 0);
+                return Types.ImageErrorCompareTo(this, obj);
+            }
+
+            public int CompareTo(object obj) => CompareTo((ImageError)obj);
+
+            public int CompareTo(object obj, System.Collections.IComparer comp)
+            {
+                var a = (ImageError)obj;
+                if (a is null) return 1;
+                if (_tag != a._tag) return ((_tag > a._tag) ? 1 : 0) - ((_tag < a._tag) ? 1 : 0);
+                return Types.ImageErrorCompareToWithComparer(comp, this, a);
+            }
+
+            public int GetHashCode(System.Collections.IEqualityComparer comp) => Types.ImageErrorGetHashCode(comp, this);
+
+            public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+            public bool Equals(object obj, System.Collections.IEqualityComparer comp)
+                => obj is ImageError a && _tag == a._tag && Types.ImageErrorEqualsWithComparer(this, a);
+
+            public bool Equals(ImageError obj) => obj is not null && _tag == obj._tag && Types.ImageErrorEquals(this, obj);
+
+            public override bool Equals(object obj) => obj is ImageError a && Equals(a);
         }
     }
 }
