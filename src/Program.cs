@@ -2,8 +2,16 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
+using ModelContextProtocol;
+using ModelContextProtocol.Protocol;
+using ModelContextProtocol.Server;
 
 using Operators = Microsoft.FSharp.Core.Operators;
 
@@ -178,6 +186,113 @@ namespace Cyvivex.Image
         progress.TotalSteps,
         progress.IterationsPerSecond
       }, null));
+    }
+
+    /// <summary>
+    /// The MCP server's tools: name, description, and the command value the tool runs.
+    /// </summary>
+    internal static FSharpList<Tuple<string, string, FSharpFunc<string[], int>>> mcpTools() =>
+      ListModule.OfArray(new Tuple<string, string, FSharpFunc<string[], int>>[]
+      {
+        Tuple.Create("txt2img", "Generate images from a text prompt.", (FSharpFunc<string[], int>)Program.TextToImageCommand.Instance),
+        Tuple.Create("img2img", "Generate an image from a source image and a prompt.", (FSharpFunc<string[], int>)Program.ImageToImageCommand.Instance),
+        Tuple.Create("txt2video", "Generate a video from a text prompt.", (FSharpFunc<string[], int>)Program.TextToVideoCommand.Instance),
+        Tuple.Create("img2video", "Generate a video starting from an image.", (FSharpFunc<string[], int>)Program.ImageToVideoCommand.Instance),
+        Tuple.Create("vid2vid", "Generate a video conditioned on a source video's frames.", (FSharpFunc<string[], int>)Program.VideoToVideoCommand.Instance),
+        Tuple.Create("caption", "Describe an image (and video frames, audio) in text.", (FSharpFunc<string[], int>)Program.CaptionCommand.Instance),
+        Tuple.Create("scratch", "Run the built-in Stable Diffusion 1.5 pipeline (TorchSharp).", (FSharpFunc<string[], int>)Program.ScratchCommand.Instance),
+      });
+
+    /// <summary>Tool calls run one at a time: they swap the process-wide Console.Out/Error.</summary>
+    internal static readonly SemaphoreSlim mcpToolGate = new SemaphoreSlim(1, 1);
+
+    internal static readonly JsonElement mcpArgsSchema = JsonDocument.Parse(
+      "{\"type\":\"object\",\"properties\":{\"args\":{\"type\":\"array\",\"items\":{\"type\":\"string\"}," +
+      "\"description\":\"The command's arguments as typed after the command name on the command line, one string per argument, e.g. [\\\"--model\\\",\\\"m.gguf\\\",\\\"--prompt\\\",\\\"a cat\\\"].\"}}," +
+      "\"required\":[\"args\"]}").RootElement.Clone();
+
+    /// <summary>
+    /// --mcp-server: serves the tools on the real stdin/stdout with model caching on, and
+    /// returns 0 when stdin closes.
+    /// </summary>
+    internal static int runMcpServer()
+    {
+      lock (Diffusion.cacheLock)
+      {
+        Diffusion.cachingEnabled = true;
+      }
+      Program.serveMcpAsync(Console.OpenStandardInput(), Console.OpenStandardOutput(), Program.mcpTools(), CancellationToken.None).GetAwaiter().GetResult();
+      return 0;
+    }
+
+    /// <summary>
+    /// Serves the tools over a pair of streams until input ends (or cancellation). Protocol
+    /// messages go only to output; the library is given no logger factory, so it logs nothing.
+    /// </summary>
+    internal static async Task serveMcpAsync(Stream input, Stream output, FSharpList<Tuple<string, string, FSharpFunc<string[], int>>> tools, CancellationToken cancellationToken)
+    {
+      McpServerOptions options = new McpServerOptions
+      {
+        ServerInfo = new Implementation { Name = "cyvivex-image", Version = typeof(Program).Assembly.GetName().Version?.ToString(3) ?? "1.0.0" },
+        Capabilities = new ServerCapabilities { Tools = new ToolsCapability() },
+        Handlers = new McpServerHandlers
+        {
+          ListToolsHandler = (request, ct) => new ValueTask<ListToolsResult>(new ListToolsResult
+          {
+            Tools = tools.Select(t => new Tool { Name = t.Item1, Description = t.Item2, InputSchema = Program.mcpArgsSchema }).ToList(),
+          }),
+          CallToolHandler = (request, ct) => new ValueTask<CallToolResult>(Program.callMcpToolAsync(tools, request.Params, ct)),
+        },
+      };
+      await using StreamServerTransport transport = new StreamServerTransport(input, output, "cyvivex-image");
+      await using McpServer server = McpServer.Create(transport, options);
+      await server.RunAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// Waits its turn without holding a thread, then runs the (synchronous, maybe minutes-long)
+    /// command on the thread pool, off the message loop, so pings and other requests are answered.
+    /// </summary>
+    internal static async Task<CallToolResult> callMcpToolAsync(FSharpList<Tuple<string, string, FSharpFunc<string[], int>>> tools, CallToolRequestParams request, CancellationToken cancellationToken)
+    {
+      await Program.mcpToolGate.WaitAsync(cancellationToken);
+      try
+      {
+        return await Task.Run(() => Program.callMcpTool(tools, request));
+      }
+      finally
+      {
+        Program.mcpToolGate.Release();
+      }
+    }
+
+    /// <summary>
+    /// Runs one tool (callers hold mcpToolGate) with Console.Out and Console.Error captured: the
+    /// text result is the stdout text followed by the stderr text, isError when the exit code isn't 0.
+    /// </summary>
+    internal static CallToolResult callMcpTool(FSharpList<Tuple<string, string, FSharpFunc<string[], int>>> tools, CallToolRequestParams request)
+    {
+      Tuple<string, string, FSharpFunc<string[], int>> tool = tools.FirstOrDefault(t => string.Equals(t.Item1, request.Name));
+      if (tool == null)
+        throw new McpProtocolException("Unknown tool: '" + request.Name + "'", McpErrorCode.InvalidParams);
+      JsonElement json = default;
+      bool hasArgs = request.Arguments != null && request.Arguments.TryGetValue("args", out json);
+      string[] args = hasArgs ? json.EnumerateArray().Select(e => e.GetString()).ToArray() : Array.Empty<string>();
+      TextWriter savedOut = Console.Out, savedError = Console.Error;
+      StringWriter capturedOut = new StringWriter(), capturedError = new StringWriter();
+      int exitCode;
+      Console.SetOut(capturedOut);
+      Console.SetError(capturedError);
+      try
+      {
+        exitCode = tool.Item3.Invoke(args);
+      }
+      finally
+      {
+        Console.SetOut(savedOut);
+        Console.SetError(savedError);
+      }
+      return new CallToolResult { Content = new List<ContentBlock> { new TextContentBlock { Text = capturedOut.ToString() + capturedError.ToString() } }, IsError = exitCode != 0 };
     }
 
     /// <summary>
