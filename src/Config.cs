@@ -286,7 +286,7 @@ namespace Cyvivex.Image
                 else if (string.Equals(flag, "--height"))
                 {
                     var size = imgParams.size;
-                    // Mirrors --width by keeping the first ImageSize argument, lj, and replacing
+                    // Mirrors --width by keeping the first ImageSize argument, Width, and replacing
                     // the second. No range or multiple-of check is applied, so "--height 0" or a
                     // negative number is stored unchanged.
                     imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, new Types.ImageSize(size.Width, parseInt(value)), imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, imgParams.batchCount);
@@ -318,7 +318,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--batch"))
                 {
-                    // Fills the ninth argument, ma, while --clip-skip below fills the eighth, lz.
+                    // Fills the ninth argument, batchCount, while --clip-skip fills the eighth, clipSkip.
                     // The branch order here does not follow constructor order, so match positions
                     // carefully when editing.
                     imgParams = new Types.TextToImageParams(imgParams.prompt, imgParams.negativePrompt, imgParams.size, imgParams.steps, imgParams.cfgScale, imgParams.seed, imgParams.sampler, imgParams.clipSkip, parseInt(value));
@@ -487,7 +487,7 @@ namespace Cyvivex.Image
                 }
             }
 
-            // No flag in this loop replaces the last argument of ImageToImageParams, mj, or the
+            // No flag in this loop replaces the last argument of ImageToImageParams, _outputSize, or the
             // sixth model argument, lq, so both always carry the caller's values.
             return new Tuple<Types.DiffusionModelConfig, Types.ImageToImageParams, CliConfig>(modelCfg, imgParams, cliCfg);
         }
@@ -577,7 +577,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--fps"))
                 {
-                    // Fills the ninth and last argument, ms. Frames and fps are independent
+                    // Fills the ninth and last argument, _fps. Frames and fps are independent
                     // integers here, and no duration is derived from them.
                     vidParams = new Types.TextToVideoParams(vidParams._prompt, vidParams._negativePrompt, vidParams._size, vidParams._steps, vidParams._cfgScale, vidParams._seed, vidParams._sampler, vidParams._frameCount, parseInt(value));
                     args = next;
@@ -715,8 +715,8 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--fps"))
                 {
-                    // --fps writes the tenth argument, nc, and --frames just above writes the
-                    // ninth, nb.
+                    // --fps writes the tenth argument, fps, and --frames just above writes the
+                    // ninth, frameCount.
                     vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, parseInt(value));
                     args = next;
                 }
@@ -941,7 +941,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--image"))
                 {
-                    // The image path is stored as a plain string in the first argument, nr.
+                    // The image path is stored as a plain string in the first argument, imagePath.
                     // --video and --audio below wrap their paths in Some, so only those two can be
                     // absent.
                     captionParams = new Types.CaptionParams(value, captionParams.videoPath, captionParams.audioPath, captionParams.frameSamples, captionParams.detail, captionParams.maxTokens, captionParams.customPrompt);
@@ -981,7 +981,7 @@ namespace Cyvivex.Image
                 else if (string.Equals(flag, "--prompt"))
                 {
                     // Here the prompt is optional and is stored as Some(value) in the last
-                    // argument, nx. The diffusion parsers instead store their prompt as a plain
+                    // argument, customPrompt. The diffusion parsers instead store their prompt as a plain
                     // string.
                     captionParams = new Types.CaptionParams(captionParams.imagePath, captionParams.videoPath, captionParams.audioPath, captionParams.frameSamples, captionParams.detail, captionParams.maxTokens, FSharpOption<string>.Some(value));
                     args = next;
