@@ -527,6 +527,32 @@ namespace Cyvivex.Image
       });
     }
 
+    internal static void printScratchHelp()
+    {
+      Program.printHelp("scratch --model SD15.safetensors --clip-tokenizer DIR --prompt TEXT [options]", new string[][]
+      {
+        new string[]
+        {
+          "  --model PATH         SD 1.5 checkpoint, one .safetensors file, required",
+          "  --clip-tokenizer DIR Folder with the CLIP vocab.json and merges.txt, required",
+          "  --prompt TEXT        What to draw (default: empty)",
+          "  --negative TEXT      What to steer away from (default: empty)",
+          "  --steps N            Denoising steps, 1 to 1000 (default: 20)",
+          "  --cfg F              Classifier-free guidance scale (default: 7.5)",
+          "  --seed N             Seed, -1 for random (default: -1)",
+          "  --width N            Width, a multiple of 64 (default: 512)",
+          "  --height N           Height, a multiple of 64 (default: 512)",
+          "  --image PATH         Init image (PNG or JPEG) for image-to-image",
+          "  --strength F         How far to move from --image, 0.0 to 1.0 (default: 0.75)",
+          "  --sampler S          ddim or ddpm (default: ddim)",
+          "  --preview-every N    Write a preview PNG every N steps, 0 for none (default: 0)",
+          "  --output DIR         Output folder, created when missing (default: output)",
+          "  --gpu                Ask for CUDA; this build runs on the CPU and says so",
+          "  --verbose            Print the load time and the seed used"
+        }
+      });
+    }
+
     internal static void printInfoHelp()
     {
       Program.printHelp("info --model PATH", new string[][]
@@ -1893,6 +1919,38 @@ namespace Cyvivex.Image
       internal ScratchRun(string[] args)
       {
         this.args = args;
+      }
+      /// <summary>
+      /// Parses the flags into ref cells that start at the defaults, refuses a missing model,
+      /// tokenizer folder or unusable parameters before touching the disk, then generates into
+      /// output/scratch_&lt;stamp&gt;.png. Previews of the same run share the stamp.
+      /// </summary>
+      public override int Invoke(Unit unitVar0)
+      {
+        FSharpRef<string> modelPath = new FSharpRef<string>("");
+        FSharpRef<string> tokenizerDir = new FSharpRef<string>("");
+        FSharpRef<bool> gpu = new FSharpRef<bool>(false);
+        FSharpRef<string> outputDir = new FSharpRef<string>("output");
+        FSharpRef<bool> verbose = new FSharpRef<bool>(false);
+        FSharpRef<ScratchSdPipeline.ScratchGenerateParams> p = new FSharpRef<ScratchSdPipeline.ScratchGenerateParams>(ScratchSdPipeline.defaultParams);
+        Program.parseScratchArgs(modelPath, tokenizerDir, gpu, outputDir, verbose, p, ArrayModule.ToList<string>(this.args));
+
+        ScratchSdPipeline.checkInputs(modelPath.contents, tokenizerDir.contents, p.contents);
+        if (!Directory.Exists(outputDir.contents))
+          Directory.CreateDirectory(outputDir.contents);
+
+        long stamp = DateTime.UtcNow.Ticks;
+        FSharpFunc<ScratchSdPipeline.ScratchProgress, Unit> progress = new Program.ScratchProgressHandler(outputDir, stamp);
+        byte[] png = ScratchSdPipeline.generate(modelPath.contents, tokenizerDir.contents, gpu.contents, verbose.contents, p.contents, progress);
+
+        string outputPath = Path.Combine(outputDir.contents, PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, long>("scratch_%d%P().png", new object[]
+        {
+          stamp
+        }, null)));
+        File.WriteAllBytes(outputPath, png);
+        PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Image saved: %s")).Invoke(outputPath);
+        new Program.ScratchSizePrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d"))).Invoke(p.contents.fo).Invoke(p.contents.fp);
+        return 0;
       }
     }
 

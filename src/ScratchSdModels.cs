@@ -27,6 +27,8 @@ namespace Cyvivex.Image
     /// </summary>
     internal static Tensor attend(int numHeads, Tensor q, Tensor k, Tensor v, bool causalMask)
     {
+      // The score matrices are the largest tensors of a step; a scope frees them on return.
+      using DisposeScope scope = torch.NewDisposeScope();
       long batch = q.shape[0];
       long L1 = q.shape[1];
       long L2 = k.shape[1];
@@ -62,7 +64,7 @@ namespace Cyvivex.Image
       // becomes [batch, L1, heads, dh]. contiguous() is required because view cannot reshape the
       // strided result of a transpose. The final view needs numHeads * dh == d. Since dh comes
       // from integer division, a width that numHeads does not divide fails here.
-      return torch.matmul(attn, vh).transpose(1L, 2L).contiguous().view(new long[3]{ batch, L1, d });
+      return torch.matmul(attn, vh).transpose(1L, 2L).contiguous().view(new long[3]{ batch, L1, d }).MoveToOuterDisposeScope();
     }
     /// <summary>
     /// Folds all eight fields, last declared first. List and set fields are hashed by content
@@ -91,6 +93,145 @@ namespace Cyvivex.Image
         return norm.channels;
       }
       return 1L;
+    }
+    /// <summary>
+    /// [batch, L, heads * dh] to [batch, heads, L, dh], the layout attend's transpose(1, 2) undoes.
+    /// </summary>
+    internal static Tensor splitHeads(int numHeads, long batch, long dh, Tensor x, long L)
+    {
+      return x.reshape(new long[4]{ batch, L, (long)numHeads, dh }).transpose(1L, 2L);
+    }
+    /// <summary>
+    /// [batch, ch, H, W] to [batch, H * W, ch]: one token per spatial position, row by row.
+    /// </summary>
+    internal static Tensor flattenSpatial(long batch, long ch, long H, long W, Tensor x)
+    {
+      return x.reshape(new long[3]{ batch, ch, H * W }).transpose(1L, 2L);
+    }
+    /// <summary>
+    /// Sinusoidal timestep embedding (ldm timestep_embedding, max period 10000): for [batch]
+    /// timesteps, [batch, dim] holding cos of every frequency first, then sin.
+    /// </summary>
+    internal static Tensor timestepEmbedding(Tensor timesteps, int dim)
+    {
+      long half = (long)(dim / 2);
+      Tensor freqs = torch.exp(torch.arange(0L, half, 1L, ScalarType.Float32, timesteps.device, false) * (float)(-Math.Log(10000.0) / (double)half));
+      Tensor args = timesteps.to_type(ScalarType.Float32).unsqueeze(1L) * freqs.unsqueeze(0L);
+      return torch.cat(new Tensor[2]{ torch.cos(args), torch.sin(args) }, -1L);
+    }
+    /// <summary>
+    /// The fields after vocabSize, in declaration order; the first non-zero comparison wins.
+    /// </summary>
+    internal static int compareClipConfigFields(Cyvivex.Image.ScratchSdModels.SdClipConfig @this, Cyvivex.Image.ScratchSdModels.SdClipConfig obj, IComparer unused)
+    {
+      int num = ((@this.maxTokens > obj.maxTokens) ? 1 : 0) - ((@this.maxTokens < obj.maxTokens) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.embedDim > obj.embedDim) ? 1 : 0) - ((@this.embedDim < obj.embedDim) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.numLayers > obj.numLayers) ? 1 : 0) - ((@this.numLayers < obj.numLayers) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      return ((@this.numHeads > obj.numHeads) ? 1 : 0) - ((@this.numHeads < obj.numHeads) ? 1 : 0);
+    }
+    /// <summary>
+    /// All fields are ints, so the structural order is the plain one.
+    /// </summary>
+    internal static int compareClipConfigFieldsStructural(Cyvivex.Image.ScratchSdModels.SdClipConfig @this, Cyvivex.Image.ScratchSdModels.SdClipConfig obj, IComparer unused)
+    {
+      return Cyvivex.Image.ScratchSdModels.compareClipConfigFields(@this, obj, unused);
+    }
+    internal static int compareVaeConfigFields(Cyvivex.Image.ScratchSdModels.SdVaeConfig @this, Cyvivex.Image.ScratchSdModels.SdVaeConfig obj, IComparer unused)
+    {
+      return Cyvivex.Image.ScratchSdModels.compareVaeConfigFieldsStructural(LanguagePrimitives.GenericComparer, @this, obj, unused);
+    }
+    /// <summary>
+    /// The fields after baseChannels, in declaration order. channelMult compares element by element
+    /// through comp, and a shorter list that is a prefix of the other sorts first.
+    /// </summary>
+    internal static int compareVaeConfigFieldsStructural(IComparer comp, Cyvivex.Image.ScratchSdModels.SdVaeConfig @this, Cyvivex.Image.ScratchSdModels.SdVaeConfig obj, IComparer unused)
+    {
+      int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpList<int>>(comp, @this.channelMult, obj.channelMult);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.numResBlocks > obj.numResBlocks) ? 1 : 0) - ((@this.numResBlocks < obj.numResBlocks) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.latentChannels > obj.latentChannels) ? 1 : 0) - ((@this.latentChannels < obj.latentChannels) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      return ((@this.normGroups > obj.normGroups) ? 1 : 0) - ((@this.normGroups < obj.normGroups) ? 1 : 0);
+    }
+    internal static int compareUnetConfig(Cyvivex.Image.ScratchSdModels.SdUnetConfig @this, Cyvivex.Image.ScratchSdModels.SdUnetConfig obj, IComparer unused)
+    {
+      return Cyvivex.Image.ScratchSdModels.compareUnetConfigStructural(LanguagePrimitives.GenericComparer, @this, obj, unused);
+    }
+    /// <summary>
+    /// All eight fields in declaration order; list and set fields compare through comp.
+    /// </summary>
+    internal static int compareUnetConfigStructural(IComparer comp, Cyvivex.Image.ScratchSdModels.SdUnetConfig @this, Cyvivex.Image.ScratchSdModels.SdUnetConfig obj, IComparer unused)
+    {
+      int num = ((@this.modelChannels > obj.modelChannels) ? 1 : 0) - ((@this.modelChannels < obj.modelChannels) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpList<int>>(comp, @this.channelMult, obj.channelMult);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.numResBlocks > obj.numResBlocks) ? 1 : 0) - ((@this.numResBlocks < obj.numResBlocks) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpSet<int>>(comp, @this.attentionLevels, obj.attentionLevels);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.numHeads > obj.numHeads) ? 1 : 0) - ((@this.numHeads < obj.numHeads) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.contextDim > obj.contextDim) ? 1 : 0) - ((@this.contextDim < obj.contextDim) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      num = ((@this.latentChannels > obj.latentChannels) ? 1 : 0) - ((@this.latentChannels < obj.latentChannels) ? 1 : 0);
+      if (num != 0)
+      {
+        return num;
+      }
+      return ((@this.normGroups > obj.normGroups) ? 1 : 0) - ((@this.normGroups < obj.normGroups) ? 1 : 0);
+    }
+    /// <summary>
+    /// All eight fields; list and set fields compare by content through comp. A null obj is
+    /// unequal.
+    /// </summary>
+    internal static bool equalsUnetConfig(Cyvivex.Image.ScratchSdModels.SdUnetConfig @this, Cyvivex.Image.ScratchSdModels.SdUnetConfig obj, IEqualityComparer comp, Unit unitVar)
+    {
+      if (obj != null && @this.modelChannels == obj.modelChannels && @this.channelMult.Equals((object)obj.channelMult, comp) && @this.numResBlocks == obj.numResBlocks && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpSet<int>>(comp, @this.attentionLevels, obj.attentionLevels) && @this.numHeads == obj.numHeads && @this.contextDim == obj.contextDim && @this.latentChannels == obj.latentChannels)
+      {
+        return @this.normGroups == obj.normGroups;
+      }
+      return false;
     }
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
@@ -162,7 +303,7 @@ namespace Cyvivex.Image
       }
       public override string ToString()
       {
-        return PrintfModule.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdClipConfig, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdClipConfig, string>, Unit, string, string, Cyvivex.Image.ScratchSdModels.SdClipConfig>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdClipConfig, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdClipConfig, string>, Unit, string, string, Cyvivex.Image.ScratchSdModels.SdClipConfig>("%+A")).Invoke(this);
       }
       public int CompareTo(Cyvivex.Image.ScratchSdModels.SdClipConfig obj)
       {
@@ -376,7 +517,7 @@ namespace Cyvivex.Image
       }
       public override string ToString()
       {
-        return PrintfModule.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdVaeConfig, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdVaeConfig, string>, Unit, string, string, Cyvivex.Image.ScratchSdModels.SdVaeConfig>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdVaeConfig, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdVaeConfig, string>, Unit, string, string, Cyvivex.Image.ScratchSdModels.SdVaeConfig>("%+A")).Invoke(this);
       }
       public int CompareTo(Cyvivex.Image.ScratchSdModels.SdVaeConfig obj)
       {
@@ -624,7 +765,7 @@ namespace Cyvivex.Image
       }
       public override string ToString()
       {
-        return PrintfModule.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdUnetConfig, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdUnetConfig, string>, Unit, string, string, Cyvivex.Image.ScratchSdModels.SdUnetConfig>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdUnetConfig, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdModels.SdUnetConfig, string>, Unit, string, string, Cyvivex.Image.ScratchSdModels.SdUnetConfig>("%+A")).Invoke(this);
       }
       public int CompareTo(Cyvivex.Image.ScratchSdModels.SdUnetConfig obj)
       {
@@ -741,6 +882,16 @@ namespace Cyvivex.Image
       internal Parameter weight;
       internal Parameter bias;
       internal int initialized;
+      public ScratchGroupNorm(long numGroups, long channels, double eps) : base("ScratchGroupNorm")
+      {
+        this.numGroups = numGroups;
+        this.channels = channels;
+        this.eps = eps;
+        this.weight = torch.nn.Parameter(torch.ones(channels, (ScalarType?)null, (Device)null, false), true);
+        this.bias = torch.nn.Parameter(torch.zeros(channels, (ScalarType?)null, (Device)null, false), true);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public override Tensor forward(Tensor x)
       {
         // Throws if forward runs before the object's construction has finished; every module here
@@ -749,6 +900,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
+        using DisposeScope scope = torch.NewDisposeScope();
         long[] shape = x.shape;
         long batch = shape[0];
         // Groups are formed by flattening each sample to [numGroups, rest], so the per-sample
@@ -775,7 +927,7 @@ namespace Cyvivex.Image
           n = n + 1;
         }
         wb = array;
-        return xn2 * ((Tensor)weight).reshape(wb) + ((Tensor)bias).reshape(wb);
+        return (xn2 * ((Tensor)weight).reshape(wb) + ((Tensor)bias).reshape(wb)).MoveToOuterDisposeScope();
       }
     }
     // ===== CLIP-L text encoder (SD 1.5 textual inversion source) =====
@@ -792,6 +944,15 @@ namespace Cyvivex.Image
       internal Cyvivex.Image.ScratchSdModels.ClipAttention self_attn;
       internal Cyvivex.Image.ScratchSdModels.ClipMlp mlp;
       internal int initialized;
+      public ClipEncoderLayer(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipEncoderLayer")
+      {
+        this.layer_norm1 = torch.nn.LayerNorm((long)config.embedDim, 1E-05, true, true, (Device)null, (ScalarType?)null);
+        this.self_attn = new Cyvivex.Image.ScratchSdModels.ClipAttention(config);
+        this.layer_norm2 = torch.nn.LayerNorm((long)config.embedDim, 1E-05, true, true, (Device)null, (ScalarType?)null);
+        this.mlp = new Cyvivex.Image.ScratchSdModels.ClipMlp(config);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -814,6 +975,16 @@ namespace Cyvivex.Image
       internal Linear v_proj;
       internal Linear out_proj;
       internal int initialized;
+      public ClipAttention(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipAttention")
+      {
+        this.config = config;
+        this.q_proj = torch.nn.Linear((long)config.embedDim, (long)config.embedDim, true, (Device)null, (ScalarType?)null);
+        this.k_proj = torch.nn.Linear((long)config.embedDim, (long)config.embedDim, true, (Device)null, (ScalarType?)null);
+        this.v_proj = torch.nn.Linear((long)config.embedDim, (long)config.embedDim, true, (Device)null, (ScalarType?)null);
+        this.out_proj = torch.nn.Linear((long)config.embedDim, (long)config.embedDim, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -834,6 +1005,16 @@ namespace Cyvivex.Image
       internal Linear fc1;
       internal Linear fc2;
       internal int initialized;
+      /// <summary>
+      /// Hidden width is 4 * embedDim (3072 for Sd15).
+      /// </summary>
+      public ClipMlp(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipMlp")
+      {
+        this.fc1 = torch.nn.Linear((long)config.embedDim, (long)(4 * config.embedDim), true, (Device)null, (ScalarType?)null);
+        this.fc2 = torch.nn.Linear((long)(4 * config.embedDim), (long)config.embedDim, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -854,6 +1035,13 @@ namespace Cyvivex.Image
       internal Embedding token_embedding;
       internal Embedding position_embedding;
       internal int initialized;
+      public ClipEmbeddings(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipEmbeddings")
+      {
+        this.token_embedding = torch.nn.Embedding((long)config.vocabSize, (long)config.embedDim, (long?)null, (double?)null, 2.0, false, false, (Device)null, (ScalarType?)null);
+        this.position_embedding = torch.nn.Embedding((long)config.maxTokens, (long)config.embedDim, (long?)null, (double?)null, 2.0, false, false, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor tokens)
       {
         if (initialized < 1)
@@ -876,6 +1064,14 @@ namespace Cyvivex.Image
       internal Cyvivex.Image.ScratchSdModels.ClipEncoder encoder;
       internal LayerNorm final_layer_norm;
       internal int initialized;
+      public ClipTextModelInner(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipTextModelInner")
+      {
+        this.embeddings = new Cyvivex.Image.ScratchSdModels.ClipEmbeddings(config);
+        this.encoder = new Cyvivex.Image.ScratchSdModels.ClipEncoder(config);
+        this.final_layer_norm = torch.nn.LayerNorm((long)config.embedDim, 1E-05, true, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor tokens)
       {
         if (initialized < 1)
@@ -895,6 +1091,13 @@ namespace Cyvivex.Image
       internal Cyvivex.Image.ScratchSdModels.SdClipConfig config;
       internal Cyvivex.Image.ScratchSdModels.ClipTextModelInner text_model;
       internal int initialized;
+      public ClipTextModel(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipTextModel")
+      {
+        this.config = config;
+        this.text_model = new Cyvivex.Image.ScratchSdModels.ClipTextModelInner(config);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor tokens)
       {
         if (initialized < 1)
@@ -931,6 +1134,27 @@ namespace Cyvivex.Image
       internal Conv2d conv2;
       internal torch.nn.Module<Tensor, Tensor> nin_shortcut;
       internal int initialized;
+      /// <summary>
+      /// nin_shortcut is a 1x1 conv only when the width changes; otherwise it is an identity with no
+      /// parameters, as in the checkpoint.
+      /// </summary>
+      public VaeResBlock(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int inCh, int outCh) : base("VaeResBlock")
+      {
+        this.norm1 = new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)inCh, 1E-06);
+        this.conv1 = torch.nn.Conv2d((long)inCh, (long)outCh, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.norm2 = new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)outCh, 1E-06);
+        this.conv2 = torch.nn.Conv2d((long)outCh, (long)outCh, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        if (inCh == outCh)
+        {
+          this.nin_shortcut = torch.nn.Identity();
+        }
+        else
+        {
+          this.nin_shortcut = torch.nn.Conv2d((long)inCh, (long)outCh, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        }
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -951,6 +1175,16 @@ namespace Cyvivex.Image
       internal Conv2d v;
       internal Conv2d proj_out;
       internal int initialized;
+      public VaeAttnBlock(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int ch) : base("VaeAttnBlock")
+      {
+        this.norm = new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)ch, 1E-06);
+        this.q = torch.nn.Conv2d((long)ch, (long)ch, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.k = torch.nn.Conv2d((long)ch, (long)ch, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.v = torch.nn.Conv2d((long)ch, (long)ch, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.proj_out = torch.nn.Conv2d((long)ch, (long)ch, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -986,6 +1220,14 @@ namespace Cyvivex.Image
       internal Cyvivex.Image.ScratchSdModels.VaeAttnBlock attn_1;
       internal Cyvivex.Image.ScratchSdModels.VaeResBlock block_2;
       internal int initialized;
+      public VaeMid(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int ch) : base("VaeMid")
+      {
+        this.block_1 = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, ch, ch);
+        this.attn_1 = new Cyvivex.Image.ScratchSdModels.VaeAttnBlock(config, ch);
+        this.block_2 = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, ch, ch);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -1001,6 +1243,15 @@ namespace Cyvivex.Image
     {
       internal Conv2d conv;
       internal int initialized;
+      /// <summary>
+      /// Stride 2 with no padding of its own: Forward pads right and bottom, so 65x65 becomes 32x32.
+      /// </summary>
+      public VaeDownsample(int ch) : base("VaeDownsample")
+      {
+        this.conv = torch.nn.Conv2d((long)ch, (long)ch, 3L, 2L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -1019,6 +1270,12 @@ namespace Cyvivex.Image
     {
       internal Conv2d conv;
       internal int initialized;
+      public VaeUpsample(int ch) : base("VaeUpsample")
+      {
+        this.conv = torch.nn.Conv2d((long)ch, (long)ch, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -1027,7 +1284,7 @@ namespace Cyvivex.Image
         }
         // Nearest-neighbour doubling, 64x64 to 128x128, then a conv. Three such steps take a 64
         // latent to 512 pixels.
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false, false));
+        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
       }
     }
     [Serializable]
@@ -1042,6 +1299,43 @@ namespace Cyvivex.Image
       internal Cyvivex.Image.ScratchSdModels.ScratchGroupNorm norm_out;
       internal Conv2d conv_out;
       internal int initialized;
+      /// <summary>
+      /// Level i takes the previous level's width (baseChannels at level 0) to chAt(i); every level
+      /// but the last halves the resolution. conv_out gives mean ++ logvar, 2 * latentChannels.
+      /// </summary>
+      public VaeEncoder(Cyvivex.Image.ScratchSdModels.SdVaeConfig config) : base("VaeEncoder")
+      {
+        this.config = config;
+        this.mult = ListModule.ToArray<int>(config.channelMult);
+        int numLevels = this.mult.Length;
+        this.conv_in = torch.nn.Conv2d(3L, (long)config.baseChannels, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        Cyvivex.Image.ScratchSdModels.VaeDownLevel[] levels = new Cyvivex.Image.ScratchSdModels.VaeDownLevel[numLevels];
+        for (int level = 0; level < numLevels; level++)
+        {
+          int inCh = (level == 0) ? config.baseChannels : this.chAt(level - 1);
+          levels[level] = new Cyvivex.Image.ScratchSdModels.VaeDownLevel(config, inCh, this.chAt(level), level != numLevels - 1);
+        }
+        this.down = new ModuleList<Cyvivex.Image.ScratchSdModels.VaeDownLevel>(levels);
+        this.mid = new Cyvivex.Image.ScratchSdModels.VaeMid(config, this.chAt(numLevels - 1));
+        this.norm_out = new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)this.chAt(numLevels - 1), 1E-06);
+        this.conv_out = torch.nn.Conv2d((long)this.chAt(numLevels - 1), (long)(2 * config.latentChannels), 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
+      public Tensor Forward(Tensor x)
+      {
+        if (initialized < 1)
+        {
+          global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
+        }
+        Tensor h = ((Module<Tensor, Tensor>)conv_in).forward(x);
+        for (int level = 0; level < down.Count; level++)
+        {
+          h = down[level].Forward(h);
+        }
+        h = mid.Forward(h);
+        return ((Module<Tensor, Tensor>)conv_out).forward(torch.nn.functional.silu(norm_out.forward(h), false));
+      }
       /// <summary>
       /// Per-level width: Sd15 gives 128 * 1 = 128 at level 0 and 128 * 4 = 512 at level 3.
       /// </summary>
@@ -1063,6 +1357,30 @@ namespace Cyvivex.Image
       internal Cyvivex.Image.ScratchSdModels.ScratchGroupNorm norm_out;
       internal Conv2d conv_out;
       internal int initialized;
+      /// <summary>
+      /// Mirrors the encoder: conv_in lifts the latent to the last level's width; up[i] takes the
+      /// width of level i + 1 (or the last level's) to chAt(i) and doubles the size unless i is 0.
+      /// </summary>
+      public VaeDecoder(Cyvivex.Image.ScratchSdModels.SdVaeConfig config) : base("VaeDecoder")
+      {
+        this.config = config;
+        this.mult = ListModule.ToArray<int>(config.channelMult);
+        this.numLevels = this.mult.Length;
+        int top = this.chAt(this.numLevels - 1);
+        this.conv_in = torch.nn.Conv2d((long)config.latentChannels, (long)top, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.mid = new Cyvivex.Image.ScratchSdModels.VaeMid(config, top);
+        Cyvivex.Image.ScratchSdModels.VaeUpLevel[] levels = new Cyvivex.Image.ScratchSdModels.VaeUpLevel[this.numLevels];
+        for (int level = 0; level < this.numLevels; level++)
+        {
+          int inCh = (level == this.numLevels - 1) ? top : this.chAt(level + 1);
+          levels[level] = new Cyvivex.Image.ScratchSdModels.VaeUpLevel(config, inCh, this.chAt(level), level != 0);
+        }
+        this.up = new ModuleList<Cyvivex.Image.ScratchSdModels.VaeUpLevel>(levels);
+        this.norm_out = new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)this.chAt(0), 1E-06);
+        this.conv_out = torch.nn.Conv2d((long)this.chAt(0), 3L, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor z)
       {
         if (initialized < 1)
@@ -1096,6 +1414,16 @@ namespace Cyvivex.Image
       internal Conv2d quant_conv;
       internal Conv2d post_quant_conv;
       internal int initialized;
+      public VaeModel(Cyvivex.Image.ScratchSdModels.SdVaeConfig config) : base("VaeModel")
+      {
+        this.config = config;
+        this.encoder = new Cyvivex.Image.ScratchSdModels.VaeEncoder(config);
+        this.decoder = new Cyvivex.Image.ScratchSdModels.VaeDecoder(config);
+        this.quant_conv = torch.nn.Conv2d((long)(2 * config.latentChannels), (long)(2 * config.latentChannels), 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.post_quant_conv = torch.nn.Conv2d((long)config.latentChannels, (long)config.latentChannels, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Encode(Tensor x, Tensor noise)
       {
         if (initialized < 1)
@@ -1153,6 +1481,26 @@ namespace Cyvivex.Image
       internal Sequential out_layers;
       internal torch.nn.Module<Tensor, Tensor> skip_connection;
       internal int initialized;
+      /// <summary>
+      /// ldm ResBlock: in_layers = norm, SiLU, conv (checkpoint .0 and .2); emb_layers = SiLU,
+      /// linear (.1); out_layers = norm, SiLU, dropout, conv (.0 and .3).
+      /// </summary>
+      public UnetResBlock(Cyvivex.Image.ScratchSdModels.SdUnetConfig config, int inCh, int outCh, int embDim) : base("UnetResBlock")
+      {
+        this.in_layers = torch.nn.Sequential(new torch.nn.Module<Tensor, Tensor>[3]{ new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)inCh, 1E-05), torch.nn.SiLU(), torch.nn.Conv2d((long)inCh, (long)outCh, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null) });
+        this.emb_layers = torch.nn.Sequential(new torch.nn.Module<Tensor, Tensor>[2]{ torch.nn.SiLU(), torch.nn.Linear((long)embDim, (long)outCh, true, (Device)null, (ScalarType?)null) });
+        this.out_layers = torch.nn.Sequential(new torch.nn.Module<Tensor, Tensor>[4]{ new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)outCh, 1E-05), torch.nn.SiLU(), torch.nn.Dropout(0.0, false), torch.nn.Conv2d((long)outCh, (long)outCh, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null) });
+        if (inCh == outCh)
+        {
+          this.skip_connection = torch.nn.Identity();
+        }
+        else
+        {
+          this.skip_connection = torch.nn.Conv2d((long)inCh, (long)outCh, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        }
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x, Tensor emb)
       {
         if (initialized < 1)
@@ -1176,6 +1524,12 @@ namespace Cyvivex.Image
     {
       internal Linear proj;
       internal int initialized;
+      public Geglu(int dimIn, int dimOut) : base("Geglu")
+      {
+        this.proj = torch.nn.Linear((long)dimIn, (long)(2 * dimOut), true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -1200,6 +1554,20 @@ namespace Cyvivex.Image
       internal Linear to_v;
       internal Sequential to_out;
       internal int initialized;
+      /// <summary>
+      /// The inner width equals queryDim (numHeads * queryDim / numHeads); q, k and v carry no bias,
+      /// to_out.0 does.
+      /// </summary>
+      public CrossAttention(int queryDim, int contextDim, int numHeads) : base("CrossAttention")
+      {
+        this.numHeads = numHeads;
+        this.to_q = torch.nn.Linear((long)queryDim, (long)queryDim, false, (Device)null, (ScalarType?)null);
+        this.to_k = torch.nn.Linear((long)contextDim, (long)queryDim, false, (Device)null, (ScalarType?)null);
+        this.to_v = torch.nn.Linear((long)contextDim, (long)queryDim, false, (Device)null, (ScalarType?)null);
+        this.to_out = torch.nn.Sequential(new torch.nn.Module<Tensor, Tensor>[2]{ torch.nn.Linear((long)queryDim, (long)queryDim, true, (Device)null, (ScalarType?)null), torch.nn.Dropout(0.0, false) });
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x, Tensor context)
       {
         if (initialized < 1)
@@ -1222,6 +1590,15 @@ namespace Cyvivex.Image
     {
       internal ModuleList<torch.nn.Module> net;
       internal int initialized;
+      /// <summary>
+      /// net.0 = Geglu to 4 * dim, net.1 = dropout, net.2 = linear back to dim.
+      /// </summary>
+      public FeedForward(int dim) : base("FeedForward")
+      {
+        this.net = new ModuleList<torch.nn.Module>(new torch.nn.Module[3]{ new Cyvivex.Image.ScratchSdModels.Geglu(dim, 4 * dim), torch.nn.Dropout(0.0, false), torch.nn.Linear((long)(4 * dim), (long)dim, true, (Device)null, (ScalarType?)null) });
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -1247,6 +1624,17 @@ namespace Cyvivex.Image
       internal LayerNorm norm2;
       internal LayerNorm norm3;
       internal int initialized;
+      public BasicTransformerBlock(int dim, int contextDim, int numHeads) : base("BasicTransformerBlock")
+      {
+        this.attn1 = new Cyvivex.Image.ScratchSdModels.CrossAttention(dim, dim, numHeads);
+        this.ff = new Cyvivex.Image.ScratchSdModels.FeedForward(dim);
+        this.attn2 = new Cyvivex.Image.ScratchSdModels.CrossAttention(dim, contextDim, numHeads);
+        this.norm1 = torch.nn.LayerNorm((long)dim, 1E-05, true, true, (Device)null, (ScalarType?)null);
+        this.norm2 = torch.nn.LayerNorm((long)dim, 1E-05, true, true, (Device)null, (ScalarType?)null);
+        this.norm3 = torch.nn.LayerNorm((long)dim, 1E-05, true, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x, Tensor context)
       {
         if (initialized < 1)
@@ -1263,6 +1651,47 @@ namespace Cyvivex.Image
         return x3 + ff.Forward(n3);
       }
     }
+    /// <summary>
+    /// SpatialTransformer (ldm, SD 1.5 form): group norm, 1x1 proj_in, one BasicTransformerBlock
+    /// over the H * W tokens with cross-attention to the text context, 1x1 proj_out, plus the input.
+    /// </summary>
+    [Serializable]
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
+    public class SpatialTransformer : Module
+    {
+      internal Cyvivex.Image.ScratchSdModels.ScratchGroupNorm norm;
+      internal Conv2d proj_in;
+      internal ModuleList<Cyvivex.Image.ScratchSdModels.BasicTransformerBlock> transformer_blocks;
+      internal Conv2d proj_out;
+      internal int initialized;
+      public SpatialTransformer(Cyvivex.Image.ScratchSdModels.SdUnetConfig config, int ch) : base("SpatialTransformer")
+      {
+        this.norm = new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)ch, 1E-06);
+        this.proj_in = torch.nn.Conv2d((long)ch, (long)ch, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.transformer_blocks = new ModuleList<Cyvivex.Image.ScratchSdModels.BasicTransformerBlock>(new Cyvivex.Image.ScratchSdModels.BasicTransformerBlock[1]{ new Cyvivex.Image.ScratchSdModels.BasicTransformerBlock(ch, config.contextDim, config.numHeads) });
+        this.proj_out = torch.nn.Conv2d((long)ch, (long)ch, 1L, 1L, 0L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
+      public Tensor Forward(Tensor x, Tensor context)
+      {
+        if (initialized < 1)
+        {
+          global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
+        }
+        long batch = x.shape[0];
+        long ch = x.shape[1];
+        long H = x.shape[2];
+        long W = x.shape[3];
+        Tensor h = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)proj_in).forward(norm.forward(x)));
+        foreach (Cyvivex.Image.ScratchSdModels.BasicTransformerBlock block in transformer_blocks)
+        {
+          h = block.Forward(h, context);
+        }
+        Tensor h2D = h.transpose(1L, 2L).reshape(new long[4]{ batch, ch, H, W });
+        return x + ((Module<Tensor, Tensor>)proj_out).forward(h2D);
+      }
+    }
     [Serializable]
     [global::Microsoft.FSharp.Core.SealedAttribute(true)]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
@@ -1270,6 +1699,12 @@ namespace Cyvivex.Image
     {
       internal Conv2d op;
       internal int initialized;
+      public UnetDownsample(int ch) : base("UnetDownsample")
+      {
+        this.op = torch.nn.Conv2d((long)ch, (long)ch, 3L, 2L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
@@ -1286,13 +1721,19 @@ namespace Cyvivex.Image
     {
       internal Conv2d conv;
       internal int initialized;
+      public UnetUpsample(int ch) : base("UnetUpsample")
+      {
+        this.conv = torch.nn.Conv2d((long)ch, (long)ch, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
       public Tensor Forward(Tensor x)
       {
         if (initialized < 1)
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false, false));
+        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
       }
     }
     [Serializable]
@@ -1308,6 +1749,135 @@ namespace Cyvivex.Image
       internal ModuleList<torch.nn.Module> output_blocks;
       internal Sequential @out;
       internal int initialized;
+      /// <summary>
+      /// ldm openaimodel layout: input_blocks.0.0 is conv_in; each level adds numResBlocks blocks
+      /// of [resblock, transformer if the level has attention] and, below the last level, a
+      /// [downsample]; middle_block is [resblock, transformer, resblock]; output_blocks run the
+      /// levels in reverse with numResBlocks + 1 blocks each, every resblock taking the matching
+      /// skip's channels on top, and end each level but 0 with an upsample.
+      /// </summary>
+      public UnetModel(Cyvivex.Image.ScratchSdModels.SdUnetConfig config) : base("UnetModel")
+      {
+        this.config = config;
+        this.mult = ListModule.ToArray<int>(config.channelMult);
+        this.modelCh = config.modelChannels;
+        int numLevels = this.mult.Length;
+        int embDim = 4 * this.modelCh;
+        this.time_embed = torch.nn.Sequential(new torch.nn.Module<Tensor, Tensor>[3]{ torch.nn.Linear((long)this.modelCh, (long)embDim, true, (Device)null, (ScalarType?)null), torch.nn.SiLU(), torch.nn.Linear((long)embDim, (long)embDim, true, (Device)null, (ScalarType?)null) });
+        List<torch.nn.Module> inputs = new List<torch.nn.Module>();
+        List<int> skipChannels = new List<int>();
+        inputs.Add(new ModuleList<torch.nn.Module>(new torch.nn.Module[1]{ torch.nn.Conv2d((long)config.latentChannels, (long)this.modelCh, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null) }));
+        skipChannels.Add(this.modelCh);
+        int ch = this.modelCh;
+        for (int level = 0; level < numLevels; level++)
+        {
+          for (int n = 0; n < config.numResBlocks; n++)
+          {
+            inputs.Add(this.resAttnBlock(ch, this.chAt(level), embDim, level, (torch.nn.Module)null));
+            ch = this.chAt(level);
+            skipChannels.Add(ch);
+          }
+          if (level != numLevels - 1)
+          {
+            inputs.Add(new ModuleList<torch.nn.Module>(new torch.nn.Module[1]{ new Cyvivex.Image.ScratchSdModels.UnetDownsample(ch) }));
+            skipChannels.Add(ch);
+          }
+        }
+        this.input_blocks = new ModuleList<torch.nn.Module>(inputs.ToArray());
+        this.middle_block = new ModuleList<torch.nn.Module>(new torch.nn.Module[3]{ new Cyvivex.Image.ScratchSdModels.UnetResBlock(config, ch, ch, embDim), new Cyvivex.Image.ScratchSdModels.SpatialTransformer(config, ch), new Cyvivex.Image.ScratchSdModels.UnetResBlock(config, ch, ch, embDim) });
+        List<torch.nn.Module> outputs = new List<torch.nn.Module>();
+        for (int level = numLevels - 1; level >= 0; level--)
+        {
+          for (int n = 0; n <= config.numResBlocks; n++)
+          {
+            int skip = skipChannels[skipChannels.Count - 1];
+            skipChannels.RemoveAt(skipChannels.Count - 1);
+            torch.nn.Module upsample = (level != 0 && n == config.numResBlocks) ? new Cyvivex.Image.ScratchSdModels.UnetUpsample(this.chAt(level)) : null;
+            outputs.Add(this.resAttnBlock(ch + skip, this.chAt(level), embDim, level, upsample));
+            ch = this.chAt(level);
+          }
+        }
+        this.output_blocks = new ModuleList<torch.nn.Module>(outputs.ToArray());
+        this.@out = torch.nn.Sequential(new torch.nn.Module<Tensor, Tensor>[3]{ new Cyvivex.Image.ScratchSdModels.ScratchGroupNorm((long)config.normGroups, (long)ch, 1E-05), torch.nn.SiLU(), torch.nn.Conv2d((long)ch, (long)config.latentChannels, 3L, 1L, 1L, 1L, PaddingModes.Zeros, 1L, true, (Device)null, (ScalarType?)null) });
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
+      /// <summary>
+      /// [resblock inCh to outCh, transformer if level has attention, then upsample if given].
+      /// </summary>
+      internal ModuleList<torch.nn.Module> resAttnBlock(int inCh, int outCh, int embDim, int level, torch.nn.Module upsample)
+      {
+        List<torch.nn.Module> parts = new List<torch.nn.Module>();
+        parts.Add(new Cyvivex.Image.ScratchSdModels.UnetResBlock(config, inCh, outCh, embDim));
+        if (config.attentionLevels.Contains(level))
+        {
+          parts.Add(new Cyvivex.Image.ScratchSdModels.SpatialTransformer(config, outCh));
+        }
+        if (upsample != null)
+        {
+          parts.Add(upsample);
+        }
+        return new ModuleList<torch.nn.Module>(parts.ToArray());
+      }
+      /// <summary>
+      /// Runs one block's parts in order: resblocks get the time embedding, transformers the text
+      /// context, anything else (conv_in, down- and upsamplers) only the tensor.
+      /// </summary>
+      internal static Tensor runBlock(ModuleList<torch.nn.Module> block, Tensor x, Tensor emb, Tensor context)
+      {
+        Tensor h = x;
+        foreach (torch.nn.Module m in block)
+        {
+          using DisposeScope scope = torch.NewDisposeScope();
+          if (m is Cyvivex.Image.ScratchSdModels.UnetResBlock)
+          {
+            h = ((Cyvivex.Image.ScratchSdModels.UnetResBlock)m).Forward(h, emb);
+          }
+          else if (m is Cyvivex.Image.ScratchSdModels.SpatialTransformer)
+          {
+            h = ((Cyvivex.Image.ScratchSdModels.SpatialTransformer)m).Forward(h, context);
+          }
+          else if (m is Cyvivex.Image.ScratchSdModels.UnetDownsample)
+          {
+            h = ((Cyvivex.Image.ScratchSdModels.UnetDownsample)m).Forward(h);
+          }
+          else if (m is Cyvivex.Image.ScratchSdModels.UnetUpsample)
+          {
+            h = ((Cyvivex.Image.ScratchSdModels.UnetUpsample)m).Forward(h);
+          }
+          else
+          {
+            h = ((Module<Tensor, Tensor>)m).forward(h);
+          }
+          h = h.MoveToOuterDisposeScope();
+        }
+        return h;
+      }
+      /// <summary>
+      /// x is [batch, latentChannels, H, W] with H and W divisible by 2^(levels - 1); timesteps is
+      /// [batch]; context is [batch, tokens, contextDim]. Returns the predicted noise, shaped as x.
+      /// </summary>
+      public Tensor Forward(Tensor x, Tensor timesteps, Tensor context)
+      {
+        if (initialized < 1)
+        {
+          global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
+        }
+        Tensor emb = ((Module<Tensor, Tensor>)time_embed).forward(Cyvivex.Image.ScratchSdModels.timestepEmbedding(timesteps, modelCh));
+        Stack<Tensor> skips = new Stack<Tensor>();
+        Tensor h = x;
+        foreach (torch.nn.Module block in input_blocks)
+        {
+          h = Cyvivex.Image.ScratchSdModels.UnetModel.runBlock((ModuleList<torch.nn.Module>)block, h, emb, context);
+          skips.Push(h);
+        }
+        h = Cyvivex.Image.ScratchSdModels.UnetModel.runBlock(middle_block, h, emb, context);
+        foreach (torch.nn.Module block in output_blocks)
+        {
+          h = Cyvivex.Image.ScratchSdModels.UnetModel.runBlock((ModuleList<torch.nn.Module>)block, torch.cat(new Tensor[2]{ h, skips.Pop() }, 1L), emb, context);
+        }
+        return ((Module<Tensor, Tensor>)@out).forward(h);
+      }
       public Cyvivex.Image.ScratchSdModels.SdUnetConfig Config
       {
         get
@@ -1335,6 +1905,30 @@ namespace Cyvivex.Image
     {
       internal ModuleList<Cyvivex.Image.ScratchSdModels.ClipEncoderLayer> layers;
       internal int initialized;
+      public ClipEncoder(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipEncoder")
+      {
+        Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[] array = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[config.numLayers];
+        for (int i = 0; i < array.Length; i++)
+        {
+          array[i] = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer(config);
+        }
+        this.layers = new ModuleList<Cyvivex.Image.ScratchSdModels.ClipEncoderLayer>(array);
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
+      public Tensor Forward(Tensor x)
+      {
+        if (initialized < 1)
+        {
+          global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
+        }
+        Tensor h = x;
+        foreach (Cyvivex.Image.ScratchSdModels.ClipEncoderLayer layer in layers)
+        {
+          h = layer.Forward(h);
+        }
+        return h;
+      }
     }
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
@@ -1343,6 +1937,39 @@ namespace Cyvivex.Image
       internal ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> block;
       internal Cyvivex.Image.ScratchSdModels.VaeDownsample downsample;
       internal int initialized;
+      /// <summary>
+      /// numResBlocks blocks, the first taking inCh to outCh; downsample stays null at the last
+      /// level, which has no downsample key in the checkpoint.
+      /// </summary>
+      public VaeDownLevel(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int inCh, int outCh, bool hasDownsample) : base("VaeDownLevel")
+      {
+        Cyvivex.Image.ScratchSdModels.VaeResBlock[] array = new Cyvivex.Image.ScratchSdModels.VaeResBlock[config.numResBlocks];
+        for (int i = 0; i < array.Length; i++)
+        {
+          array[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
+        }
+        this.block = new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(array);
+        this.downsample = hasDownsample ? new Cyvivex.Image.ScratchSdModels.VaeDownsample(outCh) : null;
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
+      public Tensor Forward(Tensor x)
+      {
+        if (initialized < 1)
+        {
+          global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
+        }
+        Tensor h = x;
+        foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in block)
+        {
+          // One scope per block keeps a full-resolution level's peak to a single block's tensors.
+          using (torch.NewDisposeScope())
+          {
+            h = b.Forward(h).MoveToOuterDisposeScope();
+          }
+        }
+        return (downsample == null) ? h : downsample.Forward(h);
+      }
     }
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
@@ -1351,6 +1978,38 @@ namespace Cyvivex.Image
       internal ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> block;
       internal Cyvivex.Image.ScratchSdModels.VaeUpsample upsample;
       internal int initialized;
+      /// <summary>
+      /// numResBlocks + 1 blocks, the first taking inCh to outCh; upsample stays null at level 0.
+      /// </summary>
+      public VaeUpLevel(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int inCh, int outCh, bool hasUpsample) : base("VaeUpLevel")
+      {
+        Cyvivex.Image.ScratchSdModels.VaeResBlock[] array = new Cyvivex.Image.ScratchSdModels.VaeResBlock[config.numResBlocks + 1];
+        for (int i = 0; i < array.Length; i++)
+        {
+          array[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
+        }
+        this.block = new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(array);
+        this.upsample = hasUpsample ? new Cyvivex.Image.ScratchSdModels.VaeUpsample(outCh) : null;
+        this.RegisterComponents();
+        this.initialized = 1;
+      }
+      public Tensor Forward(Tensor x)
+      {
+        if (initialized < 1)
+        {
+          global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
+        }
+        Tensor h = x;
+        foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in block)
+        {
+          // One scope per block keeps a full-resolution level's peak to a single block's tensors.
+          using (torch.NewDisposeScope())
+          {
+            h = b.Forward(h).MoveToOuterDisposeScope();
+          }
+        }
+        return (upsample == null) ? h : upsample.Forward(h);
+      }
     }
   }
 }

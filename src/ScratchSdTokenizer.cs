@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -45,6 +46,35 @@ namespace Cyvivex.Image
             internal int bosId;
             internal int eosId;
             internal Dictionary<string, FSharpList<string>> cache;
+
+            /// The start and end ids are looked up in the vocabulary, so it must hold both markers.
+            public ClipTokenizer(Dictionary<string, int> vocab, Dictionary<Tuple<string, string>, int> mergeRanks)
+            {
+                this.vocab = vocab;
+                this.mergeRanks = mergeRanks;
+                this.bosId = vocab["<|startoftext|>"];
+                this.eosId = vocab["<|endoftext|>"];
+                this.cache = new Dictionary<string, FSharpList<string>>();
+            }
+
+            /// Reads a Hugging Face tokenizer/ folder: vocab.json (piece to id) and merges.txt (one
+            /// "a b" pair a line, after an optional "#version" header line).
+            public static ClipTokenizer FromFolder(string dir)
+            {
+                var vocab = new List<Tuple<string, int>>();
+                using (var doc = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(dir, "vocab.json"))))
+                {
+                    foreach (var p in doc.RootElement.EnumerateObject()) vocab.Add(Tuple.Create(p.Name, p.Value.GetInt32()));
+                }
+                var merges = new List<Tuple<string, string>>();
+                foreach (var line in File.ReadLines(Path.Combine(dir, "merges.txt")))
+                {
+                    if (line.StartsWith("#version") || line.Trim().Length == 0) continue;
+                    string[] parts = line.Split(' ');
+                    merges.Add(Tuple.Create(parts[0], parts[1]));
+                }
+                return FromTables(ListModule.OfSeq(vocab), ListModule.OfSeq(merges));
+            }
 
             public static ClipTokenizer FromTables(FSharpList<Tuple<string, int>> vocab, FSharpList<Tuple<string, string>> merges)
             {

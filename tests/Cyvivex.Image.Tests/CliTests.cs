@@ -62,6 +62,19 @@ namespace Cyvivex.Image.Tests
         }
 
         [Fact]
+        public void Scratch_ChecksItsArgumentsAndModelBeforeLoading()
+        {
+            string dir = Cli.Workspace();
+            var sampler = Cli.Run("scratch", "--model", Path.Combine(dir, "m.gguf"), "--clip-tokenizer", dir, "--sampler", "foo");
+            Assert.Equal(1, sampler.Code);
+            Assert.Equal("Error: Unknown scratch sampler: foo (expected ddim or ddpm)\n", sampler.Err);
+            var model = Cli.Run("scratch", "--model", Path.Combine(dir, "sd15.safetensors"), "--clip-tokenizer", dir, "--prompt", "a cat");
+            Assert.Equal(1, model.Code);
+            Assert.StartsWith("Error: Model not found at '" + Path.Combine(dir, "sd15.safetensors") + "'", model.Err);
+            Assert.StartsWith("Error: Tokenizer folder not found", Cli.Run("scratch", "--model", Path.Combine(dir, "m.gguf"), "--clip-tokenizer", Path.Combine(dir, "none")).Err);
+        }
+
+        [Fact]
         public void TextToImageParser_AppliesFlagsLaterOnesWinAndClampsThreads()
         {
             var parsed = Config.parseTextToImageArgs(Types.DiffusionModelConfigs.defaultCpu, Types.TextToImageDefaults.sd15, Config.CliDefaults.standard,
