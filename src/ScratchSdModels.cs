@@ -1930,6 +1930,31 @@ namespace Cyvivex.Image
         return h;
       }
     }
+    /// <summary>
+    /// A VAE level's res blocks: the first takes inCh to outCh, the rest keep outCh.
+    /// </summary>
+    internal static ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> vaeResBlocks(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int count, int inCh, int outCh)
+    {
+      Cyvivex.Image.ScratchSdModels.VaeResBlock[] array = new Cyvivex.Image.ScratchSdModels.VaeResBlock[count];
+      for (int i = 0; i < array.Length; i++)
+      {
+        array[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
+      }
+      return new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(array);
+    }
+    internal static Tensor runVaeResBlocks(ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> block, Tensor x)
+    {
+      Tensor h = x;
+      foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in block)
+      {
+        // One scope per block keeps a full-resolution level's peak to a single block's tensors.
+        using (torch.NewDisposeScope())
+        {
+          h = b.Forward(h).MoveToOuterDisposeScope();
+        }
+      }
+      return h;
+    }
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     public class VaeDownLevel : Module
@@ -1943,12 +1968,7 @@ namespace Cyvivex.Image
       /// </summary>
       public VaeDownLevel(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int inCh, int outCh, bool hasDownsample) : base("VaeDownLevel")
       {
-        Cyvivex.Image.ScratchSdModels.VaeResBlock[] array = new Cyvivex.Image.ScratchSdModels.VaeResBlock[config.numResBlocks];
-        for (int i = 0; i < array.Length; i++)
-        {
-          array[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
-        }
-        this.block = new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(array);
+        this.block = Cyvivex.Image.ScratchSdModels.vaeResBlocks(config, config.numResBlocks, inCh, outCh);
         this.downsample = hasDownsample ? new Cyvivex.Image.ScratchSdModels.VaeDownsample(outCh) : null;
         this.RegisterComponents();
         this.initialized = 1;
@@ -1959,15 +1979,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = x;
-        foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in block)
-        {
-          // One scope per block keeps a full-resolution level's peak to a single block's tensors.
-          using (torch.NewDisposeScope())
-          {
-            h = b.Forward(h).MoveToOuterDisposeScope();
-          }
-        }
+        Tensor h = Cyvivex.Image.ScratchSdModels.runVaeResBlocks(block, x);
         return (downsample == null) ? h : downsample.Forward(h);
       }
     }
@@ -1983,12 +1995,7 @@ namespace Cyvivex.Image
       /// </summary>
       public VaeUpLevel(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int inCh, int outCh, bool hasUpsample) : base("VaeUpLevel")
       {
-        Cyvivex.Image.ScratchSdModels.VaeResBlock[] array = new Cyvivex.Image.ScratchSdModels.VaeResBlock[config.numResBlocks + 1];
-        for (int i = 0; i < array.Length; i++)
-        {
-          array[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
-        }
-        this.block = new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(array);
+        this.block = Cyvivex.Image.ScratchSdModels.vaeResBlocks(config, config.numResBlocks + 1, inCh, outCh);
         this.upsample = hasUpsample ? new Cyvivex.Image.ScratchSdModels.VaeUpsample(outCh) : null;
         this.RegisterComponents();
         this.initialized = 1;
@@ -1999,15 +2006,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = x;
-        foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in block)
-        {
-          // One scope per block keeps a full-resolution level's peak to a single block's tensors.
-          using (torch.NewDisposeScope())
-          {
-            h = b.Forward(h).MoveToOuterDisposeScope();
-          }
-        }
+        Tensor h = Cyvivex.Image.ScratchSdModels.runVaeResBlocks(block, x);
         return (upsample == null) ? h : upsample.Forward(h);
       }
     }
