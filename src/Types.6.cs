@@ -186,7 +186,7 @@ namespace Cyvivex.Image
         {
             /// <summary>
             /// The error payload. Only the one-argument constructor sets it. The parameterless and
-            /// serialization constructors leave it null, and hashing and equality read through it.
+            /// serialization constructors leave it null, which hashes as 0 and equals only another null.
             /// </summary>
             internal Types.ImageError data0;
 
@@ -220,7 +220,7 @@ namespace Cyvivex.Image
                 // Because hash starts at 0, both shift terms are 0. The result is just the
                 // constant plus the payload's hash, wrapping on overflow. For example, a payload
                 // hash of 0 gives -1640531527.
-                hash = -1640531527 + (Data0.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + ((Data0 is null ? 0 : Data0.GetHashCode(comp)) + ((hash << 6) + (hash >> 2)));
                 return hash;
             }
 
@@ -243,7 +243,7 @@ namespace Cyvivex.Image
                 // Any other Exception type, and null, compare unequal here rather than throwing.
                 if (obj is Types.ImageException other)
                 {
-                    return Data0.Equals(other.Data0, comp);
+                    return Data0 is null ? other.Data0 is null : Data0.Equals(other.Data0, comp);
                 }
                 return false;
             }
@@ -259,7 +259,7 @@ namespace Cyvivex.Image
             {
                 if (obj is Types.ImageException other)
                 {
-                    return Data0.Equals(other.Data0);
+                    return Data0 is null ? other.Data0 is null : Data0.Equals(other.Data0);
                 }
                 return false;
             }
