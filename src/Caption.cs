@@ -18,11 +18,11 @@ public static class Caption
     /// </summary>
     public static MultimodalModel loadModel(Types.CaptionModelConfig config)
     {
-        if (string.IsNullOrEmpty(config.np) || !File.Exists(config.np))
-            throw new Types.ImageException(Types.ImageError.NewModelNotFound(config.np ?? ""));
+        if (string.IsNullOrEmpty(config.modelPath) || !File.Exists(config.modelPath))
+            throw new Types.ImageException(Types.ImageError.NewModelNotFound(config.modelPath ?? ""));
         try
         {
-            return MultimodalModel.Load(config.np);
+            return MultimodalModel.Load(config.modelPath);
         }
         catch (Exception e)
         {

@@ -242,7 +242,7 @@ namespace Cyvivex.Image
                 // back to false.
                 if (string.Equals(flag, "--gpu"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, true);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, true);
                     args = rest;
                 }
                 else if (string.Equals(flag, "--verbose"))
@@ -258,9 +258,9 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--model"))
                 {
-                    // Replaces the first argument, ll, with the value exactly as typed; nothing
+                    // Replaces the first argument, modelPath, with the value exactly as typed; nothing
                     // here checks that the path exists.
-                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--prompt"))
@@ -331,7 +331,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--quantization"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, parseQuantization(value), modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, parseQuantization(value), modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--threads"))
@@ -340,7 +340,7 @@ namespace Cyvivex.Image
                     // Clamps to at least one: "8" stays 8, while "0" and "-4" both become 1. Text
                     // that is not an integer still throws inside parseInt before the clamp is
                     // reached.
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, 1 < threads ? threads : 1, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, 1 < threads ? threads : 1, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--vae"))
@@ -348,12 +348,12 @@ namespace Cyvivex.Image
                     // The value is wrapped in Some because the second argument is an option, and
                     // once set, no flag here resets it to None. --lora below does the same for the
                     // third argument, and only this text-to-image parser accepts --lora.
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, FSharpOption<string>.Some(value), modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, FSharpOption<string>.Some(value), modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--lora"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, FSharpOption<string>.Some(value), modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, FSharpOption<string>.Some(value), modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--output"))
@@ -396,7 +396,7 @@ namespace Cyvivex.Image
 
                 if (string.Equals(flag, "--gpu"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, true);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, true);
                     args = rest;
                 }
                 else if (string.Equals(flag, "--verbose"))
@@ -410,7 +410,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--model"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--prompt"))
@@ -462,13 +462,13 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--quantization"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, parseQuantization(value), modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, parseQuantization(value), modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--threads"))
                 {
                     var threads = parseInt(value);
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, 1 < threads ? threads : 1, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, 1 < threads ? threads : 1, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--output"))
@@ -488,7 +488,7 @@ namespace Cyvivex.Image
             }
 
             // No flag in this loop replaces the last argument of ImageToImageParams, _outputSize, or the
-            // sixth model argument, lq, so both always carry the caller's values.
+            // sixth model argument, useFlashAttention, so both always carry the caller's values.
             return new Tuple<Types.DiffusionModelConfig, Types.ImageToImageParams, CliConfig>(modelCfg, imgParams, cliCfg);
         }
 
@@ -509,7 +509,7 @@ namespace Cyvivex.Image
 
                 if (string.Equals(flag, "--gpu"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, true);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, true);
                     args = rest;
                 }
                 else if (string.Equals(flag, "--verbose"))
@@ -523,7 +523,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--model"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--prompt"))
@@ -584,18 +584,18 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--quantization"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, parseQuantization(value), modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, parseQuantization(value), modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--threads"))
                 {
                     var threads = parseInt(value);
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, 1 < threads ? threads : 1, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, 1 < threads ? threads : 1, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--vae"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, FSharpOption<string>.Some(value), modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, FSharpOption<string>.Some(value), modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--output"))
@@ -641,7 +641,7 @@ namespace Cyvivex.Image
 
                 if (string.Equals(flag, "--gpu"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, true);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, true);
                     args = rest;
                 }
                 else if (string.Equals(flag, "--verbose"))
@@ -655,7 +655,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--model"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--prompt"))
@@ -722,18 +722,18 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--quantization"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, parseQuantization(value), modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, parseQuantization(value), modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--threads"))
                 {
                     var threads = parseInt(value);
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, 1 < threads ? threads : 1, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, 1 < threads ? threads : 1, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--vae"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, FSharpOption<string>.Some(value), modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, FSharpOption<string>.Some(value), modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--output"))
@@ -778,7 +778,7 @@ namespace Cyvivex.Image
 
                 if (string.Equals(flag, "--gpu"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, true);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, true);
                     args = rest;
                 }
                 else if (string.Equals(flag, "--verbose"))
@@ -792,90 +792,90 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--model"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.lm, modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(value, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--prompt"))
                 {
-                    // The prompt is the first of eleven arguments, nd. Every branch lists all
+                    // The prompt is the first of eleven arguments, prompt. Every branch lists all
                     // eleven, so adding a field to VideoToVideoParams means editing each
                     // constructor call in this loop.
-                    vidParams = new Types.VideoToVideoParams(value, vidParams.ne, vidParams.nf, vidParams.ng, vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(value, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--source"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, value, vidParams.ng, vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, value, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--negative"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, value, vidParams.nf, vidParams.ng, vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, value, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--width"))
                 {
-                    var size = vidParams.ng;
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, new Types.ImageSize(parseInt(value), size.Height), vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    var size = vidParams.size;
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, new Types.ImageSize(parseInt(value), size.Height), vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--height"))
                 {
-                    var size = vidParams.ng;
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, new Types.ImageSize(size.Width, parseInt(value)), vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    var size = vidParams.size;
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, new Types.ImageSize(size.Width, parseInt(value)), vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--steps"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, vidParams.ng, parseInt(value), vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, parseInt(value), vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--cfg"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, vidParams.ng, vidParams.nh, parseFloat(value), vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, parseFloat(value), vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--seed"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, vidParams.ng, vidParams.nh, vidParams.ni, parseLong(value), vidParams.nk, vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, parseLong(value), vidParams.sampler, vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--sampler"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, vidParams.ng, vidParams.nh, vidParams.ni, vidParams.nj, parseSampler(value), vidParams.nl, vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, parseSampler(value), vidParams.frameCount, vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--frames"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, vidParams.ng, vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, parseInt(value), vidParams.nm, vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, parseInt(value), vidParams.fps, vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--fps"))
                 {
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, vidParams.ng, vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, parseInt(value), vidParams.no);
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, parseInt(value), vidParams.conditioningStrength);
                     args = next;
                 }
                 else if (string.Equals(flag, "--vace-strength"))
                 {
                     // Parsed under the invariant rules of parseFloat and stored in the eleventh
                     // argument, named no. No range is enforced here.
-                    vidParams = new Types.VideoToVideoParams(vidParams.nd, vidParams.ne, vidParams.nf, vidParams.ng, vidParams.nh, vidParams.ni, vidParams.nj, vidParams.nk, vidParams.nl, vidParams.nm, parseFloat(value));
+                    vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, parseFloat(value));
                     args = next;
                 }
                 else if (string.Equals(flag, "--quantization"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, parseQuantization(value), modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, parseQuantization(value), modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--threads"))
                 {
                     var threads = parseInt(value);
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, modelCfg.lm, modelCfg.ln, modelCfg.lo, 1 < threads ? threads : 1, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, modelCfg.vaePath, modelCfg.loraPath, modelCfg.quantization, 1 < threads ? threads : 1, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--vae"))
                 {
-                    modelCfg = new Types.DiffusionModelConfig(modelCfg.ll, FSharpOption<string>.Some(value), modelCfg.ln, modelCfg.lo, modelCfg.lp, modelCfg.lq, modelCfg.lr);
+                    modelCfg = new Types.DiffusionModelConfig(modelCfg.modelPath, FSharpOption<string>.Some(value), modelCfg.loraPath, modelCfg.quantization, modelCfg.threadCount, modelCfg.useFlashAttention, modelCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--output"))
@@ -920,9 +920,9 @@ namespace Cyvivex.Image
 
                 if (string.Equals(flag, "--gpu"))
                 {
-                    // CaptionModelConfig takes two arguments; --gpu keeps the first, np, and sets
-                    // the second to true.
-                    captionCfg = new Types.CaptionModelConfig(captionCfg.np, true);
+                    // CaptionModelConfig takes two arguments; --gpu keeps the first, modelPath, and
+                    // sets the second to true.
+                    captionCfg = new Types.CaptionModelConfig(captionCfg.modelPath, true);
                     args = rest;
                 }
                 else if (string.Equals(flag, "--verbose"))
@@ -936,7 +936,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--model"))
                 {
-                    captionCfg = new Types.CaptionModelConfig(value, captionCfg.nq);
+                    captionCfg = new Types.CaptionModelConfig(value, captionCfg.gpuEnabled);
                     args = next;
                 }
                 else if (string.Equals(flag, "--image"))
@@ -955,7 +955,7 @@ namespace Cyvivex.Image
                 else if (string.Equals(flag, "--audio"))
                 {
                     // Unlike the video parsers, --audio here goes into CaptionParams as the third
-                    // argument, nt, and leaves CliConfig.audioPath untouched.
+                    // argument, audioPath, and leaves CliConfig.audioPath untouched.
                     captionParams = new Types.CaptionParams(captionParams.imagePath, captionParams.videoPath, FSharpOption<string>.Some(value), captionParams.frameSamples, captionParams.detail, captionParams.maxTokens, captionParams.customPrompt);
                     args = next;
                 }

@@ -550,7 +550,7 @@ public static partial class Types {
                   return num2;
                 }
                 else {
-                  return Types.ku(this, obj, null);
+                  return Types.GeneratedImageCompareTail(this, obj, null);
                 }
               }
             }
@@ -593,7 +593,7 @@ public static partial class Types {
                   return num2;
                 }
                 else {
-                  return Types.kv(this, obj2, null);
+                  return Types.GeneratedImageCompareTailWithComparer(this, obj2, null);
                 }
               }
             }

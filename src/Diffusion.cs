@@ -481,11 +481,11 @@ public static partial class Diffusion
     internal static DiffusionModelParameter buildModelParameter(Types.DiffusionModelConfig config) =>
         new DiffusionModelParameter
         {
-            ModelPath = config.ll,
-            VaePath = config.lm is { } vae ? vae.Value : "",
-            ThreadCount = config.lp,
-            FlashAttention = config.lq,
-            Quantization = mapQuantization(config.lo),
+            ModelPath = config.modelPath,
+            VaePath = config.vaePath is { } vae ? vae.Value : "",
+            ThreadCount = config.threadCount,
+            FlashAttention = config.useFlashAttention,
+            Quantization = mapQuantization(config.quantization),
         };
 
     /// <summary>
@@ -495,8 +495,8 @@ public static partial class Diffusion
     /// </summary>
     public static DiffusionModelHandle loadModel(Types.DiffusionModelConfig config)
     {
-        if (string.IsNullOrEmpty(config.ll) || !File.Exists(config.ll))
-            throw new Types.ImageException(Types.ImageError.NewModelNotFound(config.ll ?? ""));
+        if (string.IsNullOrEmpty(config.modelPath) || !File.Exists(config.modelPath))
+            throw new Types.ImageException(Types.ImageError.NewModelNotFound(config.modelPath ?? ""));
         lock (cacheLock)
         {
             if (!cachingEnabled)

@@ -910,42 +910,42 @@ namespace Cyvivex.Image
         }
         else if (string.Equals(flag, "--prompt"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(value, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(value, currP.negative, currP.steps, currP.cfg, currP.seed, currP.width, currP.height, currP.initImage, currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--negative"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, value, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, value, currP.steps, currP.cfg, currP.seed, currP.width, currP.height, currP.initImage, currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--steps"))
         {
           // Numbers are parsed with the invariant culture, so "7.5" means the same on every
           // locale. Malformed text throws FormatException, and out-of-range text throws
           // OverflowException; nothing here catches either.
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, int.Parse(value, CultureInfo.InvariantCulture), currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, int.Parse(value, CultureInfo.InvariantCulture), currP.cfg, currP.seed, currP.width, currP.height, currP.initImage, currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--cfg"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture), currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture), currP.seed, currP.width, currP.height, currP.initImage, currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--seed"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, long.Parse(value, CultureInfo.InvariantCulture), currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, long.Parse(value, CultureInfo.InvariantCulture), currP.width, currP.height, currP.initImage, currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--width"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, int.Parse(value, CultureInfo.InvariantCulture), currP.fp, currP.fq, currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, currP.seed, int.Parse(value, CultureInfo.InvariantCulture), currP.height, currP.initImage, currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--height"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, int.Parse(value, CultureInfo.InvariantCulture), currP.fq, currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, currP.seed, currP.width, int.Parse(value, CultureInfo.InvariantCulture), currP.initImage, currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--image"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, FSharpOption<string>.Some(value), currP.fr, currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, currP.seed, currP.width, currP.height, FSharpOption<string>.Some(value), currP.strength, currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--strength"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture), currP.fs, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, currP.seed, currP.width, currP.height, currP.initImage, float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture), currP.sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--sampler"))
         {
@@ -966,11 +966,11 @@ namespace Cyvivex.Image
             string msg = "Unknown scratch sampler: " + s + " (expected ddim or ddpm)";
             throw new Exception(msg);
           }
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, sampler, currP.ft);
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, currP.seed, currP.width, currP.height, currP.initImage, currP.strength, sampler, currP.previewEvery);
         }
         else if (string.Equals(flag, "--preview-every"))
         {
-          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.fj, currP.fk, currP.fl, currP.fm, currP.fn, currP.fo, currP.fp, currP.fq, currP.fr, currP.fs, int.Parse(value, CultureInfo.InvariantCulture));
+          p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, currP.seed, currP.width, currP.height, currP.initImage, currP.strength, currP.sampler, int.Parse(value, CultureInfo.InvariantCulture));
         }
         else if (string.Equals(flag, "--output"))
         {
@@ -1663,7 +1663,7 @@ namespace Cyvivex.Image
         Diffusion.setProgressCallback(FSharpOption<FSharpFunc<Types.GenerationProgress, Unit>>.Some(Program.VideoToVideoProgressHandler.Instance));
         using Diffusion.DiffusionModelHandle handle = Diffusion.loadModel(parsed.Item1);
         if (cliCfg.verbose)
-          new Program.VideoToVideoStringIntPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<string, int>>("Source video: %s (up to %d control frames)"))).Invoke(vidParams.nf).Invoke(vidParams.nl);
+          new Program.VideoToVideoStringIntPrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<string, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<string, int>>("Source video: %s (up to %d control frames)"))).Invoke(vidParams.sourceVideoPath).Invoke(vidParams.frameCount);
         Types.GeneratedVideo video = Diffusion.videoToVideo(handle, vidParams);
         Program.printVideoResult(Program.saveOutputVideo("vid2vid", cliCfg, video), video);
         return 0;
@@ -1842,14 +1842,14 @@ namespace Cyvivex.Image
       {
         Console.Error.Write(PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<int, int>>("\rDenoising... step %d%P()/%d%P()", new object[]
         {
-          progress.fu,
-          progress.fv
+          progress.step,
+          progress.totalSteps
         }, null)));
-        if (Operators.Equals(progress.fu, progress.fv))
+        if (Operators.Equals(progress.step, progress.totalSteps))
         {
           Console.Error.WriteLine();
         }
-        FSharpOption<byte[]> previewOpt = progress.fw;
+        FSharpOption<byte[]> previewOpt = progress.preview;
         // A null option is None here, so no preview is written for this step.
         if (previewOpt == null)
         {
@@ -1864,7 +1864,7 @@ namespace Cyvivex.Image
         File.WriteAllBytes(Path.Combine(this.outputDir.contents, PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<long, int>>("scratch_%d%P()_preview_step%03d%P().png", new object[]
         {
           this.runStamp,
-          progress.fu
+          progress.step
         }, null))), pngBytes);
         return null;
       }
@@ -1949,7 +1949,7 @@ namespace Cyvivex.Image
         }, null)));
         File.WriteAllBytes(outputPath, png);
         PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Out, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Image saved: %s")).Invoke(outputPath);
-        new Program.ScratchSizePrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d"))).Invoke(p.contents.fo).Invoke(p.contents.fp);
+        new Program.ScratchSizePrinter(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<int, FSharpFunc<int, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<int, Unit>>, TextWriter, Unit, Unit, Tuple<int, int>>("  Size: %dx%d"))).Invoke(p.contents.width).Invoke(p.contents.height);
         return 0;
       }
     }

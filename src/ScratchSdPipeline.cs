@@ -111,60 +111,60 @@ namespace Cyvivex.Image
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
     public sealed class ScratchGenerateParams : IEquatable<Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams>, IStructuralEquatable, IComparable<Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams>, IComparable, IStructuralComparable
     {
-      internal string fj;
-      internal string fk;
-      internal int fl;
-      internal float fm;
-      internal long fn;
-      internal int fo;
-      internal int fp;
-      internal FSharpOption<string> fq;
-      internal float fr;
-      internal Cyvivex.Image.ScratchSdPipeline.ScratchSamplerKind fs;
-      internal int ft;
+      internal string prompt;
+      internal string negative;
+      internal int steps;
+      internal float cfg;
+      internal long seed;
+      internal int width;
+      internal int height;
+      internal FSharpOption<string> initImage;
+      internal float strength;
+      internal Cyvivex.Image.ScratchSdPipeline.ScratchSamplerKind sampler;
+      internal int previewEvery;
       public ScratchGenerateParams(string prompt, string negative, int steps, float cfg, long seed, int width, int height, FSharpOption<string> initImage, float strength, Cyvivex.Image.ScratchSdPipeline.ScratchSamplerKind sampler, int previewEvery)
       {
-        this.fj = prompt;
-        this.fk = negative;
-        this.fl = steps;
-        this.fm = cfg;
-        this.fn = seed;
-        this.fo = width;
-        this.fp = height;
-        this.fq = initImage;
-        this.fr = strength;
-        this.fs = sampler;
-        this.ft = previewEvery;
+        this.prompt = prompt;
+        this.negative = negative;
+        this.steps = steps;
+        this.cfg = cfg;
+        this.seed = seed;
+        this.width = width;
+        this.height = height;
+        this.initImage = initImage;
+        this.strength = strength;
+        this.sampler = sampler;
+        this.previewEvery = previewEvery;
       }
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
-      public string Prompt => fj;
+      public string Prompt => prompt;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
-      public string Negative => fk;
+      public string Negative => negative;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
-      public int Steps => fl;
+      public int Steps => steps;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
-      public float Cfg => fm;
+      public float Cfg => cfg;
       /// <summary>
       /// -1 asks for a random seed.
       /// </summary>
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
-      public long Seed => fn;
+      public long Seed => seed;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
-      public int Width => fo;
+      public int Width => width;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
-      public int Height => fp;
+      public int Height => height;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
-      public FSharpOption<string> InitImage => fq;
+      public FSharpOption<string> InitImage => initImage;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 8)]
-      public float Strength => fr;
+      public float Strength => strength;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 9)]
-      public Cyvivex.Image.ScratchSdPipeline.ScratchSamplerKind Sampler => fs;
+      public Cyvivex.Image.ScratchSdPipeline.ScratchSamplerKind Sampler => sampler;
       /// <summary>
       /// 0 writes no previews.
       /// </summary>
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 10)]
-      public int PreviewEvery => ft;
-      internal object[] fields() => new object[11]{ fj, fk, fl, fm, fn, fo, fp, fq, fr, fs, ft };
+      public int PreviewEvery => previewEvery;
+      internal object[] fields() => new object[11]{ prompt, negative, steps, cfg, seed, width, height, initImage, strength, sampler, previewEvery };
       public override string ToString()
       {
         return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams, string>, Unit, string, string, Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams>("%+A")).Invoke(this);
@@ -180,29 +180,29 @@ namespace Cyvivex.Image
       public sealed override bool Equals(object obj) => this.Equals(obj as Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams);
     }
     /// <summary>
-    /// One report per denoising step: fu is the step (from 1), fv the number of steps this run
-    /// takes, fw the preview PNG when one was made at this step.
+    /// One report per denoising step: step counts from 1, totalSteps is the number of steps this
+    /// run takes, preview the PNG when one was made at this step.
     /// </summary>
     [Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
     public sealed class ScratchProgress : IEquatable<Cyvivex.Image.ScratchSdPipeline.ScratchProgress>, IStructuralEquatable, IComparable<Cyvivex.Image.ScratchSdPipeline.ScratchProgress>, IComparable, IStructuralComparable
     {
-      internal int fu;
-      internal int fv;
-      internal FSharpOption<byte[]> fw;
+      internal int step;
+      internal int totalSteps;
+      internal FSharpOption<byte[]> preview;
       public ScratchProgress(int step, int totalSteps, FSharpOption<byte[]> preview)
       {
-        this.fu = step;
-        this.fv = totalSteps;
-        this.fw = preview;
+        this.step = step;
+        this.totalSteps = totalSteps;
+        this.preview = preview;
       }
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
-      public int Step => fu;
+      public int Step => step;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
-      public int TotalSteps => fv;
+      public int TotalSteps => totalSteps;
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 2)]
-      public FSharpOption<byte[]> Preview => fw;
-      internal object[] fields() => new object[3]{ fu, fv, fw };
+      public FSharpOption<byte[]> Preview => preview;
+      internal object[] fields() => new object[3]{ step, totalSteps, preview };
       public override string ToString()
       {
         return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Cyvivex.Image.ScratchSdPipeline.ScratchProgress, string>>(new PrintfFormat<FSharpFunc<Cyvivex.Image.ScratchSdPipeline.ScratchProgress, string>, Unit, string, string, Cyvivex.Image.ScratchSdPipeline.ScratchProgress>("%+A")).Invoke(this);
@@ -502,23 +502,23 @@ namespace Cyvivex.Image
     /// </summary>
     internal static void checkParams(Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams p, Cyvivex.Image.ScratchSdModels.SdVaeConfig vaeConfig, Cyvivex.Image.ScratchSdModels.SdUnetConfig unetConfig)
     {
-      if (p.fl <= 0 || p.fl > TrainSteps)
+      if (p.steps <= 0 || p.steps > TrainSteps)
       {
-        throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.fl));
+        throw new Types.ImageException(Types.ImageError.NewInvalidSteps(p.steps));
       }
-      if (!(p.fm > 0f))
+      if (!(p.cfg > 0f))
       {
-        throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.fm));
+        throw new Types.ImageException(Types.ImageError.NewInvalidCfgScale(p.cfg));
       }
-      if (!(p.fr >= 0f && p.fr <= 1f))
+      if (!(p.strength >= 0f && p.strength <= 1f))
       {
-        throw new Types.ImageException(Types.ImageError.NewInvalidStrength(p.fr));
+        throw new Types.ImageException(Types.ImageError.NewInvalidStrength(p.strength));
       }
       int vaeFactor = 1 << (vaeConfig.channelMult.Length - 1);
       int multiple = vaeFactor << (unetConfig.channelMult.Length - 1);
-      if (p.fo <= 0 || p.fp <= 0 || p.fo % multiple != 0 || p.fp % multiple != 0)
+      if (p.width <= 0 || p.height <= 0 || p.width % multiple != 0 || p.height % multiple != 0)
       {
-        throw new Types.ImageException(Types.ImageError.NewInvalidDimensions(p.fo, p.fp, "width and height must be positive multiples of " + multiple.ToString() + " (the VAE scales by " + vaeFactor.ToString() + ", the U-Net halves the latent " + (unetConfig.channelMult.Length - 1).ToString() + " times)"));
+        throw new Types.ImageException(Types.ImageError.NewInvalidDimensions(p.width, p.height, "width and height must be positive multiples of " + multiple.ToString() + " (the VAE scales by " + vaeFactor.ToString() + ", the U-Net halves the latent " + (unetConfig.channelMult.Length - 1).ToString() + " times)"));
       }
     }
     /// <summary>
@@ -535,9 +535,9 @@ namespace Cyvivex.Image
       {
         throw new Exception("Tokenizer folder not found: " + tokenizerDir);
       }
-      if (p.fq != null && !File.Exists(p.fq.Value))
+      if (p.initImage != null && !File.Exists(p.initImage.Value))
       {
-        throw new Types.ImageException(Types.ImageError.NewSourceImageNotFound(p.fq.Value));
+        throw new Types.ImageException(Types.ImageError.NewSourceImageNotFound(p.initImage.Value));
       }
       Cyvivex.Image.ScratchSdPipeline.checkParams(p, Cyvivex.Image.ScratchSdModels.SdVaeConfig.Sd15, Cyvivex.Image.ScratchSdModels.SdUnetConfig.Sd15);
     }
@@ -552,20 +552,20 @@ namespace Cyvivex.Image
     {
       Cyvivex.Image.ScratchSdPipeline.checkParams(p, vae.Config, unet.Config);
       int vaeFactor = 1 << (vae.Config.channelMult.Length - 1);
-      long[] latentShape = new long[4]{ 1L, (long)unet.Config.latentChannels, (long)(p.fp / vaeFactor), (long)(p.fo / vaeFactor) };
-      int[] ts = Cyvivex.Image.ScratchSdPipeline.timesteps(p.fl);
-      int start = (p.fq == null) ? 0 : Cyvivex.Image.ScratchSdPipeline.startStep(p.fl, p.fr);
+      long[] latentShape = new long[4]{ 1L, (long)unet.Config.latentChannels, (long)(p.height / vaeFactor), (long)(p.width / vaeFactor) };
+      int[] ts = Cyvivex.Image.ScratchSdPipeline.timesteps(p.steps);
+      int start = (p.initImage == null) ? 0 : Cyvivex.Image.ScratchSdPipeline.startStep(p.steps, p.strength);
       using (torch.no_grad())
       using (torch.NewDisposeScope())
       {
-        torch.Generator gen = new torch.Generator((ulong)p.fn, (Device)null);
-        long[] negIds = Cyvivex.Image.ScratchSdPipeline.encodePrompt(tok, p.fk);
-        long[] posIds = Cyvivex.Image.ScratchSdPipeline.encodePrompt(tok, p.fj);
+        torch.Generator gen = new torch.Generator((ulong)p.seed, (Device)null);
+        long[] negIds = Cyvivex.Image.ScratchSdPipeline.encodePrompt(tok, p.negative);
+        long[] posIds = Cyvivex.Image.ScratchSdPipeline.encodePrompt(tok, p.prompt);
         Tensor tokens = torch.tensor(negIds.Concat(posIds).ToArray(), new long[2]{ 2L, (long)negIds.Length }, (ScalarType?)null, (Device)null, false, (string[])null);
         Tensor context = clip.Forward(tokens);
         Tensor noise = torch.randn(latentShape, ScalarType.Float32, (Device)null, false, gen, (string[])null);
         Tensor x;
-        if (p.fq == null)
+        if (p.initImage == null)
         {
           x = noise;
         }
@@ -573,8 +573,8 @@ namespace Cyvivex.Image
         {
           // img2img: the init image's latent, noised forward to the first timestep this run visits.
           Tensor posterior = torch.randn(latentShape, ScalarType.Float32, (Device)null, false, gen, (string[])null);
-          Tensor init = vae.Encode(Cyvivex.Image.ScratchSdPipeline.loadImage(p.fq.Value, p.fo, p.fp), posterior);
-          if (start < p.fl)
+          Tensor init = vae.Encode(Cyvivex.Image.ScratchSdPipeline.loadImage(p.initImage.Value, p.width, p.height), posterior);
+          if (start < p.steps)
           {
             double ac = alphasCumprod[ts[start]];
             x = init * Math.Sqrt(ac) + noise * Math.Sqrt(1.0 - ac);
@@ -584,8 +584,8 @@ namespace Cyvivex.Image
             x = init;
           }
         }
-        int total = p.fl - start;
-        for (int i = start; i < p.fl; i++)
+        int total = p.steps - start;
+        for (int i = start; i < p.steps; i++)
         {
           using (torch.NewDisposeScope())
           {
@@ -593,9 +593,9 @@ namespace Cyvivex.Image
             double acPrev = Cyvivex.Image.ScratchSdPipeline.alphaPrev(ts, i);
             Tensor t = torch.tensor(new float[2]{ (float)ts[i], (float)ts[i] }, (ScalarType?)null, (Device)null, false, (string[])null);
             Tensor[] epsPair = unet.Forward(torch.cat(new Tensor[2]{ x, x }, 0L), t, context).chunk(2L, 0L);
-            Tensor eps = epsPair[0] + (epsPair[1] - epsPair[0]) * p.fm;
+            Tensor eps = epsPair[0] + (epsPair[1] - epsPair[0]) * p.cfg;
             Tuple<Tensor, Tensor> stepped;
-            if (p.fs.IsDdpm)
+            if (p.sampler.IsDdpm)
             {
               stepped = Cyvivex.Image.ScratchSdPipeline.ddpmStep(x, eps, acT, acPrev, torch.randn(latentShape, ScalarType.Float32, (Device)null, false, gen, (string[])null));
             }
@@ -604,7 +604,7 @@ namespace Cyvivex.Image
               stepped = Cyvivex.Image.ScratchSdPipeline.ddimStep(x, eps, acT, acPrev);
             }
             int step = i - start + 1;
-            FSharpOption<byte[]> preview = (p.ft > 0 && step % p.ft == 0) ? FSharpOption<byte[]>.Some(Cyvivex.Image.ScratchSdPipeline.encodePng(vae.Decode(stepped.Item2))) : (FSharpOption<byte[]>)null;
+            FSharpOption<byte[]> preview = (p.previewEvery > 0 && step % p.previewEvery == 0) ? FSharpOption<byte[]>.Some(Cyvivex.Image.ScratchSdPipeline.encodePng(vae.Decode(stepped.Item2))) : (FSharpOption<byte[]>)null;
             Tensor previous = x;
             x = stepped.Item1.MoveToOuterDisposeScope();
             previous.Dispose();
@@ -629,13 +629,13 @@ namespace Cyvivex.Image
       Cyvivex.Image.ScratchSdTokenizer.ClipTokenizer tok = Cyvivex.Image.ScratchSdTokenizer.ClipTokenizer.FromFolder(tokenizerDir);
       System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
       Tuple<Cyvivex.Image.ScratchSdModels.ClipTextModel, Cyvivex.Image.ScratchSdModels.VaeModel, Cyvivex.Image.ScratchSdModels.UnetModel> models = Cyvivex.Image.ScratchSdPipeline.loadModels(modelPath, Cyvivex.Image.ScratchSdModels.SdClipConfig.Sd15, Cyvivex.Image.ScratchSdModels.SdVaeConfig.Sd15, Cyvivex.Image.ScratchSdModels.SdUnetConfig.Sd15);
-      long seed = (p.fn == -1L) ? (long)new Random().Next() : p.fn;
+      long seed = (p.seed == -1L) ? (long)new Random().Next() : p.seed;
       if (verbose)
       {
         PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("Loaded checkpoint in %dms")).Invoke(watch.ElapsedMilliseconds);
         PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("Seed: %d")).Invoke(seed);
       }
-      Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams seeded = new Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams(p.fj, p.fk, p.fl, p.fm, seed, p.fo, p.fp, p.fq, p.fr, p.fs, p.ft);
+      Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams seeded = new Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams(p.prompt, p.negative, p.steps, p.cfg, seed, p.width, p.height, p.initImage, p.strength, p.sampler, p.previewEvery);
       return Cyvivex.Image.ScratchSdPipeline.generateWith(models.Item1, models.Item2, models.Item3, tok, seeded, progress);
     }
   }

@@ -19,35 +19,35 @@ public static partial class Types
         [global::System.Diagnostics.CodeAnalysis.DynamicDependency(global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicFields | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.PublicProperties | global::System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.NonPublicProperties, typeof(global::Cyvivex.Image.Types.DiffusionModelConfig))]
         public DiffusionModelConfig(string modelPath, FSharpOption<string> vaePath, FSharpOption<string> loraPath, global::Cyvivex.Image.Types.Quantization quantization, int threadCount, bool useFlashAttention, bool gpuEnabled)
         {
-            this.ll = modelPath;
-            this.lm = vaePath;
-            this.ln = loraPath;
-            this.lo = quantization;
-            this.lp = threadCount;
-            this.lq = useFlashAttention;
-            this.lr = gpuEnabled;
+            this.modelPath = modelPath;
+            this.vaePath = vaePath;
+            this.loraPath = loraPath;
+            this.quantization = quantization;
+            this.threadCount = threadCount;
+            this.useFlashAttention = useFlashAttention;
+            this.gpuEnabled = gpuEnabled;
         }
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal readonly string ll;
+        internal readonly string modelPath;
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal readonly FSharpOption<string> lm;
+        internal readonly FSharpOption<string> vaePath;
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal readonly FSharpOption<string> ln;
+        internal readonly FSharpOption<string> loraPath;
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal readonly global::Cyvivex.Image.Types.Quantization lo;
+        internal readonly global::Cyvivex.Image.Types.Quantization quantization;
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal readonly int lp;
+        internal readonly int threadCount;
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal readonly bool lq;
+        internal readonly bool useFlashAttention;
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        internal readonly bool lr;
+        internal readonly bool gpuEnabled;
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
         public string ModelPath
         {
             [global::System.Diagnostics.DebuggerNonUserCode()]
             get
             {
-                return this.ll;
+                return this.modelPath;
             }
         }
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 1)]
@@ -56,7 +56,7 @@ public static partial class Types
             [global::System.Diagnostics.DebuggerNonUserCode()]
             get
             {
-                return this.lm;
+                return this.vaePath;
             }
         }
         /// <summary>
@@ -70,7 +70,7 @@ public static partial class Types
             [global::System.Diagnostics.DebuggerNonUserCode()]
             get
             {
-                return this.ln;
+                return this.loraPath;
             }
         }
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 3)]
@@ -79,7 +79,7 @@ public static partial class Types
             [global::System.Diagnostics.DebuggerNonUserCode()]
             get
             {
-                return this.lo;
+                return this.quantization;
             }
         }
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 4)]
@@ -88,7 +88,7 @@ public static partial class Types
             [global::System.Diagnostics.DebuggerNonUserCode()]
             get
             {
-                return this.lp;
+                return this.threadCount;
             }
         }
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
@@ -97,7 +97,7 @@ public static partial class Types
             [global::System.Diagnostics.DebuggerNonUserCode()]
             get
             {
-                return this.lq;
+                return this.useFlashAttention;
             }
         }
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
@@ -106,7 +106,7 @@ public static partial class Types
             [global::System.Diagnostics.DebuggerNonUserCode()]
             get
             {
-                return this.lr;
+                return this.gpuEnabled;
             }
         }
         /// <summary>
@@ -131,28 +131,28 @@ public static partial class Types
                     // Ordinal comparison is case-sensitive and culture-independent, so two paths
                     // that differ only in letter case sort as different. A null path sorts before
                     // any non-null path.
-                    num = global::System.String.CompareOrdinal(this.ll, obj.ll);
+                    num = global::System.String.CompareOrdinal(this.modelPath, obj.modelPath);
                     if (num < 0)
                         return num;
                     else
                         if (num > 0)
                         return num;
                     int num1;
-                    num1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, this.lm, obj.lm);
+                    num1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, this.vaePath, obj.vaePath);
                     if (num1 < 0)
                         return num1;
                     else
                         if (num1 > 0)
                         return num1;
                     int num2;
-                    num2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, this.ln, obj.ln);
+                    num2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, this.loraPath, obj.loraPath);
                     if (num2 < 0)
                         return num2;
                     else
                         if (num2 > 0)
                         return num2;
                     int num3;
-                    num3 = this.lo.CompareTo((object)obj.lo, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer);
+                    num3 = this.quantization.CompareTo((object)obj.quantization, global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer);
                     if (num3 < 0)
                         return num3;
                     else
@@ -163,8 +163,8 @@ public static partial class Types
                     // positive value, but here the result stays -1. The result is only ever -1, 0
                     // or 1, so the checked cast below cannot throw.
                     long num4;
-                    var obj2 = this.lp;
-                    var obj3 = obj.lp;
+                    var obj2 = this.threadCount;
+                    var obj3 = obj.threadCount;
                     num4 = obj2 < obj3 ? -1 : obj2 > obj3 ? 1 : 0;
                     if (num4 < 0)
                         return checked((int)num4);
@@ -174,8 +174,8 @@ public static partial class Types
                     // Booleans are mapped to 0 and 1 and then subtracted, so false sorts before
                     // true. For example, (false, true) gives 0 - 1 = -1.
                     long num5;
-                    var obj4 = this.lq;
-                    var obj5 = obj.lq;
+                    var obj4 = this.useFlashAttention;
+                    var obj5 = obj.useFlashAttention;
                     num5 = (obj4 ? 1 : 0) - (obj5 ? 1 : 0);
                     if (num5 < 0)
                         return checked((int)num5);
@@ -183,8 +183,8 @@ public static partial class Types
                         if (num5 > 0)
                         return checked((int)num5);
                     long num6;
-                    var obj6 = this.lr;
-                    var obj7 = obj.lr;
+                    var obj6 = this.gpuEnabled;
+                    var obj7 = obj.gpuEnabled;
                     num6 = (obj6 ? 1 : 0) - (obj7 ? 1 : 0);
                     if (num6 < 0)
                         return checked((int)num6);
@@ -223,36 +223,36 @@ public static partial class Types
                 if ((object)(global::Cyvivex.Image.Types.DiffusionModelConfig)obj != null)
                 {
                     int num;
-                    num = global::System.String.CompareOrdinal(this.ll, objTmp.ll);
+                    num = global::System.String.CompareOrdinal(this.modelPath, objTmp.modelPath);
                     if (num < 0)
                         return num;
                     else
                         if (num > 0)
                         return num;
                     int num1;
-                    num1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.lm, objTmp.lm);
+                    num1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.vaePath, objTmp.vaePath);
                     if (num1 < 0)
                         return num1;
                     else
                         if (num1 > 0)
                         return num1;
                     int num2;
-                    num2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.ln, objTmp.ln);
+                    num2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath, objTmp.loraPath);
                     if (num2 < 0)
                         return num2;
                     else
                         if (num2 > 0)
                         return num2;
                     int num3;
-                    num3 = this.lo.CompareTo((object)objTmp.lo, comp);
+                    num3 = this.quantization.CompareTo((object)objTmp.quantization, comp);
                     if (num3 < 0)
                         return num3;
                     else
                         if (num3 > 0)
                         return num3;
                     long num4;
-                    var obj2 = this.lp;
-                    var objTmp2 = objTmp.lp;
+                    var obj2 = this.threadCount;
+                    var objTmp2 = objTmp.threadCount;
                     num4 = obj2 < objTmp2 ? -1 : obj2 > objTmp2 ? 1 : 0;
                     if (num4 < 0)
                         return checked((int)num4);
@@ -260,8 +260,8 @@ public static partial class Types
                         if (num4 > 0)
                         return checked((int)num4);
                     long num5;
-                    var obj3 = this.lq;
-                    var objTmp3 = objTmp.lq;
+                    var obj3 = this.useFlashAttention;
+                    var objTmp3 = objTmp.useFlashAttention;
                     num5 = (obj3 ? 1 : 0) - (objTmp3 ? 1 : 0);
                     if (num5 < 0)
                         return checked((int)num5);
@@ -269,8 +269,8 @@ public static partial class Types
                         if (num5 > 0)
                         return checked((int)num5);
                     long num6;
-                    var obj4 = this.lr;
-                    var objTmp4 = objTmp.lr;
+                    var obj4 = this.gpuEnabled;
+                    var objTmp4 = objTmp.gpuEnabled;
                     num6 = (obj4 ? 1 : 0) - (objTmp4 ? 1 : 0);
                     if (num6 < 0)
                         return checked((int)num6);
@@ -299,18 +299,18 @@ public static partial class Types
             if ((object)this != null)
             {
                 var struct_ht = 0;
-                struct_ht = -1640531527 + ((this.lr ? 1 : 0) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + ((this.lq ? 1 : 0) + ((struct_ht << 6) + (struct_ht >> 2)));
+                struct_ht = -1640531527 + ((this.gpuEnabled ? 1 : 0) + ((struct_ht << 6) + (struct_ht >> 2)));
+                struct_ht = -1640531527 + ((this.useFlashAttention ? 1 : 0) + ((struct_ht << 6) + (struct_ht >> 2)));
                 // The thread count goes in as its own int value, so counts that differ only in
                 // sign or magnitude still change the hash.
-                struct_ht = -1640531527 + (this.lp + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (this.lo.GetHashCode(comp) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.ln) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.lm) + ((struct_ht << 6) + (struct_ht >> 2)));
+                struct_ht = -1640531527 + (this.threadCount + ((struct_ht << 6) + (struct_ht >> 2)));
+                struct_ht = -1640531527 + (this.quantization.GetHashCode(comp) + ((struct_ht << 6) + (struct_ht >> 2)));
+                struct_ht = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath) + ((struct_ht << 6) + (struct_ht >> 2)));
+                struct_ht = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.vaePath) + ((struct_ht << 6) + (struct_ht >> 2)));
                 // A null modelPath contributes 0. string.GetHashCode is randomized per process on
                 // .NET, so this hash differs between runs and must not be persisted or shared
                 // across processes.
-                struct_ht = -1640531527 + ((this.ll != null ? this.ll.GetHashCode() : (int)0) + ((struct_ht << 6) + (struct_ht >> 2)));
+                struct_ht = -1640531527 + ((this.modelPath != null ? this.modelPath.GetHashCode() : (int)0) + ((struct_ht << 6) + (struct_ht >> 2)));
                 return struct_ht;
             }
             else
@@ -335,19 +335,19 @@ public static partial class Types
             {
                 if ((object)obj != null)
                 {
-                    if (global::System.String.Equals(this.ll, obj.ll))
+                    if (global::System.String.Equals(this.modelPath, obj.modelPath))
                     {
-                        if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.lm, obj.lm))
+                        if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.vaePath, obj.vaePath))
                         {
-                            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.ln, obj.ln))
+                            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath, obj.loraPath))
                             {
-                                if (this.lo.Equals((object)obj.lo, comp))
+                                if (this.quantization.Equals((object)obj.quantization, comp))
                                 {
-                                    if (this.lp == obj.lp)
+                                    if (this.threadCount == obj.threadCount)
                                     {
-                                        if (this.lq == obj.lq)
+                                        if (this.useFlashAttention == obj.useFlashAttention)
                                         {
-                                            if (this.lr == obj.lr)
+                                            if (this.gpuEnabled == obj.gpuEnabled)
                                                 return true;
                                             else
                                                 return false;
@@ -398,19 +398,19 @@ public static partial class Types
             {
                 if ((object)obj != null)
                 {
-                    if (global::System.String.Equals(this.ll, obj.ll))
+                    if (global::System.String.Equals(this.modelPath, obj.modelPath))
                     {
-                        if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<string>>(this.lm, obj.lm))
+                        if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<string>>(this.vaePath, obj.vaePath))
                         {
-                            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<string>>(this.ln, obj.ln))
+                            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<string>>(this.loraPath, obj.loraPath))
                             {
-                                if (this.lo.Equals(obj.lo))
+                                if (this.quantization.Equals(obj.quantization))
                                 {
-                                    if (this.lp == obj.lp)
+                                    if (this.threadCount == obj.threadCount)
                                     {
-                                        if (this.lq == obj.lq)
+                                        if (this.useFlashAttention == obj.useFlashAttention)
                                         {
-                                            if (this.lr == obj.lr)
+                                            if (this.gpuEnabled == obj.gpuEnabled)
                                                 return true;
                                             else
                                                 return false;

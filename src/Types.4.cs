@@ -352,43 +352,43 @@ namespace Cyvivex.Image
         [Serializable]
         public sealed partial class VideoToVideoParams : IEquatable<VideoToVideoParams>, IStructuralEquatable, IComparable<VideoToVideoParams>, IComparable, IStructuralComparable
         {
-            internal string nd;
-            internal string ne;
-            internal string nf;
-            internal ImageSize ng;
-            internal int nh;
-            internal float ni;
-            internal long nj;
-            internal Sampler nk;
-            internal int nl;
-            internal int nm;
-            internal float no;
+            internal string prompt;
+            internal string negativePrompt;
+            internal string sourceVideoPath;
+            internal ImageSize size;
+            internal int steps;
+            internal float cfgScale;
+            internal long seed;
+            internal Sampler sampler;
+            internal int frameCount;
+            internal int fps;
+            internal float conditioningStrength;
 
-            public string Prompt => nd;
-            public string NegativePrompt => ne;
-            public string SourceVideoPath => nf;
-            public ImageSize Size => ng;
-            public int Steps => nh;
-            public float CfgScale => ni;
-            public long Seed => nj;
-            public Sampler Sampler => nk;
-            public int FrameCount => nl;
-            public int Fps => nm;
-            public float ConditioningStrength => no;
+            public string Prompt => prompt;
+            public string NegativePrompt => negativePrompt;
+            public string SourceVideoPath => sourceVideoPath;
+            public ImageSize Size => size;
+            public int Steps => steps;
+            public float CfgScale => cfgScale;
+            public long Seed => seed;
+            public Sampler Sampler => sampler;
+            public int FrameCount => frameCount;
+            public int Fps => fps;
+            public float ConditioningStrength => conditioningStrength;
 
             public VideoToVideoParams(string prompt, string negativePrompt, string sourceVideoPath, ImageSize size, int steps, float cfgScale, long seed, Sampler sampler, int frameCount, int fps, float conditioningStrength)
             {
-                nd = prompt;
-                ne = negativePrompt;
-                nf = sourceVideoPath;
-                ng = size;
-                nh = steps;
-                ni = cfgScale;
-                nj = seed;
-                nk = sampler;
-                nl = frameCount;
-                nm = fps;
-                no = conditioningStrength;
+                this.prompt = prompt;
+                this.negativePrompt = negativePrompt;
+                this.sourceVideoPath = sourceVideoPath;
+                this.size = size;
+                this.steps = steps;
+                this.cfgScale = cfgScale;
+                this.seed = seed;
+                this.sampler = sampler;
+                this.frameCount = frameCount;
+                this.fps = fps;
+                this.conditioningStrength = conditioningStrength;
             }
 
             public override string ToString()
@@ -408,27 +408,27 @@ namespace Cyvivex.Image
                     return 1;
                 }
 
-                int result = string.CompareOrdinal(nd, other.nd);
+                int result = string.CompareOrdinal(prompt, other.prompt);
                 if (result != 0) return result;
-                result = string.CompareOrdinal(ne, other.ne);
+                result = string.CompareOrdinal(negativePrompt, other.negativePrompt);
                 if (result != 0) return result;
-                result = string.CompareOrdinal(nf, other.nf);
+                result = string.CompareOrdinal(sourceVideoPath, other.sourceVideoPath);
                 if (result != 0) return result;
-                result = ng.CompareTo((object)other.ng, comp);
+                result = size.CompareTo((object)other.size, comp);
                 if (result != 0) return result;
-                result = nh.CompareTo(other.nh);
+                result = steps.CompareTo(other.steps);
                 if (result != 0) return result;
-                result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, ni, other.ni);
+                result = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, cfgScale, other.cfgScale);
                 if (result != 0) return result;
-                result = nj.CompareTo(other.nj);
+                result = seed.CompareTo(other.seed);
                 if (result != 0) return result;
-                result = nk.CompareTo((object)other.nk, comp);
+                result = sampler.CompareTo((object)other.sampler, comp);
                 if (result != 0) return result;
-                result = nl.CompareTo(other.nl);
+                result = frameCount.CompareTo(other.frameCount);
                 if (result != 0) return result;
-                result = nm.CompareTo(other.nm);
+                result = fps.CompareTo(other.fps);
                 if (result != 0) return result;
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, no, other.no);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, conditioningStrength, other.conditioningStrength);
             }
 
             public int CompareTo(VideoToVideoParams obj) => CompareWith(obj, LanguagePrimitives.GenericComparer);
@@ -440,17 +440,17 @@ namespace Cyvivex.Image
             public int GetHashCode(IEqualityComparer comp)
             {
                 int hash = 0;
-                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, no) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (nm + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (nl + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (nk.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (((int)nj ^ (int)(nj >> 32)) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, ni) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (nh + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + (ng.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + ((nf == null ? 0 : nf.GetHashCode()) + ((hash << 6) + (hash >> 2)));
-                hash = -1640531527 + ((ne == null ? 0 : ne.GetHashCode()) + ((hash << 6) + (hash >> 2)));
-                return -1640531527 + ((nd == null ? 0 : nd.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, conditioningStrength) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (fps + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (frameCount + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (sampler.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (((int)seed ^ (int)(seed >> 32)) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, cfgScale) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (steps + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (size.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + ((sourceVideoPath == null ? 0 : sourceVideoPath.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + ((negativePrompt == null ? 0 : negativePrompt.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+                return -1640531527 + ((prompt == null ? 0 : prompt.GetHashCode()) + ((hash << 6) + (hash >> 2)));
             }
 
             public sealed override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
@@ -461,17 +461,17 @@ namespace Cyvivex.Image
             public bool Equals(VideoToVideoParams obj)
             {
                 return obj != null
-                    && string.Equals(nd, obj.nd)
-                    && string.Equals(ne, obj.ne)
-                    && string.Equals(nf, obj.nf)
-                    && ng.Equals(obj.ng)
-                    && nh == obj.nh
-                    && ni.Equals(obj.ni)
-                    && nj == obj.nj
-                    && nk.Equals(obj.nk)
-                    && nl == obj.nl
-                    && nm == obj.nm
-                    && no.Equals(obj.no);
+                    && string.Equals(prompt, obj.prompt)
+                    && string.Equals(negativePrompt, obj.negativePrompt)
+                    && string.Equals(sourceVideoPath, obj.sourceVideoPath)
+                    && size.Equals(obj.size)
+                    && steps == obj.steps
+                    && cfgScale.Equals(obj.cfgScale)
+                    && seed == obj.seed
+                    && sampler.Equals(obj.sampler)
+                    && frameCount == obj.frameCount
+                    && fps == obj.fps
+                    && conditioningStrength.Equals(obj.conditioningStrength);
             }
 
             public bool Equals(object obj, IEqualityComparer comp) => obj is VideoToVideoParams other && Equals(other);

@@ -97,7 +97,7 @@ namespace Cyvivex.Image
             // The GPU default copies the first six fields from defaultCpu and changes only the
             // last flag to true, where the CPU default passes false. It must stay after the
             // assignment on 92 so the CPU values it reads already exist.
-            DefaultGpuConfig = new(Types.DiffusionModelConfigs.defaultCpu.ll, Types.DiffusionModelConfigs.defaultCpu.lm, Types.DiffusionModelConfigs.defaultCpu.ln, Types.DiffusionModelConfigs.defaultCpu.lo, Types.DiffusionModelConfigs.defaultCpu.lp, Types.DiffusionModelConfigs.defaultCpu.lq, true);
+            DefaultGpuConfig = new(Types.DiffusionModelConfigs.defaultCpu.modelPath, Types.DiffusionModelConfigs.defaultCpu.vaePath, Types.DiffusionModelConfigs.defaultCpu.loraPath, Types.DiffusionModelConfigs.defaultCpu.quantization, Types.DiffusionModelConfigs.defaultCpu.threadCount, Types.DiffusionModelConfigs.defaultCpu.useFlashAttention, true);
             // This preset reads ImageSizes.sd512, which returns Sd512, so the sizes must be
             // assigned above it in this constructor or it would get an unset size.
             DefaultTextToImage = new("", "", Types.ImageSizes.sd512, 20, 7f, -1L, Types.Sampler.Euler, 1, 1);

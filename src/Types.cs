@@ -8,14 +8,14 @@ public static partial class Types
 {
     /// <summary>
     /// Folds the fields in a fixed order with hash = -1640531527 + (field + (hash &lt;&lt; 6) +
-    /// (hash &gt;&gt; 2)). Only oe is hashed through comp; the other fields use their own hash.
+    /// (hash &gt;&gt; 2)). Only frames is hashed through comp; the other fields use their own hash.
     /// Reordering the steps changes every result.
     /// </summary>
     internal static int GeneratedVideoGetHashCode(IEqualityComparer comp, GeneratedVideo @this, Unit unitVar = null)
     {
         int hash = 0;
         // Here hash is still 0, so both shift terms vanish and this step yields the constant plus
-        // ol's hash. Overflow wraps because C# arithmetic is unchecked by default. The >> keeps
+        // generationTimeMs's hash. Overflow wraps because C# arithmetic is unchecked by default. The >> keeps
         // the sign, and the trailing | 0 leaves the value unchanged.
         hash = -1640531527 + (@this.generationTimeMs.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
         hash = -1640531527 + (@this.steps + ((hash << 6) + (hash >> 2))) | 0;
@@ -33,7 +33,7 @@ public static partial class Types
     /// The rest of GeneratedImage's order once the pixel data and width tie: height, seed, steps,
     /// then generation time.
     /// </summary>
-    internal static int ku(GeneratedImage @this, GeneratedImage obj, Unit unitVar = null)
+    internal static int GeneratedImageCompareTail(GeneratedImage @this, GeneratedImage obj, Unit unitVar = null)
     {
         int num = ((@this.height > obj.height) ? 1 : 0) - ((@this.height < obj.height) ? 1 : 0);
         if (num != 0)
@@ -54,17 +54,18 @@ public static partial class Types
     }
 
     /// <summary>
-    /// The comparer overload's tail holds no field that a comparer orders, so it is ku's.
+    /// The comparer overload's tail holds no field that a comparer orders, so it is
+    /// GeneratedImageCompareTail's.
     /// </summary>
-    internal static int kv(GeneratedImage @this, GeneratedImage obj, Unit unitVar = null) => ku(@this, obj, unitVar);
+    internal static int GeneratedImageCompareTailWithComparer(GeneratedImage @this, GeneratedImage obj, Unit unitVar = null) => GeneratedImageCompareTail(@this, obj, unitVar);
 
-    internal static int kx(GeneratedVideo @this, GeneratedVideo obj, Unit unitVar = null)
-        => kz(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+    internal static int GeneratedVideoCompareTo(GeneratedVideo @this, GeneratedVideo obj, Unit unitVar = null)
+        => GeneratedVideoCompareToWithComparer(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
 
     /// <summary>
     /// Frames first, through the comparer, then the scalar fields in constructor order.
     /// </summary>
-    internal static int kz(IComparer comp, GeneratedVideo @this, GeneratedVideo obj, Unit unitVar = null)
+    internal static int GeneratedVideoCompareToWithComparer(IComparer comp, GeneratedVideo @this, GeneratedVideo obj, Unit unitVar = null)
     {
         int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, @this.frames, obj.frames);
         if (num != 0) return num;
@@ -83,7 +84,7 @@ public static partial class Types
         return @this.generationTimeMs.CompareTo(obj.generationTimeMs);
     }
 
-    internal static bool lb(GeneratedVideo @this, GeneratedVideo obj, IEqualityComparer comp, Unit unitVar = null)
+    internal static bool GeneratedVideoEqualsWithComparer(GeneratedVideo @this, GeneratedVideo obj, IEqualityComparer comp, Unit unitVar = null)
         => obj is not null
             && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, @this.frames, obj.frames)
             && @this.width == obj.width
@@ -94,14 +95,14 @@ public static partial class Types
             && @this.steps == obj.steps
             && @this.generationTimeMs == obj.generationTimeMs;
 
-    internal static int lc(GenerationProgress @this, GenerationProgress obj, Unit unitVar = null)
-        => ld(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
+    internal static int GenerationProgressCompareTail(GenerationProgress @this, GenerationProgress obj, Unit unitVar = null)
+        => GenerationProgressCompareTailWithComparer(LanguagePrimitives.GenericComparer, @this, obj, unitVar);
 
     /// <summary>
     /// GenerationProgress's order after the two step counts: fraction, rate, then elapsed time. A
     /// NaN float is left to the comparer.
     /// </summary>
-    internal static int ld(IComparer comp, GenerationProgress @this, GenerationProgress obj, Unit unitVar = null)
+    internal static int GenerationProgressCompareTailWithComparer(IComparer comp, GenerationProgress @this, GenerationProgress obj, Unit unitVar = null)
     {
         int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, @this.ProgressFraction, obj.ProgressFraction);
         if (num != 0) return num;
@@ -798,27 +799,28 @@ public static partial class Types
     }
 
     /// <summary>
-    /// The captioning model to load: its path (np) and whether to ask for the GPU (nq).
+    /// The captioning model to load: its path (modelPath) and whether to ask for the GPU
+    /// (gpuEnabled).
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class CaptionModelConfig : IEquatable<CaptionModelConfig>, IStructuralEquatable, IComparable<CaptionModelConfig>, IComparable, IStructuralComparable
     {
-        internal readonly string np;
+        internal readonly string modelPath;
 
-        internal readonly bool nq;
+        internal readonly bool gpuEnabled;
 
         public CaptionModelConfig(string modelPath, bool gpuEnabled)
         {
-            this.np = modelPath;
-            this.nq = gpuEnabled;
+            this.modelPath = modelPath;
+            this.gpuEnabled = gpuEnabled;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public string ModelPath => np;
+        public string ModelPath => modelPath;
 
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public bool GpuEnabled => nq;
+        public bool GpuEnabled => gpuEnabled;
 
         public int CompareTo(CaptionModelConfig obj)
         {
@@ -826,12 +828,12 @@ public static partial class Types
             {
                 return 1;
             }
-            int num = string.CompareOrdinal(np, obj.np);
+            int num = string.CompareOrdinal(modelPath, obj.modelPath);
             if (num != 0)
             {
                 return num;
             }
-            return (nq ? 1 : 0) - (obj.nq ? 1 : 0);
+            return (gpuEnabled ? 1 : 0) - (obj.gpuEnabled ? 1 : 0);
         }
 
         public int CompareTo(object obj) => CompareTo((CaptionModelConfig)obj);
@@ -841,13 +843,13 @@ public static partial class Types
         public int GetHashCode(IEqualityComparer comp)
         {
             int num = 0;
-            num = -1640531527 + ((nq ? 1 : 0) + ((num << 6) + (num >> 2)));
-            return -1640531527 + ((np?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((gpuEnabled ? 1 : 0) + ((num << 6) + (num >> 2)));
+            return -1640531527 + ((modelPath?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
         }
 
         public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
-        public bool Equals(CaptionModelConfig obj) => obj is not null && string.Equals(np, obj.np) && nq == obj.nq;
+        public bool Equals(CaptionModelConfig obj) => obj is not null && string.Equals(modelPath, obj.modelPath) && gpuEnabled == obj.gpuEnabled;
 
         public bool Equals(object obj, IEqualityComparer comp) => obj is CaptionModelConfig other && Equals(other);
 

@@ -51,7 +51,7 @@ namespace Cyvivex.Image
             /// A null argument always ranks below any instance, so nulls sort first.
             /// </summary>
             public int CompareTo(GeneratedVideo? obj)
-                => obj is null ? 1 : Types.kx(this, obj, null);
+                => obj is null ? 1 : Types.GeneratedVideoCompareTo(this, obj, null);
 
             /// <summary>
             /// This is a hard cast, so an argument of another type throws InvalidCastException
@@ -64,7 +64,7 @@ namespace Cyvivex.Image
                 var a = (GeneratedVideo?)obj;
                 return a is null
                     ? 1
-                    : Types.kz(comp, this, a, null);
+                    : Types.GeneratedVideoCompareToWithComparer(comp, this, a, null);
             }
 
             public int GetHashCode(System.Collections.IEqualityComparer comp)
@@ -74,7 +74,7 @@ namespace Cyvivex.Image
                 => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
             public bool Equals(GeneratedVideo? obj, System.Collections.IEqualityComparer comp)
-                => Types.lb(this, obj, comp, null);
+                => Types.GeneratedVideoEqualsWithComparer(this, obj, comp, null);
 
             public bool Equals(object? obj, System.Collections.IEqualityComparer comp)
                 => obj is GeneratedVideo a && Equals(a, comp);
@@ -260,7 +260,7 @@ namespace Cyvivex.Image
                 if (totalSteps < 0) return totalSteps;
                 if (totalSteps > 0) return totalSteps;
 
-                return Types.lc(this, obj, null);
+                return Types.GenerationProgressCompareTail(this, obj, null);
             }
 
             public int CompareTo(object? obj) => CompareTo((GenerationProgress?)obj);
@@ -285,7 +285,7 @@ namespace Cyvivex.Image
                 if (totalSteps < 0) return totalSteps;
                 if (totalSteps > 0) return totalSteps;
 
-                return Types.ld(comp, this, a, null);
+                return Types.GenerationProgressCompareTailWithComparer(comp, this, a, null);
             }
 
             /// <summary>

@@ -86,7 +86,7 @@ namespace Cyvivex.Image.Tests
             {
                 var first = Diffusion.loadModel(config);
                 first.Dispose();
-                Assert.Same(first, Diffusion.loadModel(new Types.DiffusionModelConfig(config.ll, null, null, Types.Quantization.Native, 1, true, false)));
+                Assert.Same(first, Diffusion.loadModel(new Types.DiffusionModelConfig(config.modelPath, null, null, Types.Quantization.Native, 1, true, false)));
                 Assert.NotNull(Diffusion.textToImage(first, Types.TextToImageDefaults.sd15));
                 Assert.NotSame(first, Diffusion.loadModel(other));
             }

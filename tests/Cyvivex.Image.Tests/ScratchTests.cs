@@ -165,8 +165,8 @@ namespace Cyvivex.Image.Tests
                 Assert.Equal(32, bmp.Width);
                 Assert.Equal(16, bmp.Height);
             }
-            Assert.Equal(new[] { (1, 2), (2, 2) }, reports.Select(r => (r.fu, r.fv)));
-            Assert.All(reports, r => Assert.NotNull(SKBitmap.Decode(r.fw.Value)));
+            Assert.Equal(new[] { (1, 2), (2, 2) }, reports.Select(r => (r.step, r.totalSteps)));
+            Assert.All(reports, r => Assert.NotNull(SKBitmap.Decode(r.preview.Value)));
 
             // img2img: strength 0.5 of 4 steps runs the last 2; the same seed gives the same image.
             string init = Path.Combine(dir, "init.png");
@@ -174,8 +174,8 @@ namespace Cyvivex.Image.Tests
             reports.Clear();
             var img = new ScratchGenerateParams("abc", "a", 4, 7.5f, 7L, 32, 16, FSharpOption<string>.Some(init), 0.5f, ScratchSamplerKind.Ddim, 0);
             byte[] first = generateWith(clip, vae, unet, tok, img, record);
-            Assert.Equal(new[] { (1, 2), (2, 2) }, reports.Select(r => (r.fu, r.fv)));
-            Assert.All(reports, r => Assert.Null(r.fw));
+            Assert.Equal(new[] { (1, 2), (2, 2) }, reports.Select(r => (r.step, r.totalSteps)));
+            Assert.All(reports, r => Assert.Null(r.preview));
             Assert.Equal(first, generateWith(clip, vae, unet, tok, img, record));
         }
     }
