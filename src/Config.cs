@@ -82,10 +82,9 @@ namespace Cyvivex.Image
             }
             else
             {
-                var msg = "Unknown sampler: " + p;
                 // The message shows the lowercased form, not the text as typed, so "DDIM" is
                 // reported as "ddim".
-                throw new global::System.Exception(msg);
+                throw new global::System.Exception("Unknown sampler: " + p);
             }
         }
 
@@ -125,8 +124,7 @@ namespace Cyvivex.Image
             }
             else
             {
-                var msg = "Unknown quantization: " + p;
-                throw new global::System.Exception(msg);
+                throw new global::System.Exception("Unknown quantization: " + p);
             }
         }
 
@@ -153,8 +151,7 @@ namespace Cyvivex.Image
             }
             else
             {
-                var msg = "Unknown detail level: " + p;
-                throw new global::System.Exception(msg);
+                throw new global::System.Exception("Unknown detail level: " + p);
             }
         }
 
@@ -420,7 +417,7 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--source"))
                 {
-                    // Stores the path as the third argument, md, exactly as typed; it is not
+                    // Stores the path as the third argument, _sourceImagePath, exactly as typed; it is not
                     // opened or checked here.
                     imgParams = new Types.ImageToImageParams(imgParams._prompt, imgParams._negativePrompt, value, imgParams._strength, imgParams._steps, imgParams._cfgScale, imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
@@ -434,8 +431,8 @@ namespace Cyvivex.Image
                 }
                 else if (string.Equals(flag, "--negative"))
                 {
-                    // Writes the second argument, mc, even though --source, the third, is matched
-                    // earlier in the chain. Branch order does not matter because each flag name is
+                    // Writes the second argument, _negativePrompt, even though --source, the third,
+                    // is matched earlier in the chain. Branch order does not matter because each flag name is
                     // distinct.
                     imgParams = new Types.ImageToImageParams(imgParams._prompt, value, imgParams._sourceImagePath, imgParams._strength, imgParams._steps, imgParams._cfgScale, imgParams._seed, imgParams._sampler, imgParams._outputSize);
                     args = next;
@@ -676,9 +673,9 @@ namespace Cyvivex.Image
                 else if (string.Equals(flag, "--width"))
                 {
                     var size = vidParams.size;
-                    // Reads and rebuilds the fourth argument, mw, which is where size sits in this
-                    // record. Copying the third-position pattern from the text-to-video parser
-                    // here would overwrite the source path instead.
+                    // Reads and rebuilds size, the fourth argument in this record. Copying the
+                    // third-position pattern from the text-to-video parser here would overwrite
+                    // the source path instead.
                     vidParams = new Types.ImageToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceImagePath, new Types.ImageSize(parseInt(value), size.Height), vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps);
                     args = next;
                 }
@@ -858,7 +855,7 @@ namespace Cyvivex.Image
                 else if (string.Equals(flag, "--vace-strength"))
                 {
                     // Parsed under the invariant rules of parseFloat and stored in the eleventh
-                    // argument, named no. No range is enforced here.
+                    // argument, conditioningStrength. No range is enforced here.
                     vidParams = new Types.VideoToVideoParams(vidParams.prompt, vidParams.negativePrompt, vidParams.sourceVideoPath, vidParams.size, vidParams.steps, vidParams.cfgScale, vidParams.seed, vidParams.sampler, vidParams.frameCount, vidParams.fps, parseFloat(value));
                     args = next;
                 }
@@ -1198,7 +1195,7 @@ namespace Cyvivex.Image
             {
                 // Returns false for null or any other type instead of throwing, unlike
                 // CompareTo(object).
-                if ((obj as CliConfig) is CliConfig ci) { return this.Equals(ci, comp); }
+                if (obj is CliConfig ci) { return this.Equals(ci, comp); }
                 else
                     return false;
             }

@@ -1,7 +1,7 @@
 namespace Cyvivex.Image.StartupCode;
 using System.Diagnostics;
 /// <summary>
-/// Holds the default CLI settings: output folder "output", format "png", flag off, no extra option.
+/// Holds the default CLI settings: output folder "output", format "png", verbose off, no audio path.
 /// </summary>
 internal static class Config
 {
@@ -12,6 +12,6 @@ internal static class Config
     /// <summary>
     /// Hidden from debugger views, like the default config above.
     /// </summary>
-    [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     internal static int InitState;
 }
