@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Core;
 
-namespace d.o.Image;
+namespace Cyvivex.Image.StartupCode;
 
 internal static class Diffusion
 {
