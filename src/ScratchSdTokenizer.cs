@@ -157,11 +157,11 @@ namespace Cyvivex.Image
         internal static Regex clipPattern { get; } = new Regex(@"<\|start_of_text\|>|<\|end_of_text\|>|'s|'t|'re|'ve|'m|'ll|'d|[A-Za-zΑ-ο]+|[0-9]|[^\sA-Za-z0-9]+", RegexOptions.Compiled);
 
         /// Collapses runs of whitespace.
-        internal static Regex sRegex { get; } = new Regex(@"\s+", RegexOptions.Compiled);
+        internal static Regex whitespaceRegex { get; } = new Regex(@"\s+", RegexOptions.Compiled);
 
         public static FSharpList<int> encode(ClipTokenizer tok, string text)
         {
-            string lowered = sRegex.Replace(text.Trim(), " ").ToLowerInvariant();
+            string lowered = whitespaceRegex.Replace(text.Trim(), " ").ToLowerInvariant();
             var words = clipPattern.Matches(lowered)
                 .Cast<Match>()
                 .Select(m => m.Value)
