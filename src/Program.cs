@@ -13,8 +13,6 @@ using ModelContextProtocol;
 using ModelContextProtocol.Protocol;
 using ModelContextProtocol.Server;
 
-using Operators = Microsoft.FSharp.Core.Operators;
-
 namespace Cyvivex.Image
 {
   [CompilationMapping(SourceConstructFlags.Module)]
@@ -27,15 +25,14 @@ namespace Cyvivex.Image
     /// </summary>
     public static string formatImageError(Types.ImageError error)
     {
-      Types.ImageError imageError = error;
-      switch (imageError.Tag)
+      switch (error.Tag)
       {
         case 0:
         // The default label shares the ModelNotFound branch. Any tag outside 0 to 14 reaches this
         // cast.
         default:
         {
-          Types.ImageError.ModelNotFound modelNotFound = (Types.ImageError.ModelNotFound)imageError;
+          Types.ImageError.ModelNotFound modelNotFound = (Types.ImageError.ModelNotFound)error;
           string path = modelNotFound._path;
           // The message names a sample model download and a demo script, so a first run without a
           // model tells the user what to fetch.
@@ -51,13 +48,13 @@ namespace Cyvivex.Image
         }
         case 1:
         {
-          Types.ImageError.ModelLoadFailed modelLoadFailed = (Types.ImageError.ModelLoadFailed)imageError;
+          Types.ImageError.ModelLoadFailed modelLoadFailed = (Types.ImageError.ModelLoadFailed)error;
           string reason = modelLoadFailed._reason;
           return "Failed to load model: " + reason;
         }
         case 2:
         {
-          Types.ImageError.InvalidDimensions invalidDimensions = (Types.ImageError.InvalidDimensions)imageError;
+          Types.ImageError.InvalidDimensions invalidDimensions = (Types.ImageError.InvalidDimensions)error;
           int width = invalidDimensions._width;
           string reason = invalidDimensions._reason;
           int height = invalidDimensions._height;
@@ -72,7 +69,7 @@ namespace Cyvivex.Image
         }
         case 3:
         {
-          Types.ImageError.InvalidStrength invalidStrength = (Types.ImageError.InvalidStrength)imageError;
+          Types.ImageError.InvalidStrength invalidStrength = (Types.ImageError.InvalidStrength)error;
           float value = invalidStrength._value;
           // %g prints the float in its shortest general form, for example "1.5" or "-0.2".
           return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, float>("Invalid strength value: %g%P(). Must be between 0.0 and 1.0", new object[]
@@ -82,7 +79,7 @@ namespace Cyvivex.Image
         }
         case 4:
         {
-          Types.ImageError.InvalidCfgScale invalidCfgScale = (Types.ImageError.InvalidCfgScale)imageError;
+          Types.ImageError.InvalidCfgScale invalidCfgScale = (Types.ImageError.InvalidCfgScale)error;
           float value = invalidCfgScale._value;
           return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, float>("Invalid CFG scale value: %g%P(). Must be positive", new object[]
           {
@@ -91,7 +88,7 @@ namespace Cyvivex.Image
         }
         case 5:
         {
-          Types.ImageError.InvalidSteps invalidSteps = (Types.ImageError.InvalidSteps)imageError;
+          Types.ImageError.InvalidSteps invalidSteps = (Types.ImageError.InvalidSteps)error;
           int value = invalidSteps._value;
           return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, int>("Invalid step count: %d%P(). Must be at least 1", new object[]
           {
@@ -100,13 +97,13 @@ namespace Cyvivex.Image
         }
         case 6:
         {
-          Types.ImageError.SourceImageNotFound sourceImageNotFound = (Types.ImageError.SourceImageNotFound)imageError;
+          Types.ImageError.SourceImageNotFound sourceImageNotFound = (Types.ImageError.SourceImageNotFound)error;
           string path = sourceImageNotFound._path;
           return "Source image not found at '" + path + "'";
         }
         case 7:
         {
-          Types.ImageError.SourceImageInvalid sourceImageInvalid = (Types.ImageError.SourceImageInvalid)imageError;
+          Types.ImageError.SourceImageInvalid sourceImageInvalid = (Types.ImageError.SourceImageInvalid)error;
           string path = sourceImageInvalid._path;
           string reason = sourceImageInvalid._reason;
           return "Source image '" + path + "' is invalid: " + reason;
@@ -121,19 +118,19 @@ namespace Cyvivex.Image
         }
         case 10:
         {
-          Types.ImageError.GenerationFailed generationFailed = (Types.ImageError.GenerationFailed)imageError;
+          Types.ImageError.GenerationFailed generationFailed = (Types.ImageError.GenerationFailed)error;
           string reason = generationFailed._reason;
           return "Image generation failed: " + reason;
         }
         case 11:
         {
-          Types.ImageError.CaptionFailed captionFailed = (Types.ImageError.CaptionFailed)imageError;
+          Types.ImageError.CaptionFailed captionFailed = (Types.ImageError.CaptionFailed)error;
           string reason = captionFailed._reason;
           return "Captioning failed: " + reason;
         }
         case 12:
         {
-          Types.ImageError.UnsupportedImageFormat unsupportedImageFormat = (Types.ImageError.UnsupportedImageFormat)imageError;
+          Types.ImageError.UnsupportedImageFormat unsupportedImageFormat = (Types.ImageError.UnsupportedImageFormat)error;
           string path = unsupportedImageFormat._path;
           string format = unsupportedImageFormat._format;
           return PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, string>>("Unsupported image format '%s%P()' for file '%s%P()'", new object[]
@@ -144,13 +141,13 @@ namespace Cyvivex.Image
         }
         case 13:
         {
-          Types.ImageError.OutputDirectoryMissing outputDirectoryMissing = (Types.ImageError.OutputDirectoryMissing)imageError;
+          Types.ImageError.OutputDirectoryMissing outputDirectoryMissing = (Types.ImageError.OutputDirectoryMissing)error;
           string path = outputDirectoryMissing._path;
           return "Output directory does not exist: '" + path + "'";
         }
         case 14:
         {
-          Types.ImageError.VideoNotSupported videoNotSupported = (Types.ImageError.VideoNotSupported)imageError;
+          Types.ImageError.VideoNotSupported videoNotSupported = (Types.ImageError.VideoNotSupported)error;
           string modelPath = videoNotSupported._modelPath;
           // The hint separates still-image commands from video ones, so the user can either switch
           // model or switch command.
@@ -573,7 +570,7 @@ namespace Cyvivex.Image
 
       if (!Directory.Exists(outputDir))
       {
-        DirectoryInfo dir = Directory.CreateDirectory(outputDir);
+        Directory.CreateDirectory(outputDir);
       }
 
       // Only the exact lowercase string "jpeg" selects the .jpg extension. Every other value,
@@ -641,8 +638,7 @@ namespace Cyvivex.Image
       if (OptionModule.IsSome(cliCfg.audioPath))
       {
         bool ignoresAudio = format.Equals(VideoIO.VideoFormat.ImageSequence, LanguagePrimitives.GenericEqualityComparer)
-          ? true
-          : format.Equals(VideoIO.VideoFormat.Gif, LanguagePrimitives.GenericEqualityComparer);
+          || format.Equals(VideoIO.VideoFormat.Gif, LanguagePrimitives.GenericEqualityComparer);
         if (ignoresAudio)
           PrintfModule.PrintFormatLineToTextWriter<Unit>(Console.Error, new PrintfFormat<Unit, TextWriter, Unit, Unit, Unit>("Note: --audio is only muxed into mp4/webp output; ignored for the current --format."));
       }
@@ -734,123 +730,114 @@ namespace Cyvivex.Image
       // arguments, control falls through to the usage text with exit code 0.
       if (argList.TailOrNull != null)
       {
-        FSharpList<string> list = argList;
         // Command names are matched by exact, case-sensitive ordinal comparison. "TXT2IMG" is an
         // unknown command.
-        if (string.Equals(list.HeadOrDefault, "--mcp-server"))
+        if (string.Equals(argList.HeadOrDefault, "--mcp-server"))
         {
           // Starting the server ignores any arguments after --mcp-server.
           return Program.runMcpServer();
         }
-        else if (string.Equals(list.HeadOrDefault, "txt2img"))
+        else if (string.Equals(argList.HeadOrDefault, "txt2img"))
         {
           // hasHelp scans every argument after the command, so --help or -h anywhere in that tail
           // prints help and exits 0 without running the command, even if it was meant as a value.
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printTxt2ImgHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runTextToImage(ListModule.ToArray<string>(tail));
+            return Program.runTextToImage(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (string.Equals(list.HeadOrDefault, "img2img"))
+        else if (string.Equals(argList.HeadOrDefault, "img2img"))
         {
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printImg2ImgHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runImageToImage(ListModule.ToArray<string>(tail));
+            return Program.runImageToImage(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (string.Equals(list.HeadOrDefault, "txt2video"))
+        else if (string.Equals(argList.HeadOrDefault, "txt2video"))
         {
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printTxt2VideoHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runTextToVideo(ListModule.ToArray<string>(tail));
+            return Program.runTextToVideo(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (string.Equals(list.HeadOrDefault, "img2video"))
+        else if (string.Equals(argList.HeadOrDefault, "img2video"))
         {
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printImg2VideoHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runImageToVideo(ListModule.ToArray<string>(tail));
+            return Program.runImageToVideo(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (string.Equals(list.HeadOrDefault, "vid2vid"))
+        else if (string.Equals(argList.HeadOrDefault, "vid2vid"))
         {
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printVid2VidHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runVideoToVideo(ListModule.ToArray<string>(tail));
+            return Program.runVideoToVideo(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (string.Equals(list.HeadOrDefault, "caption"))
+        else if (string.Equals(argList.HeadOrDefault, "caption"))
         {
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printCaptionHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runCaption(ListModule.ToArray<string>(tail));
+            return Program.runCaption(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (string.Equals(list.HeadOrDefault, "scratch"))
+        else if (string.Equals(argList.HeadOrDefault, "scratch"))
         {
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printScratchHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runScratch(ListModule.ToArray<string>(tail));
+            return Program.runScratch(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (string.Equals(list.HeadOrDefault, "info"))
+        else if (string.Equals(argList.HeadOrDefault, "info"))
         {
-          if (Program.hasHelp(list.TailOrNull))
+          if (Program.hasHelp(argList.TailOrNull))
           {
             Program.printInfoHelp();
             return 0;
           }
           else
           {
-            FSharpList<string> tail = list.TailOrNull;
-            return Program.runInfo(ListModule.ToArray<string>(tail));
+            return Program.runInfo(ListModule.ToArray<string>(argList.TailOrNull));
           }
         }
-        else if (!string.Equals(list.HeadOrDefault, "--help") && !string.Equals(list.HeadOrDefault, "-h"))
+        else if (!string.Equals(argList.HeadOrDefault, "--help") && !string.Equals(argList.HeadOrDefault, "-h"))
         {
-          string unknownCommand = list.HeadOrDefault;
+          string unknownCommand = argList.HeadOrDefault;
           PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<string, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("Error: Unknown command '%s'")).Invoke(unknownCommand);
           Program.printUsage();
           return 1;
@@ -1803,11 +1790,9 @@ namespace Cyvivex.Image
       /// Only the exact strings "--help" and "-h" count as help. The comparison is ordinal and
       /// case-sensitive, so "-H" is passed through to the command.
       /// </summary>
-      public override bool Invoke(string a)
+      public override bool Invoke(string arg)
       {
-        if (string.Equals(a, "--help"))
-          return true;
-        return string.Equals(a, "-h");
+        return string.Equals(arg, "--help") || string.Equals(arg, "-h");
       }
 
       /// <summary>
@@ -1845,7 +1830,7 @@ namespace Cyvivex.Image
           progress.step,
           progress.totalSteps
         }, null)));
-        if (Operators.Equals(progress.step, progress.totalSteps))
+        if (progress.step == progress.totalSteps)
         {
           Console.Error.WriteLine();
         }
@@ -1855,8 +1840,7 @@ namespace Cyvivex.Image
         {
           return null;
         }
-        FSharpOption<byte[]> some = previewOpt;
-        byte[] pngBytes = some.Value;
+        byte[] pngBytes = previewOpt.Value;
         // The directory is read from the ref cell at call time, not at construction time. It must
         // exist by then, or File.WriteAllBytes throws DirectoryNotFoundException. %03d zero-pads
         // the step, so step 7 becomes "step007" and the files sort in step order up to 999. The
