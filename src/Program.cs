@@ -605,14 +605,12 @@ namespace Cyvivex.Image
     /// </summary>
     public static int runTextToImage(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.TextToImageRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.TextToImageRun(args));
     }
 
     public static int runImageToImage(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.ImageToImageRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.ImageToImageRun(args));
     }
 
     /// <summary>
@@ -678,32 +676,27 @@ namespace Cyvivex.Image
 
     public static int runTextToVideo(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.TextToVideoRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.TextToVideoRun(args));
     }
 
     public static int runImageToVideo(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.ImageToVideoRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.ImageToVideoRun(args));
     }
 
     public static int runVideoToVideo(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.VideoToVideoRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.VideoToVideoRun(args));
     }
 
     public static int runCaption(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.CaptionRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.CaptionRun(args));
     }
 
     public static int runInfo(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.InfoRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.InfoRun(args));
     }
 
     /// <summary>
@@ -716,8 +709,7 @@ namespace Cyvivex.Image
 
     public static int runScratch(string[] args)
     {
-      FSharpFunc<Unit, int> block = new Program.ScratchRun(args);
-      return Program.runWithErrorHandling(block);
+      return Program.runWithErrorHandling(new Program.ScratchRun(args));
     }
 
     public static int Main(string[] args) => Program.main(args);
@@ -939,19 +931,18 @@ namespace Cyvivex.Image
           ScratchSdPipeline.ScratchSamplerKind sampler;
           // Sampler names are compared after lowercasing, so "DDIM" and "ddim" both select Ddim.
           // Any other name stops parsing with an exception that lists the accepted names.
-          string s = value.ToLowerInvariant();
-          if (string.Equals(s, "ddpm"))
+          string samplerName = value.ToLowerInvariant();
+          if (string.Equals(samplerName, "ddpm"))
           {
             sampler = ScratchSdPipeline.ScratchSamplerKind.Ddpm;
           }
-          else if (string.Equals(s, "ddim"))
+          else if (string.Equals(samplerName, "ddim"))
           {
             sampler = ScratchSdPipeline.ScratchSamplerKind.Ddim;
           }
           else
           {
-            string msg = "Unknown scratch sampler: " + s + " (expected ddim or ddpm)";
-            throw new Exception(msg);
+            throw new Exception("Unknown scratch sampler: " + samplerName + " (expected ddim or ddpm)");
           }
           p.contents = new ScratchSdPipeline.ScratchGenerateParams(currP.prompt, currP.negative, currP.steps, currP.cfg, currP.seed, currP.width, currP.height, currP.initImage, currP.strength, sampler, currP.previewEvery);
         }
@@ -1753,8 +1744,7 @@ namespace Cyvivex.Image
       /// </summary>
       public override int Invoke(Unit unitVar0)
       {
-        FSharpList<string> argList = ArrayModule.ToList<string>(this.args);
-        string path = Config.parseInfoArgs(argList);
+        string path = Config.parseInfoArgs(ArrayModule.ToList<string>(this.args));
 
         // A missing path argument and a path that does not exist both raise ModelNotFound.
         // formatImageError then shows the same download hint for either.
@@ -1952,8 +1942,7 @@ namespace Cyvivex.Image
 
       public override int Invoke(string[] args)
       {
-        int result = Program.runTextToImage(args);
-        return result;
+        return Program.runTextToImage(args);
       }
 
       internal static readonly Program.TextToImageCommand Instance = new Program.TextToImageCommand();
@@ -1969,8 +1958,7 @@ namespace Cyvivex.Image
 
       public override int Invoke(string[] args)
       {
-        int result = Program.runImageToImage(args);
-        return result;
+        return Program.runImageToImage(args);
       }
 
       internal static readonly Program.ImageToImageCommand Instance = new Program.ImageToImageCommand();
@@ -1986,8 +1974,7 @@ namespace Cyvivex.Image
 
       public override int Invoke(string[] args)
       {
-        int result = Program.runTextToVideo(args);
-        return result;
+        return Program.runTextToVideo(args);
       }
 
       internal static readonly Program.TextToVideoCommand Instance = new Program.TextToVideoCommand();
@@ -2003,8 +1990,7 @@ namespace Cyvivex.Image
 
       public override int Invoke(string[] args)
       {
-        int result = Program.runImageToVideo(args);
-        return result;
+        return Program.runImageToVideo(args);
       }
 
       internal static readonly Program.ImageToVideoCommand Instance = new Program.ImageToVideoCommand();
@@ -2020,8 +2006,7 @@ namespace Cyvivex.Image
 
       public override int Invoke(string[] args)
       {
-        int result = Program.runVideoToVideo(args);
-        return result;
+        return Program.runVideoToVideo(args);
       }
 
       internal static readonly Program.VideoToVideoCommand Instance = new Program.VideoToVideoCommand();
@@ -2037,8 +2022,7 @@ namespace Cyvivex.Image
 
       public override int Invoke(string[] args)
       {
-        int result = Program.runCaption(args);
-        return result;
+        return Program.runCaption(args);
       }
 
       internal static readonly Program.CaptionCommand Instance = new Program.CaptionCommand();
@@ -2058,8 +2042,7 @@ namespace Cyvivex.Image
 
       public override int Invoke(string[] args)
       {
-        int result = Program.runScratch(args);
-        return result;
+        return Program.runScratch(args);
       }
 
       internal static readonly Program.ScratchCommand Instance = new Program.ScratchCommand();
