@@ -979,9 +979,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(int arg20)
+      public override Unit Invoke(int height)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(height);
         return null;
       }
     }
@@ -1002,9 +1002,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      public override FSharpFunc<int, Unit> Invoke(int width)
       {
-        return new Program.ImageSizePrinterTail(this.clo1.Invoke(arg10));
+        return new Program.ImageSizePrinterTail(this.clo1.Invoke(width));
       }
     }
 
@@ -1041,9 +1041,9 @@ namespace Cyvivex.Image
         this.clo3 = clo3;
       }
 
-      public override Unit Invoke(int arg30)
+      public override Unit Invoke(int height)
       {
-        this.clo3.Invoke(arg30);
+        this.clo3.Invoke(height);
         return null;
       }
     }
@@ -1060,9 +1060,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(int arg20)
+      public override FSharpFunc<int, Unit> Invoke(int width)
       {
-        return new Program.TripleIntPrinterTail(this.clo2.Invoke(arg20));
+        return new Program.TripleIntPrinterTail(this.clo2.Invoke(width));
       }
     }
 
@@ -1082,9 +1082,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, FSharpFunc<int, Unit>> Invoke(int arg10)
+      public override FSharpFunc<int, FSharpFunc<int, Unit>> Invoke(int batchCount)
       {
-        return new Program.TripleIntPrinterMid(this.clo1.Invoke(arg10));
+        return new Program.TripleIntPrinterMid(this.clo1.Invoke(batchCount));
       }
     }
 
@@ -1100,9 +1100,9 @@ namespace Cyvivex.Image
         this.clo3 = clo3;
       }
 
-      public override Unit Invoke(long arg30)
+      public override Unit Invoke(long timeMs)
       {
-        this.clo3.Invoke(arg30);
+        this.clo3.Invoke(timeMs);
         return null;
       }
     }
@@ -1119,9 +1119,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override FSharpFunc<long, Unit> Invoke(long arg20)
+      public override FSharpFunc<long, Unit> Invoke(long seed)
       {
-        return new Program.IntLongLongPrinterTail(this.clo2.Invoke(arg20));
+        return new Program.IntLongLongPrinterTail(this.clo2.Invoke(seed));
       }
     }
 
@@ -1141,9 +1141,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<long, FSharpFunc<long, Unit>> Invoke(int arg10)
+      public override FSharpFunc<long, FSharpFunc<long, Unit>> Invoke(int imageNumber)
       {
-        return new Program.IntLongLongPrinterMid(this.clo1.Invoke(arg10));
+        return new Program.IntLongLongPrinterMid(this.clo1.Invoke(imageNumber));
       }
     }
 
@@ -1213,9 +1213,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(float arg20)
+      public override Unit Invoke(float strength)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(strength);
         return null;
       }
     }
@@ -1232,9 +1232,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<float, Unit> Invoke(string arg10)
+      public override FSharpFunc<float, Unit> Invoke(string sourcePath)
       {
-        return new Program.StringFloatPrinterTail(this.clo1.Invoke(arg10));
+        return new Program.StringFloatPrinterTail(this.clo1.Invoke(sourcePath));
       }
     }
 
@@ -1276,9 +1276,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(int arg20)
+      public override Unit Invoke(int frameCount)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(frameCount);
         return null;
       }
     }
@@ -1295,9 +1295,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(string arg10)
+      public override FSharpFunc<int, Unit> Invoke(string dir)
       {
-        return new Program.FramesSavedPrinterTail(this.clo1.Invoke(arg10));
+        return new Program.FramesSavedPrinterTail(this.clo1.Invoke(dir));
       }
     }
 
@@ -1313,9 +1313,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(int arg20)
+      public override Unit Invoke(int height)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(height);
         return null;
       }
     }
@@ -1332,9 +1332,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      public override FSharpFunc<int, Unit> Invoke(int width)
       {
-        return new Program.VideoSizePrinterTail(this.clo1.Invoke(arg10));
+        return new Program.VideoSizePrinterTail(this.clo1.Invoke(width));
       }
     }
 
@@ -1350,9 +1350,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(int arg20)
+      public override Unit Invoke(int fps)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(fps);
         return null;
       }
     }
@@ -1369,9 +1369,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      public override FSharpFunc<int, Unit> Invoke(int frameCount)
       {
-        return new Program.VideoFramesPrinterTail(this.clo1.Invoke(arg10));
+        return new Program.VideoFramesPrinterTail(this.clo1.Invoke(frameCount));
       }
     }
 
@@ -1404,9 +1404,9 @@ namespace Cyvivex.Image
         this.clo4 = clo4;
       }
 
-      public override Unit Invoke(int arg40)
+      public override Unit Invoke(int fps)
       {
-        this.clo4.Invoke(arg40);
+        this.clo4.Invoke(fps);
         return null;
       }
     }
@@ -1423,9 +1423,9 @@ namespace Cyvivex.Image
         this.clo3 = clo3;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(int arg30)
+      public override FSharpFunc<int, Unit> Invoke(int height)
       {
-        return new Program.QuadIntPrinterTail(this.clo3.Invoke(arg30));
+        return new Program.QuadIntPrinterTail(this.clo3.Invoke(height));
       }
     }
 
@@ -1441,9 +1441,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override FSharpFunc<int, FSharpFunc<int, Unit>> Invoke(int arg20)
+      public override FSharpFunc<int, FSharpFunc<int, Unit>> Invoke(int width)
       {
-        return new Program.QuadIntPrinterThird(this.clo2.Invoke(arg20));
+        return new Program.QuadIntPrinterThird(this.clo2.Invoke(width));
       }
     }
 
@@ -1459,9 +1459,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>> Invoke(int arg10)
+      public override FSharpFunc<int, FSharpFunc<int, FSharpFunc<int, Unit>>> Invoke(int frameCount)
       {
-        return new Program.QuadIntPrinterSecond(this.clo1.Invoke(arg10));
+        return new Program.QuadIntPrinterSecond(this.clo1.Invoke(frameCount));
       }
     }
 
@@ -1519,9 +1519,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(int arg20)
+      public override Unit Invoke(int frameCount)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(frameCount);
         return null;
       }
     }
@@ -1538,9 +1538,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(string arg10)
+      public override FSharpFunc<int, Unit> Invoke(string sourcePath)
       {
-        return new Program.ImageToVideoStringIntPrinterTail(this.clo1.Invoke(arg10));
+        return new Program.ImageToVideoStringIntPrinterTail(this.clo1.Invoke(sourcePath));
       }
     }
 
@@ -1598,9 +1598,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(int arg20)
+      public override Unit Invoke(int frameCount)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(frameCount);
         return null;
       }
     }
@@ -1617,9 +1617,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(string arg10)
+      public override FSharpFunc<int, Unit> Invoke(string sourceVideoPath)
       {
-        return new Program.VideoToVideoStringIntPrinterTail(this.clo1.Invoke(arg10));
+        return new Program.VideoToVideoStringIntPrinterTail(this.clo1.Invoke(sourceVideoPath));
       }
     }
 
@@ -1663,9 +1663,9 @@ namespace Cyvivex.Image
         this.clo3 = clo3;
       }
 
-      public override string Invoke(long arg30)
+      public override string Invoke(long timeMs)
       {
-        return this.clo3.Invoke(arg30);
+        return this.clo3.Invoke(timeMs);
       }
     }
 
@@ -1681,9 +1681,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override FSharpFunc<long, string> Invoke(int arg20)
+      public override FSharpFunc<long, string> Invoke(int tokenCount)
       {
-        return new Program.StringIntLongFormatterTail(this.clo2.Invoke(arg20));
+        return new Program.StringIntLongFormatterTail(this.clo2.Invoke(tokenCount));
       }
     }
 
@@ -1699,9 +1699,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, FSharpFunc<long, string>> Invoke(string arg10)
+      public override FSharpFunc<int, FSharpFunc<long, string>> Invoke(string text)
       {
-        return new Program.StringIntLongFormatterMid(this.clo1.Invoke(arg10));
+        return new Program.StringIntLongFormatterMid(this.clo1.Invoke(text));
       }
     }
 
@@ -1856,9 +1856,9 @@ namespace Cyvivex.Image
         this.clo2 = clo2;
       }
 
-      public override Unit Invoke(int arg20)
+      public override Unit Invoke(int height)
       {
-        this.clo2.Invoke(arg20);
+        this.clo2.Invoke(height);
         return null;
       }
     }
@@ -1878,9 +1878,9 @@ namespace Cyvivex.Image
         this.clo1 = clo1;
       }
 
-      public override FSharpFunc<int, Unit> Invoke(int arg10)
+      public override FSharpFunc<int, Unit> Invoke(int width)
       {
-        return new Program.ScratchSizePrinterTail(this.clo1.Invoke(arg10));
+        return new Program.ScratchSizePrinterTail(this.clo1.Invoke(width));
       }
     }
 
