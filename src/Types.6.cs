@@ -330,7 +330,7 @@ namespace Cyvivex.Image
             /// Default CPU model config.
             public static Types.DiffusionModelConfig defaultCpu => TypeDefaults.DefaultCpuConfig;
 
-            internal static int cachedScheduleConstants => TypeDefaults.ProcessorCount;
+            internal static int processorCount => TypeDefaults.ProcessorCount;
         }
     }
 }

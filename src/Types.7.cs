@@ -78,8 +78,6 @@ namespace Cyvivex.Image
             Sdxl1024 = new(1024, 1024);
             Landscape = new(1024, 768);
             Portrait = new(768, 1024);
-            string modelDir = "";
-            Types.Quantization backend = Types.Quantization.Native;
             ProcessorCount = Environment.ProcessorCount;
             int threads;
             // The thread count is clamped to at least 1, so a zero or negative ProcessorCount still
@@ -93,10 +91,10 @@ namespace Cyvivex.Image
                 threads = 1;
             }
 
-            DefaultCpuConfig = new(modelDir, null, null, backend, threads, true, false);
+            DefaultCpuConfig = new("", null, null, Types.Quantization.Native, threads, true, false);
             // The GPU default copies the first six fields from defaultCpu and changes only the
             // last flag to true, where the CPU default passes false. It must stay after the
-            // assignment on 92 so the CPU values it reads already exist.
+            // DefaultCpuConfig assignment above so the CPU values it reads already exist.
             DefaultGpuConfig = new(Types.DiffusionModelConfigs.defaultCpu.modelPath, Types.DiffusionModelConfigs.defaultCpu.vaePath, Types.DiffusionModelConfigs.defaultCpu.loraPath, Types.DiffusionModelConfigs.defaultCpu.quantization, Types.DiffusionModelConfigs.defaultCpu.threadCount, Types.DiffusionModelConfigs.defaultCpu.useFlashAttention, true);
             // This preset reads ImageSizes.sd512, which returns Sd512, so the sizes must be
             // assigned above it in this constructor or it would get an unset size.
@@ -107,10 +105,10 @@ namespace Cyvivex.Image
             // A strength of 0.75 goes with the three empty strings. The remaining steps, scale,
             // seed and sampler match the text-to-image default.
             DefaultImageToImage = new("", "", "", 0.75f, 20, 7f, -1L, Types.Sampler.Euler, null);
-            DefaultTextToVideo = new("", "", new Types.ImageSize(512, 512), 20, 6f, -1L, Types.Sampler.Euler, 16, 8);
-            DefaultImageToVideo = new("", "", "", new Types.ImageSize(512, 512), 20, 6f, -1L, Types.Sampler.Euler, 16, 8);
+            DefaultTextToVideo = new("", "", Types.ImageSizes.sd512, 20, 6f, -1L, Types.Sampler.Euler, 16, 8);
+            DefaultImageToVideo = new("", "", "", Types.ImageSizes.sd512, 20, 6f, -1L, Types.Sampler.Euler, 16, 8);
             // Same values as the image-to-video preset plus one trailing factor of 1.
-            DefaultVideoToVideo = new("", "", "", new Types.ImageSize(512, 512), 20, 6f, -1L, Types.Sampler.Euler, 16, 8, 1f);
+            DefaultVideoToVideo = new("", "", "", Types.ImageSizes.sd512, 20, 6f, -1L, Types.Sampler.Euler, 16, 8, 1f);
             DefaultCaption = new("", null, null, 8, Types.CaptionDetail.Standard, 256, null);
             // Brief and detailed captions reuse every field of the standard caption except the
             // detail level and the limit, which is 64 here, 256 in the standard and 1024 in the
