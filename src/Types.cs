@@ -15,18 +15,18 @@ public static partial class Types
     {
         int hash = 0;
         // Here hash is still 0, so both shift terms vanish and this step yields the constant plus
-        // generationTimeMs's hash. Overflow wraps because C# arithmetic is unchecked by default. The >> keeps
-        // the sign, and the trailing | 0 leaves the value unchanged.
-        hash = -1640531527 + (@this.generationTimeMs.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.steps + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.seed.GetHashCode() + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.fps + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.frameCount + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.height + ((hash << 6) + (hash >> 2))) | 0;
-        hash = -1640531527 + (@this.width + ((hash << 6) + (hash >> 2))) | 0;
+        // generationTimeMs's hash. Overflow wraps because C# arithmetic is unchecked by default.
+        // The >> keeps the sign.
+        hash = -1640531527 + (@this.generationTimeMs.GetHashCode() + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (@this.steps + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (@this.seed.GetHashCode() + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (@this.fps + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (@this.frameCount + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (@this.height + ((hash << 6) + (hash >> 2)));
+        hash = -1640531527 + (@this.width + ((hash << 6) + (hash >> 2)));
         // The last field goes through the structural comparer, so the same comp has to be used
         // when these hashes are compared with equality results.
-        return -1640531527 + (@this.frames.GetHashCode(comp) + ((hash << 6) + (hash >> 2))) | 0;
+        return -1640531527 + (@this.frames.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
     }
 
     /// <summary>
@@ -121,21 +121,18 @@ public static partial class Types
             case 0:
                 ImageError.ModelNotFound modelNotFound = (ImageError.ModelNotFound)@this;
                 ImageError.ModelNotFound modelNotFound2 = (ImageError.ModelNotFound)obj;
-                IComparer genericComparer = LanguagePrimitives.GenericComparer;
                 // CompareOrdinal compares UTF-16 code units and does not depend on culture. A null
                 // path sorts before any non-null one, and two nulls compare equal.
                 return string.CompareOrdinal(modelNotFound._path, modelNotFound2._path);
             case 1:
                 ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
                 ImageError.ModelLoadFailed modelLoadFailed2 = (ImageError.ModelLoadFailed)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(modelLoadFailed._reason, modelLoadFailed2._reason);
             case 2:
                 // Field order fixes the sort. Width decides first, height only when widths match,
                 // and reason only when both sizes match.
                 ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
                 ImageError.InvalidDimensions invalidDimensions2 = (ImageError.InvalidDimensions)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 // Branch-free three-way compare. It yields -1, 0 or 1 without subtracting, so it
                 // cannot overflow. Example: width int.MinValue against 1 gives 0 - 1 = -1, whereas
                 // int.MinValue - 1 would wrap to int.MaxValue and report the wrong sign.
@@ -144,18 +141,15 @@ public static partial class Types
                 {
                     return num;
                 }
-                genericComparer = LanguagePrimitives.GenericComparer;
                 num = ((invalidDimensions._height > invalidDimensions2._height) ? 1 : 0) - ((invalidDimensions._height < invalidDimensions2._height) ? 1 : 0);
                 if (num != 0)
                 {
                     return num;
                 }
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(invalidDimensions._reason, invalidDimensions2._reason);
             case 3:
                 ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
                 ImageError.InvalidStrength invalidStrength2 = (ImageError.InvalidStrength)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 float value = invalidStrength._value;
                 float value2 = invalidStrength2._value;
                 // Ordinary values are settled by < and >. The == test catches equal pairs,
@@ -174,11 +168,10 @@ public static partial class Types
                 }
                 // Reached only when none of <, > or == holds, which means at least one side is
                 // NaN. The F# generic comparer then decides where NaN sorts.
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(genericComparer, value, value2);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(LanguagePrimitives.GenericComparer, value, value2);
             case 4:
                 ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
                 ImageError.InvalidCfgScale invalidCfgScale2 = (ImageError.InvalidCfgScale)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 value = invalidCfgScale._value;
                 value2 = invalidCfgScale2._value;
                 if (value < value2)
@@ -193,62 +186,52 @@ public static partial class Types
                 {
                     return 0;
                 }
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(genericComparer, value, value2);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(LanguagePrimitives.GenericComparer, value, value2);
             case 5:
                 ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
                 ImageError.InvalidSteps invalidSteps2 = (ImageError.InvalidSteps)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
-                num = invalidSteps._value;
-                int num2 = invalidSteps2._value;
-                return ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
+                int steps = invalidSteps._value;
+                int otherSteps = invalidSteps2._value;
+                return ((steps > otherSteps) ? 1 : 0) - ((steps < otherSteps) ? 1 : 0);
             case 6:
                 ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
                 ImageError.SourceImageNotFound sourceImageNotFound2 = (ImageError.SourceImageNotFound)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(sourceImageNotFound._path, sourceImageNotFound2._path);
             case 7:
                 ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
                 ImageError.SourceImageInvalid sourceImageInvalid2 = (ImageError.SourceImageInvalid)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 // The path decides first. The reason only breaks ties between equal paths.
                 num = string.CompareOrdinal(sourceImageInvalid._path, sourceImageInvalid2._path);
                 if (num != 0)
                 {
                     return num;
                 }
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(sourceImageInvalid._reason, sourceImageInvalid2._reason);
             case 10:
                 ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
                 ImageError.GenerationFailed generationFailed2 = (ImageError.GenerationFailed)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(generationFailed._reason, generationFailed2._reason);
             case 11:
                 ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
                 ImageError.CaptionFailed captionFailed2 = (ImageError.CaptionFailed)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(captionFailed._reason, captionFailed2._reason);
             case 12:
                 ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
                 ImageError.UnsupportedImageFormat unsupportedImageFormat2 = (ImageError.UnsupportedImageFormat)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 // The path decides first. The format only breaks ties between equal paths.
                 num = string.CompareOrdinal(unsupportedImageFormat._path, unsupportedImageFormat2._path);
                 if (num != 0)
                 {
                     return num;
                 }
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(unsupportedImageFormat._format, unsupportedImageFormat2._format);
             case 13:
                 ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
                 ImageError.OutputDirectoryMissing outputDirectoryMissing2 = (ImageError.OutputDirectoryMissing)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(outputDirectoryMissing._path, outputDirectoryMissing2._path);
             case 14:
                 ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
                 ImageError.VideoNotSupported videoNotSupported2 = (ImageError.VideoNotSupported)obj;
-                genericComparer = LanguagePrimitives.GenericComparer;
                 return string.CompareOrdinal(videoNotSupported._modelPath, videoNotSupported2._modelPath);
             // Tags with no case here, such as 8 and 9, have no field compared, so two values with
             // the same tag compare as 0.
@@ -261,21 +244,21 @@ public static partial class Types
     /// Same tag precondition as ImageErrorCompareTo. The only difference is that comp, not the
     /// default generic comparer, settles the NaN cases.
     /// </summary>
-    internal static int ImageErrorCompareToWithComparer(IComparer comp, ImageError @this, ImageError objTemp, Unit unitVar = null)
+    internal static int ImageErrorCompareToWithComparer(IComparer comp, ImageError @this, ImageError obj, Unit unitVar = null)
     {
         switch (@this.Tag)
         {
             case 0:
                 ImageError.ModelNotFound modelNotFound = (ImageError.ModelNotFound)@this;
-                ImageError.ModelNotFound modelNotFound2 = (ImageError.ModelNotFound)objTemp;
+                ImageError.ModelNotFound modelNotFound2 = (ImageError.ModelNotFound)obj;
                 return string.CompareOrdinal(modelNotFound._path, modelNotFound2._path);
             case 1:
                 ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
-                ImageError.ModelLoadFailed modelLoadFailed2 = (ImageError.ModelLoadFailed)objTemp;
+                ImageError.ModelLoadFailed modelLoadFailed2 = (ImageError.ModelLoadFailed)obj;
                 return string.CompareOrdinal(modelLoadFailed._reason, modelLoadFailed2._reason);
             case 2:
                 ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
-                ImageError.InvalidDimensions invalidDimensions2 = (ImageError.InvalidDimensions)objTemp;
+                ImageError.InvalidDimensions invalidDimensions2 = (ImageError.InvalidDimensions)obj;
                 int num = ((invalidDimensions._width > invalidDimensions2._width) ? 1 : 0) - ((invalidDimensions._width < invalidDimensions2._width) ? 1 : 0);
                 if (num != 0)
                 {
@@ -289,7 +272,7 @@ public static partial class Types
                 return string.CompareOrdinal(invalidDimensions._reason, invalidDimensions2._reason);
             case 3:
                 ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
-                ImageError.InvalidStrength invalidStrength2 = (ImageError.InvalidStrength)objTemp;
+                ImageError.InvalidStrength invalidStrength2 = (ImageError.InvalidStrength)obj;
                 float value = invalidStrength._value;
                 float value2 = invalidStrength2._value;
                 if (value < value2)
@@ -309,7 +292,7 @@ public static partial class Types
                 return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, value, value2);
             case 4:
                 ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
-                ImageError.InvalidCfgScale invalidCfgScale2 = (ImageError.InvalidCfgScale)objTemp;
+                ImageError.InvalidCfgScale invalidCfgScale2 = (ImageError.InvalidCfgScale)obj;
                 value = invalidCfgScale._value;
                 value2 = invalidCfgScale2._value;
                 if (value < value2)
@@ -327,17 +310,17 @@ public static partial class Types
                 return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, value, value2);
             case 5:
                 ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
-                ImageError.InvalidSteps invalidSteps2 = (ImageError.InvalidSteps)objTemp;
-                num = invalidSteps._value;
-                int num2 = invalidSteps2._value;
-                return ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
+                ImageError.InvalidSteps invalidSteps2 = (ImageError.InvalidSteps)obj;
+                int steps = invalidSteps._value;
+                int otherSteps = invalidSteps2._value;
+                return ((steps > otherSteps) ? 1 : 0) - ((steps < otherSteps) ? 1 : 0);
             case 6:
                 ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
-                ImageError.SourceImageNotFound sourceImageNotFound2 = (ImageError.SourceImageNotFound)objTemp;
+                ImageError.SourceImageNotFound sourceImageNotFound2 = (ImageError.SourceImageNotFound)obj;
                 return string.CompareOrdinal(sourceImageNotFound._path, sourceImageNotFound2._path);
             case 7:
                 ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
-                ImageError.SourceImageInvalid sourceImageInvalid2 = (ImageError.SourceImageInvalid)objTemp;
+                ImageError.SourceImageInvalid sourceImageInvalid2 = (ImageError.SourceImageInvalid)obj;
                 num = string.CompareOrdinal(sourceImageInvalid._path, sourceImageInvalid2._path);
                 if (num != 0)
                 {
@@ -346,15 +329,15 @@ public static partial class Types
                 return string.CompareOrdinal(sourceImageInvalid._reason, sourceImageInvalid2._reason);
             case 10:
                 ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
-                ImageError.GenerationFailed generationFailed2 = (ImageError.GenerationFailed)objTemp;
+                ImageError.GenerationFailed generationFailed2 = (ImageError.GenerationFailed)obj;
                 return string.CompareOrdinal(generationFailed._reason, generationFailed2._reason);
             case 11:
                 ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
-                ImageError.CaptionFailed captionFailed2 = (ImageError.CaptionFailed)objTemp;
+                ImageError.CaptionFailed captionFailed2 = (ImageError.CaptionFailed)obj;
                 return string.CompareOrdinal(captionFailed._reason, captionFailed2._reason);
             case 12:
                 ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
-                ImageError.UnsupportedImageFormat unsupportedImageFormat2 = (ImageError.UnsupportedImageFormat)objTemp;
+                ImageError.UnsupportedImageFormat unsupportedImageFormat2 = (ImageError.UnsupportedImageFormat)obj;
                 num = string.CompareOrdinal(unsupportedImageFormat._path, unsupportedImageFormat2._path);
                 if (num != 0)
                 {
@@ -363,11 +346,11 @@ public static partial class Types
                 return string.CompareOrdinal(unsupportedImageFormat._format, unsupportedImageFormat2._format);
             case 13:
                 ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
-                ImageError.OutputDirectoryMissing outputDirectoryMissing2 = (ImageError.OutputDirectoryMissing)objTemp;
+                ImageError.OutputDirectoryMissing outputDirectoryMissing2 = (ImageError.OutputDirectoryMissing)obj;
                 return string.CompareOrdinal(outputDirectoryMissing._path, outputDirectoryMissing2._path);
             case 14:
                 ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
-                ImageError.VideoNotSupported videoNotSupported2 = (ImageError.VideoNotSupported)objTemp;
+                ImageError.VideoNotSupported videoNotSupported2 = (ImageError.VideoNotSupported)obj;
                 return string.CompareOrdinal(videoNotSupported._modelPath, videoNotSupported2._modelPath);
             default:
                 return 0;
@@ -387,12 +370,12 @@ public static partial class Types
                 num = 0;
                 // A null string adds 0 rather than throwing. string.GetHashCode is randomized per
                 // process on .NET, so these hashes must not be stored or compared across runs.
-                num = -1640531527 + ((modelNotFound._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((modelNotFound._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 1:
                 ImageError.ModelLoadFailed modelLoadFailed = (ImageError.ModelLoadFailed)@this;
                 num = 1;
-                num = -1640531527 + ((modelLoadFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((modelLoadFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 2:
                 ImageError.InvalidDimensions invalidDimensions = (ImageError.InvalidDimensions)@this;
@@ -400,63 +383,63 @@ public static partial class Types
                 // Fields fold in the reverse of the compare order: reason, then height, then
                 // width. Any reordering changes every hash value, so hashes from before and after
                 // such a change do not match.
-                num = -1640531527 + ((invalidDimensions._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
-                num = -1640531527 + (invalidDimensions._height + ((num << 6) + (num >> 2))) | 0;
-                num = -1640531527 + (invalidDimensions._width + ((num << 6) + (num >> 2))) | 0;
+                num = -1640531527 + ((invalidDimensions._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
+                num = -1640531527 + (invalidDimensions._height + ((num << 6) + (num >> 2)));
+                num = -1640531527 + (invalidDimensions._width + ((num << 6) + (num >> 2)));
                 return num;
             case 3:
                 ImageError.InvalidStrength invalidStrength = (ImageError.InvalidStrength)@this;
                 num = 3;
                 // The float is hashed through comp, so the comparer passed in decides how NaN and
                 // -0.0 hash. Hashes built with different comparers are not interchangeable.
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, invalidStrength._value) + ((num << 6) + (num >> 2))) | 0;
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, invalidStrength._value) + ((num << 6) + (num >> 2)));
                 return num;
             case 4:
                 ImageError.InvalidCfgScale invalidCfgScale = (ImageError.InvalidCfgScale)@this;
                 num = 4;
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, invalidCfgScale._value) + ((num << 6) + (num >> 2))) | 0;
+                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, invalidCfgScale._value) + ((num << 6) + (num >> 2)));
                 return num;
             case 5:
                 ImageError.InvalidSteps invalidSteps = (ImageError.InvalidSteps)@this;
                 num = 5;
-                num = -1640531527 + (invalidSteps._value + ((num << 6) + (num >> 2))) | 0;
+                num = -1640531527 + (invalidSteps._value + ((num << 6) + (num >> 2)));
                 return num;
             case 6:
                 ImageError.SourceImageNotFound sourceImageNotFound = (ImageError.SourceImageNotFound)@this;
                 num = 6;
-                num = -1640531527 + ((sourceImageNotFound._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((sourceImageNotFound._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 7:
                 ImageError.SourceImageInvalid sourceImageInvalid = (ImageError.SourceImageInvalid)@this;
                 num = 7;
-                num = -1640531527 + ((sourceImageInvalid._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
-                num = -1640531527 + ((sourceImageInvalid._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((sourceImageInvalid._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
+                num = -1640531527 + ((sourceImageInvalid._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 10:
                 ImageError.GenerationFailed generationFailed = (ImageError.GenerationFailed)@this;
                 num = 10;
-                num = -1640531527 + ((generationFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((generationFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 11:
                 ImageError.CaptionFailed captionFailed = (ImageError.CaptionFailed)@this;
                 num = 11;
-                num = -1640531527 + ((captionFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((captionFailed._reason?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 12:
                 ImageError.UnsupportedImageFormat unsupportedImageFormat = (ImageError.UnsupportedImageFormat)@this;
                 num = 12;
-                num = -1640531527 + ((unsupportedImageFormat._format?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
-                num = -1640531527 + ((unsupportedImageFormat._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((unsupportedImageFormat._format?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
+                num = -1640531527 + ((unsupportedImageFormat._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 13:
                 ImageError.OutputDirectoryMissing outputDirectoryMissing = (ImageError.OutputDirectoryMissing)@this;
                 num = 13;
-                num = -1640531527 + ((outputDirectoryMissing._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((outputDirectoryMissing._path?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             case 14:
                 ImageError.VideoNotSupported videoNotSupported = (ImageError.VideoNotSupported)@this;
                 num = 14;
-                num = -1640531527 + ((videoNotSupported._modelPath?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2)) | 0;
+                num = -1640531527 + ((videoNotSupported._modelPath?.GetHashCode()) ?? 0) + ((num << 6) + (num >> 2));
                 return num;
             default:
                 // Tags without a case hash to the bare tag. This matches equality, which returns
@@ -546,7 +529,7 @@ public static partial class Types
     }
 
     /// <summary>
-    /// Same tag precondition as ImageErrorEqualsWithComparer. This variant treats two NaN float
+    /// Same tag precondition as ImageErrorCompareTo. This variant treats two NaN float
     /// values as equal.
     /// </summary>
     internal static bool ImageErrorEquals(ImageError @this, ImageError obj, Unit unitVar = null)
