@@ -115,7 +115,7 @@ public static partial class Types
         /// </summary>
         public override string ToString()
         {
-            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.DiffusionModelConfig, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.DiffusionModelConfig, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Image.Types.DiffusionModelConfig>("%+A")).Invoke((global::Cyvivex.Image.Types.DiffusionModelConfig)this);
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.DiffusionModelConfig, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.DiffusionModelConfig, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Image.Types.DiffusionModelConfig>("%+A")).Invoke(this);
         }
         /// <summary>
         /// Fields are compared lexicographically in constructor order, and the first field that
@@ -163,9 +163,9 @@ public static partial class Types
                     // positive value, but here the result stays -1. The result is only ever -1, 0
                     // or 1, so the checked cast below cannot throw.
                     long num4;
-                    var obj2 = this.threadCount;
-                    var obj3 = obj.threadCount;
-                    num4 = obj2 < obj3 ? -1 : obj2 > obj3 ? 1 : 0;
+                    var leftThreadCount = this.threadCount;
+                    var rightThreadCount = obj.threadCount;
+                    num4 = leftThreadCount < rightThreadCount ? -1 : leftThreadCount > rightThreadCount ? 1 : 0;
                     if (num4 < 0)
                         return checked((int)num4);
                     else
@@ -174,18 +174,18 @@ public static partial class Types
                     // Booleans are mapped to 0 and 1 and then subtracted, so false sorts before
                     // true. For example, (false, true) gives 0 - 1 = -1.
                     long num5;
-                    var obj4 = this.useFlashAttention;
-                    var obj5 = obj.useFlashAttention;
-                    num5 = (obj4 ? 1 : 0) - (obj5 ? 1 : 0);
+                    var leftFlashAttention = this.useFlashAttention;
+                    var rightFlashAttention = obj.useFlashAttention;
+                    num5 = (leftFlashAttention ? 1 : 0) - (rightFlashAttention ? 1 : 0);
                     if (num5 < 0)
                         return checked((int)num5);
                     else
                         if (num5 > 0)
                         return checked((int)num5);
                     long num6;
-                    var obj6 = this.gpuEnabled;
-                    var obj7 = obj.gpuEnabled;
-                    num6 = (obj6 ? 1 : 0) - (obj7 ? 1 : 0);
+                    var leftGpuEnabled = this.gpuEnabled;
+                    var rightGpuEnabled = obj.gpuEnabled;
+                    num6 = (leftGpuEnabled ? 1 : 0) - (rightGpuEnabled ? 1 : 0);
                     if (num6 < 0)
                         return checked((int)num6);
                     else
@@ -208,7 +208,7 @@ public static partial class Types
         /// </summary>
         public int CompareTo(object obj)
         {
-            return ((global::System.IComparable<global::Cyvivex.Image.Types.DiffusionModelConfig>)this).CompareTo((global::Cyvivex.Image.Types.DiffusionModelConfig)obj);
+            return this.CompareTo((global::Cyvivex.Image.Types.DiffusionModelConfig)obj);
         }
         /// <summary>
         /// Uses the same field order as the typed CompareTo, but the option and Quantization fields
@@ -217,61 +217,61 @@ public static partial class Types
         /// </summary>
         public int CompareTo(object obj, global::System.Collections.IComparer comp)
         {
-            var objTmp = (global::Cyvivex.Image.Types.DiffusionModelConfig)obj;
+            var other = (global::Cyvivex.Image.Types.DiffusionModelConfig)obj;
             if ((object)this != null)
             {
-                if ((object)(global::Cyvivex.Image.Types.DiffusionModelConfig)obj != null)
+                if ((object)other != null)
                 {
                     int num;
-                    num = global::System.String.CompareOrdinal(this.modelPath, objTmp.modelPath);
+                    num = global::System.String.CompareOrdinal(this.modelPath, other.modelPath);
                     if (num < 0)
                         return num;
                     else
                         if (num > 0)
                         return num;
                     int num1;
-                    num1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.vaePath, objTmp.vaePath);
+                    num1 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.vaePath, other.vaePath);
                     if (num1 < 0)
                         return num1;
                     else
                         if (num1 > 0)
                         return num1;
                     int num2;
-                    num2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath, objTmp.loraPath);
+                    num2 = global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath, other.loraPath);
                     if (num2 < 0)
                         return num2;
                     else
                         if (num2 > 0)
                         return num2;
                     int num3;
-                    num3 = this.quantization.CompareTo((object)objTmp.quantization, comp);
+                    num3 = this.quantization.CompareTo((object)other.quantization, comp);
                     if (num3 < 0)
                         return num3;
                     else
                         if (num3 > 0)
                         return num3;
                     long num4;
-                    var obj2 = this.threadCount;
-                    var objTmp2 = objTmp.threadCount;
-                    num4 = obj2 < objTmp2 ? -1 : obj2 > objTmp2 ? 1 : 0;
+                    var leftThreadCount = this.threadCount;
+                    var rightThreadCount = other.threadCount;
+                    num4 = leftThreadCount < rightThreadCount ? -1 : leftThreadCount > rightThreadCount ? 1 : 0;
                     if (num4 < 0)
                         return checked((int)num4);
                     else
                         if (num4 > 0)
                         return checked((int)num4);
                     long num5;
-                    var obj3 = this.useFlashAttention;
-                    var objTmp3 = objTmp.useFlashAttention;
-                    num5 = (obj3 ? 1 : 0) - (objTmp3 ? 1 : 0);
+                    var leftFlashAttention = this.useFlashAttention;
+                    var rightFlashAttention = other.useFlashAttention;
+                    num5 = (leftFlashAttention ? 1 : 0) - (rightFlashAttention ? 1 : 0);
                     if (num5 < 0)
                         return checked((int)num5);
                     else
                         if (num5 > 0)
                         return checked((int)num5);
                     long num6;
-                    var obj4 = this.gpuEnabled;
-                    var objTmp4 = objTmp.gpuEnabled;
-                    num6 = (obj4 ? 1 : 0) - (objTmp4 ? 1 : 0);
+                    var leftGpuEnabled = this.gpuEnabled;
+                    var rightGpuEnabled = other.gpuEnabled;
+                    num6 = (leftGpuEnabled ? 1 : 0) - (rightGpuEnabled ? 1 : 0);
                     if (num6 < 0)
                         return checked((int)num6);
                     else
@@ -283,7 +283,7 @@ public static partial class Types
                     return 1;
             }
             else
-                if ((object)(global::Cyvivex.Image.Types.DiffusionModelConfig)obj != null)
+                if ((object)other != null)
                 return -1;
             else
                 return 0;
@@ -298,20 +298,20 @@ public static partial class Types
         {
             if ((object)this != null)
             {
-                var struct_ht = 0;
-                struct_ht = -1640531527 + ((this.gpuEnabled ? 1 : 0) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + ((this.useFlashAttention ? 1 : 0) + ((struct_ht << 6) + (struct_ht >> 2)));
+                var hash = 0;
+                hash = -1640531527 + ((this.gpuEnabled ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + ((this.useFlashAttention ? 1 : 0) + ((hash << 6) + (hash >> 2)));
                 // The thread count goes in as its own int value, so counts that differ only in
                 // sign or magnitude still change the hash.
-                struct_ht = -1640531527 + (this.threadCount + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (this.quantization.GetHashCode(comp) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.vaePath) + ((struct_ht << 6) + (struct_ht >> 2)));
+                hash = -1640531527 + (this.threadCount + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (this.quantization.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(comp, this.vaePath) + ((hash << 6) + (hash >> 2)));
                 // A null modelPath contributes 0. string.GetHashCode is randomized per process on
                 // .NET, so this hash differs between runs and must not be persisted or shared
                 // across processes.
-                struct_ht = -1640531527 + ((this.modelPath != null ? this.modelPath.GetHashCode() : (int)0) + ((struct_ht << 6) + (struct_ht >> 2)));
-                return struct_ht;
+                hash = -1640531527 + ((this.modelPath != null ? this.modelPath.GetHashCode() : 0) + ((hash << 6) + (hash >> 2)));
+                return hash;
             }
             else
                 return 0;
@@ -322,7 +322,7 @@ public static partial class Types
         /// </summary>
         public sealed override int GetHashCode()
         {
-            return ((global::System.Collections.IStructuralEquatable)this).GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+            return this.GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
         }
         /// <summary>
         /// Checks the fields in the same order as CompareTo and stops at the first mismatch. The
@@ -341,16 +341,13 @@ public static partial class Types
                         {
                             if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<string>>(comp, this.loraPath, obj.loraPath))
                             {
-                                if (this.quantization.Equals((object)obj.quantization, comp))
+                                if (this.quantization.Equals(obj.quantization, comp))
                                 {
                                     if (this.threadCount == obj.threadCount)
                                     {
                                         if (this.useFlashAttention == obj.useFlashAttention)
                                         {
-                                            if (this.gpuEnabled == obj.gpuEnabled)
-                                                return true;
-                                            else
-                                                return false;
+                                            return this.gpuEnabled == obj.gpuEnabled;
                                         }
                                         else
                                             return false;
@@ -410,10 +407,7 @@ public static partial class Types
                                     {
                                         if (this.useFlashAttention == obj.useFlashAttention)
                                         {
-                                            if (this.gpuEnabled == obj.gpuEnabled)
-                                                return true;
-                                            else
-                                                return false;
+                                            return this.gpuEnabled == obj.gpuEnabled;
                                         }
                                         else
                                             return false;
@@ -590,7 +584,7 @@ public static partial class Types
         /// </summary>
         public override string ToString()
         {
-            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.TextToImageParams, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.TextToImageParams, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Image.Types.TextToImageParams>("%+A")).Invoke((global::Cyvivex.Image.Types.TextToImageParams)this);
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.TextToImageParams, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Cyvivex.Image.Types.TextToImageParams, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Cyvivex.Image.Types.TextToImageParams>("%+A")).Invoke(this);
         }
         /// <summary>
         /// The first differing field decides the order: prompt, then negative prompt, size, steps,
@@ -627,9 +621,9 @@ public static partial class Types
                         if (num2 > 0)
                         return num2;
                     long num3;
-                    var obj2 = this.steps;
-                    var obj3 = obj.steps;
-                    num3 = obj2 < obj3 ? -1 : obj2 > obj3 ? 1 : 0;
+                    var leftSteps = this.steps;
+                    var rightSteps = obj.steps;
+                    num3 = leftSteps < rightSteps ? -1 : leftSteps > rightSteps ? 1 : 0;
                     if (num3 < 0)
                         return checked((int)num3);
                     else
@@ -639,11 +633,9 @@ public static partial class Types
                     // GenericComparisonWithComparerIntrinsic, which then decides the result
                     // instead of the operators.
                     long num4;
-                    var n = this.cfgScale;
-                    var obj4 = obj.cfgScale;
-                    int num5;
-                    num5 = n < obj4 ? -1 : n > obj4 ? 1 : n == obj4 ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, n, obj4);
-                    num4 = num5;
+                    var leftCfgScale = this.cfgScale;
+                    var rightCfgScale = obj.cfgScale;
+                    num4 = leftCfgScale < rightCfgScale ? -1 : leftCfgScale > rightCfgScale ? 1 : leftCfgScale == rightCfgScale ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, leftCfgScale, rightCfgScale);
                     if (num4 < 0)
                         return checked((int)num4);
                     else
@@ -653,9 +645,9 @@ public static partial class Types
                     // Subtracting two seeds could overflow long, and narrowing the difference to
                     // int could flip its sign.
                     long num6;
-                    var objTmp = this.seed;
-                    var objTmp2 = obj.seed;
-                    num6 = objTmp < objTmp2 ? -1 : objTmp > objTmp2 ? 1 : 0;
+                    var leftSeed = this.seed;
+                    var rightSeed = obj.seed;
+                    num6 = leftSeed < rightSeed ? -1 : leftSeed > rightSeed ? 1 : 0;
                     if (num6 < 0)
                         return checked((int)num6);
                     else
@@ -669,18 +661,18 @@ public static partial class Types
                         if (num7 > 0)
                         return num7;
                     long num8;
-                    var obj5 = this.clipSkip;
-                    var obj6 = obj.clipSkip;
-                    num8 = obj5 < obj6 ? -1 : obj5 > obj6 ? 1 : 0;
+                    var leftClipSkip = this.clipSkip;
+                    var rightClipSkip = obj.clipSkip;
+                    num8 = leftClipSkip < rightClipSkip ? -1 : leftClipSkip > rightClipSkip ? 1 : 0;
                     if (num8 < 0)
                         return checked((int)num8);
                     else
                         if (num8 > 0)
                         return checked((int)num8);
                     long num9;
-                    var obj7 = this.batchCount;
-                    var obj8 = obj.batchCount;
-                    num9 = obj7 < obj8 ? -1 : obj7 > obj8 ? 1 : 0;
+                    var leftBatchCount = this.batchCount;
+                    var rightBatchCount = obj.batchCount;
+                    num9 = leftBatchCount < rightBatchCount ? -1 : leftBatchCount > rightBatchCount ? 1 : 0;
                     if (num9 < 0)
                         return checked((int)num9);
                     else
@@ -703,7 +695,7 @@ public static partial class Types
         /// </summary>
         public int CompareTo(object obj)
         {
-            return ((global::System.IComparable<global::Cyvivex.Image.Types.TextToImageParams>)this).CompareTo((global::Cyvivex.Image.Types.TextToImageParams)obj);
+            return this.CompareTo((global::Cyvivex.Image.Types.TextToImageParams)obj);
         }
         /// <summary>
         /// Uses the same order as the typed overload, but size, sampler and the NaN fallback for
@@ -712,81 +704,79 @@ public static partial class Types
         /// </summary>
         public int CompareTo(object obj, global::System.Collections.IComparer comp)
         {
-            var objTmp = (global::Cyvivex.Image.Types.TextToImageParams)obj;
+            var other = (global::Cyvivex.Image.Types.TextToImageParams)obj;
             if ((object)this != null)
             {
-                if ((object)(global::Cyvivex.Image.Types.TextToImageParams)obj != null)
+                if ((object)other != null)
                 {
                     int num;
-                    num = global::System.String.CompareOrdinal(this.prompt, objTmp.prompt);
+                    num = global::System.String.CompareOrdinal(this.prompt, other.prompt);
                     if (num < 0)
                         return num;
                     else
                         if (num > 0)
                         return num;
                     int num1;
-                    num1 = global::System.String.CompareOrdinal(this.negativePrompt, objTmp.negativePrompt);
+                    num1 = global::System.String.CompareOrdinal(this.negativePrompt, other.negativePrompt);
                     if (num1 < 0)
                         return num1;
                     else
                         if (num1 > 0)
                         return num1;
                     int num2;
-                    num2 = this.size.CompareTo((object)objTmp.size, comp);
+                    num2 = this.size.CompareTo((object)other.size, comp);
                     if (num2 < 0)
                         return num2;
                     else
                         if (num2 > 0)
                         return num2;
                     long num3;
-                    var obj2 = this.steps;
-                    var objTmp2 = objTmp.steps;
-                    num3 = obj2 < objTmp2 ? -1 : obj2 > objTmp2 ? 1 : 0;
+                    var leftSteps = this.steps;
+                    var rightSteps = other.steps;
+                    num3 = leftSteps < rightSteps ? -1 : leftSteps > rightSteps ? 1 : 0;
                     if (num3 < 0)
                         return checked((int)num3);
                     else
                         if (num3 > 0)
                         return checked((int)num3);
                     long num4;
-                    var n = this.cfgScale;
-                    var obj3 = objTmp.cfgScale;
-                    int num5;
-                    num5 = n < obj3 ? -1 : n > obj3 ? 1 : n == obj3 ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, n, obj3);
-                    num4 = num5;
+                    var leftCfgScale = this.cfgScale;
+                    var rightCfgScale = other.cfgScale;
+                    num4 = leftCfgScale < rightCfgScale ? -1 : leftCfgScale > rightCfgScale ? 1 : leftCfgScale == rightCfgScale ? 0 : global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, leftCfgScale, rightCfgScale);
                     if (num4 < 0)
                         return checked((int)num4);
                     else
                         if (num4 > 0)
                         return checked((int)num4);
                     long num6;
-                    var objTmp3 = this.seed;
-                    var objTmp4 = objTmp.seed;
-                    num6 = objTmp3 < objTmp4 ? -1 : objTmp3 > objTmp4 ? 1 : 0;
+                    var leftSeed = this.seed;
+                    var rightSeed = other.seed;
+                    num6 = leftSeed < rightSeed ? -1 : leftSeed > rightSeed ? 1 : 0;
                     if (num6 < 0)
                         return checked((int)num6);
                     else
                         if (num6 > 0)
                         return checked((int)num6);
                     int num7;
-                    num7 = this.sampler.CompareTo((object)objTmp.sampler, comp);
+                    num7 = this.sampler.CompareTo((object)other.sampler, comp);
                     if (num7 < 0)
                         return num7;
                     else
                         if (num7 > 0)
                         return num7;
                     long num8;
-                    var obj4 = this.clipSkip;
-                    var objTmp5 = objTmp.clipSkip;
-                    num8 = obj4 < objTmp5 ? -1 : obj4 > objTmp5 ? 1 : 0;
+                    var leftClipSkip = this.clipSkip;
+                    var rightClipSkip = other.clipSkip;
+                    num8 = leftClipSkip < rightClipSkip ? -1 : leftClipSkip > rightClipSkip ? 1 : 0;
                     if (num8 < 0)
                         return checked((int)num8);
                     else
                         if (num8 > 0)
                         return checked((int)num8);
                     long num9;
-                    var obj5 = this.batchCount;
-                    var objTmp6 = objTmp.batchCount;
-                    num9 = obj5 < objTmp6 ? -1 : obj5 > objTmp6 ? 1 : 0;
+                    var leftBatchCount = this.batchCount;
+                    var rightBatchCount = other.batchCount;
+                    num9 = leftBatchCount < rightBatchCount ? -1 : leftBatchCount > rightBatchCount ? 1 : 0;
                     if (num9 < 0)
                         return checked((int)num9);
                     else
@@ -798,7 +788,7 @@ public static partial class Types
                     return 1;
             }
             else
-                if ((object)(global::Cyvivex.Image.Types.TextToImageParams)obj != null)
+                if ((object)other != null)
                 return -1;
             else
                 return 0;
@@ -812,22 +802,22 @@ public static partial class Types
         {
             if ((object)this != null)
             {
-                var struct_ht = 0;
-                struct_ht = -1640531527 + (this.batchCount + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (this.clipSkip + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (this.sampler.GetHashCode(comp) + ((struct_ht << 6) + (struct_ht >> 2)));
+                var hash = 0;
+                hash = -1640531527 + (this.batchCount + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (this.clipSkip + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (this.sampler.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
                 // The seed goes through long.GetHashCode, which folds both 32-bit halves of the
                 // 64-bit value. Seeds that differ only in the upper bits therefore still hash
                 // differently.
-                struct_ht = -1640531527 + (this.seed.GetHashCode() + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.cfgScale) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (this.steps + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + (this.size.GetHashCode(comp) + ((struct_ht << 6) + (struct_ht >> 2)));
+                hash = -1640531527 + (this.seed.GetHashCode() + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, this.cfgScale) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (this.steps + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (this.size.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
                 // Null prompts contribute 0. String hashes are randomized per process, so this
                 // value must not be stored or compared across runs.
-                struct_ht = -1640531527 + ((this.negativePrompt != null ? this.negativePrompt.GetHashCode() : (int)0) + ((struct_ht << 6) + (struct_ht >> 2)));
-                struct_ht = -1640531527 + ((this.prompt != null ? this.prompt.GetHashCode() : (int)0) + ((struct_ht << 6) + (struct_ht >> 2)));
-                return struct_ht;
+                hash = -1640531527 + ((this.negativePrompt != null ? this.negativePrompt.GetHashCode() : 0) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + ((this.prompt != null ? this.prompt.GetHashCode() : 0) + ((hash << 6) + (hash >> 2)));
+                return hash;
             }
             else
                 return 0;
@@ -838,7 +828,7 @@ public static partial class Types
         /// </summary>
         public sealed override int GetHashCode()
         {
-            return ((global::System.Collections.IStructuralEquatable)this).GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+            return this.GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
         }
         /// <summary>
         /// With a comparer, cfg scale is compared with ==, so a request whose cfg scale is NaN is
@@ -854,7 +844,7 @@ public static partial class Types
                     {
                         if (global::System.String.Equals(this.negativePrompt, obj.negativePrompt))
                         {
-                            if (this.size.Equals((object)obj.size, comp))
+                            if (this.size.Equals(obj.size, comp))
                             {
                                 if (this.steps == obj.steps)
                                 {
@@ -863,14 +853,11 @@ public static partial class Types
                                     {
                                         if (this.seed == obj.seed)
                                         {
-                                            if (this.sampler.Equals((object)obj.sampler, comp))
+                                            if (this.sampler.Equals(obj.sampler, comp))
                                             {
                                                 if (this.clipSkip == obj.clipSkip)
                                                 {
-                                                    if (this.batchCount == obj.batchCount)
-                                                        return true;
-                                                    else
-                                                        return false;
+                                                    return this.batchCount == obj.batchCount;
                                                 }
                                                 else
                                                     return false;
@@ -932,12 +919,12 @@ public static partial class Types
                             {
                                 if (this.steps == obj.steps)
                                 {
-                                    var objTmp = this.cfgScale;
-                                    var objTmp2 = obj.cfgScale;
+                                    var leftCfgScale = this.cfgScale;
+                                    var rightCfgScale = obj.cfgScale;
                                     // x != x holds only for NaN, so this condition accepts either
                                     // equal values or two NaN values. NaN against any number is
                                     // still unequal.
-                                    if (objTmp == objTmp2 ? true : objTmp != objTmp && objTmp2 != objTmp2)
+                                    if (leftCfgScale == rightCfgScale || (leftCfgScale != leftCfgScale && rightCfgScale != rightCfgScale))
                                     {
                                         if (this.seed == obj.seed)
                                         {
@@ -945,10 +932,7 @@ public static partial class Types
                                             {
                                                 if (this.clipSkip == obj.clipSkip)
                                                 {
-                                                    if (this.batchCount == obj.batchCount)
-                                                        return true;
-                                                    else
-                                                        return false;
+                                                    return this.batchCount == obj.batchCount;
                                                 }
                                                 else
                                                     return false;
