@@ -61,10 +61,10 @@ namespace Cyvivex.Image
 
             public int CompareTo(object? obj, System.Collections.IComparer comp)
             {
-                var a = (GeneratedVideo?)obj;
-                return a is null
+                var other = (GeneratedVideo?)obj;
+                return other is null
                     ? 1
-                    : Types.GeneratedVideoCompareToWithComparer(comp, this, a, null);
+                    : Types.GeneratedVideoCompareToWithComparer(comp, this, other, null);
             }
 
             public int GetHashCode(System.Collections.IEqualityComparer comp)
@@ -77,7 +77,7 @@ namespace Cyvivex.Image
                 => Types.GeneratedVideoEqualsWithComparer(this, obj, comp, null);
 
             public bool Equals(object? obj, System.Collections.IEqualityComparer comp)
-                => obj is GeneratedVideo a && Equals(a, comp);
+                => obj is GeneratedVideo other && Equals(other, comp);
 
             /// <summary>
             /// Frames compare by content through F# structural equality, so two videos holding
@@ -94,7 +94,7 @@ namespace Cyvivex.Image
                     && steps == obj.steps
                     && generationTimeMs == obj.generationTimeMs;
 
-            public sealed override bool Equals(object? obj) => obj is GeneratedVideo a && Equals(a);
+            public sealed override bool Equals(object? obj) => obj is GeneratedVideo other && Equals(other);
         }
 
         [Serializable]
@@ -133,29 +133,27 @@ namespace Cyvivex.Image
             /// </summary>
             public int CompareTo(object? obj, System.Collections.IComparer? comp)
             {
-                var a = (CaptionResult?)obj;
-                if (ReferenceEquals(this, a))
+                var other = (CaptionResult?)obj;
+                if (ReferenceEquals(this, other))
                 {
                     return 0;
                 }
 
-                if (a is null)
+                if (other is null)
                 {
                     return 1;
                 }
 
                 // Text (ordinal), then TokenCount, then GenerationTimeMs.
-                int ordinalCompare = string.CompareOrdinal(Text, a.Text);
+                int ordinalCompare = string.CompareOrdinal(Text, other.Text);
                 // CompareOrdinal compares UTF-16 code units without regard to culture, and a null
                 // Text ranks below any non-null text.
-                if (ordinalCompare < 0) return ordinalCompare;
-                if (ordinalCompare > 0) return ordinalCompare;
+                if (ordinalCompare != 0) return ordinalCompare;
 
-                int dint = TokenCount.CompareTo(a.TokenCount);
-                if (dint < 0) return dint;
-                if (dint > 0) return dint;
+                int tokenCountOrder = TokenCount.CompareTo(other.TokenCount);
+                if (tokenCountOrder != 0) return tokenCountOrder;
 
-                return GenerationTimeMs.CompareTo(a.GenerationTimeMs);
+                return GenerationTimeMs.CompareTo(other.GenerationTimeMs);
             }
 
             /// <summary>
@@ -164,22 +162,22 @@ namespace Cyvivex.Image
             /// </summary>
             public int GetHashCode(System.Collections.IEqualityComparer comp)
             {
-                int match = 0,
-                    proto = -1640531527,
-                    mixin = 6,
-                    shiftBits = 2;
+                int hash = 0,
+                    hashOffset = -1640531527,
+                    leftShift = 6,
+                    rightShift = 2;
 
                 long generationTimeMs = GenerationTimeMs;
                 // The long is folded to 32 bits by XOR-ing its low and high words. For example, 5
                 // gives 5 ^ 0 = 5, and the first step yields -1640531527 + 5 = -1640531522.
                 // 4294967297 folds to 1 ^ 1 = 0, the same as 0.
-                match = proto + (((int)generationTimeMs ^ (int)(generationTimeMs >> 32)) + ((match << mixin) + (match >> shiftBits)));
-                match = proto + (TokenCount + ((match << mixin) + (match >> shiftBits)));
+                hash = hashOffset + (((int)generationTimeMs ^ (int)(generationTimeMs >> 32)) + ((hash << leftShift) + (hash >> rightShift)));
+                hash = hashOffset + (TokenCount + ((hash << leftShift) + (hash >> rightShift)));
                 string? text = Text;
                 // string.GetHashCode is randomized per process on .NET, so this hash must not be
                 // stored or compared across runs.
-                match = proto + ((text == null ? 0 : text.GetHashCode()) + ((match << mixin) + (match >> shiftBits)));
-                return match;
+                hash = hashOffset + ((text == null ? 0 : text.GetHashCode()) + ((hash << leftShift) + (hash >> rightShift)));
+                return hash;
             }
 
             public sealed override int GetHashCode()
@@ -200,7 +198,7 @@ namespace Cyvivex.Image
 
             public bool Equals(object? obj, System.Collections.IEqualityComparer comp)
             {
-                return obj is CaptionResult a && Equals(a, comp);
+                return obj is CaptionResult other && Equals(other, comp);
             }
 
             public bool Equals(CaptionResult? obj)
@@ -252,13 +250,11 @@ namespace Cyvivex.Image
                     return 1;
                 }
 
-                int currentStep = CurrentStep.CompareTo(obj.CurrentStep);
-                if (currentStep < 0) return currentStep;
-                if (currentStep > 0) return currentStep;
+                int currentStepOrder = CurrentStep.CompareTo(obj.CurrentStep);
+                if (currentStepOrder != 0) return currentStepOrder;
 
-                int totalSteps = TotalSteps.CompareTo(obj.TotalSteps);
-                if (totalSteps < 0) return totalSteps;
-                if (totalSteps > 0) return totalSteps;
+                int totalStepsOrder = TotalSteps.CompareTo(obj.TotalSteps);
+                if (totalStepsOrder != 0) return totalStepsOrder;
 
                 return Types.GenerationProgressCompareTail(this, obj, null);
             }
@@ -271,21 +267,19 @@ namespace Cyvivex.Image
             /// </summary>
             public int CompareTo(object? obj, System.Collections.IComparer comp)
             {
-                var a = (GenerationProgress?)obj;
-                if (a is null)
+                var other = (GenerationProgress?)obj;
+                if (other is null)
                 {
                     return 1;
                 }
 
-                int currentStep = CurrentStep.CompareTo(a.CurrentStep);
-                if (currentStep < 0) return currentStep;
-                if (currentStep > 0) return currentStep;
+                int currentStepOrder = CurrentStep.CompareTo(other.CurrentStep);
+                if (currentStepOrder != 0) return currentStepOrder;
 
-                int totalSteps = TotalSteps.CompareTo(a.TotalSteps);
-                if (totalSteps < 0) return totalSteps;
-                if (totalSteps > 0) return totalSteps;
+                int totalStepsOrder = TotalSteps.CompareTo(other.TotalSteps);
+                if (totalStepsOrder != 0) return totalStepsOrder;
 
-                return Types.GenerationProgressCompareTailWithComparer(comp, this, a, null);
+                return Types.GenerationProgressCompareTailWithComparer(comp, this, other, null);
             }
 
             /// <summary>
@@ -294,19 +288,19 @@ namespace Cyvivex.Image
             /// </summary>
             public int GetHashCode(System.Collections.IEqualityComparer comp)
             {
-                int match = 0,
-                    proto = -1640531527,
-                    mixin = 6,
-                    shiftBits = 2;
+                int hash = 0,
+                    hashOffset = -1640531527,
+                    leftShift = 6,
+                    rightShift = 2;
 
                 long elapsedMs = ElapsedMs;
-                match = proto + (((int)elapsedMs ^ (int)(elapsedMs >> 32)) + ((match << mixin) + (match >> shiftBits)));
-                match = proto + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, IterationsPerSecond) + ((match << mixin) + (match >> shiftBits)));
-                match = proto + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, ProgressFraction) + ((match << mixin) + (match >> shiftBits)));
-                match = proto + (TotalSteps + ((match << mixin) + (match >> shiftBits)));
-                match = proto + (CurrentStep + ((match << mixin) + (match >> shiftBits)));
+                hash = hashOffset + (((int)elapsedMs ^ (int)(elapsedMs >> 32)) + ((hash << leftShift) + (hash >> rightShift)));
+                hash = hashOffset + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, IterationsPerSecond) + ((hash << leftShift) + (hash >> rightShift)));
+                hash = hashOffset + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, ProgressFraction) + ((hash << leftShift) + (hash >> rightShift)));
+                hash = hashOffset + (TotalSteps + ((hash << leftShift) + (hash >> rightShift)));
+                hash = hashOffset + (CurrentStep + ((hash << leftShift) + (hash >> rightShift)));
 
-                return match;
+                return hash;
             }
 
             public sealed override int GetHashCode()
@@ -331,7 +325,7 @@ namespace Cyvivex.Image
 
             public bool Equals(object? obj, System.Collections.IEqualityComparer comp)
             {
-                return obj is GenerationProgress a && Equals(a, comp);
+                return obj is GenerationProgress other && Equals(other, comp);
             }
 
             /// <summary>
@@ -360,8 +354,8 @@ namespace Cyvivex.Image
         public partial class ImageError : IEquatable<ImageError>, IStructuralEquatable, IComparable<ImageError>, IComparable, IStructuralComparable
         {
             /// <summary>
-            /// Case number: 0 to 7 for the cases built by the New* factories, 8 and 9 for the two
-            /// shared instances.
+            /// Case number: 0 to 7 and 10 to 14 for the cases built by the New* factories, 8 and 9
+            /// for the two shared instances.
             /// </summary>
             internal readonly int _tag;
 
@@ -446,10 +440,10 @@ namespace Cyvivex.Image
 
             public int CompareTo(object obj, System.Collections.IComparer comp)
             {
-                var a = (ImageError)obj;
-                if (a is null) return 1;
-                if (_tag != a._tag) return ((_tag > a._tag) ? 1 : 0) - ((_tag < a._tag) ? 1 : 0);
-                return Types.ImageErrorCompareToWithComparer(comp, this, a);
+                var other = (ImageError)obj;
+                if (other is null) return 1;
+                if (_tag != other._tag) return ((_tag > other._tag) ? 1 : 0) - ((_tag < other._tag) ? 1 : 0);
+                return Types.ImageErrorCompareToWithComparer(comp, this, other);
             }
 
             public int GetHashCode(System.Collections.IEqualityComparer comp) => Types.ImageErrorGetHashCode(comp, this);
@@ -457,11 +451,11 @@ namespace Cyvivex.Image
             public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
             public bool Equals(object obj, System.Collections.IEqualityComparer comp)
-                => obj is ImageError a && _tag == a._tag && Types.ImageErrorEqualsWithComparer(this, a);
+                => obj is ImageError other && _tag == other._tag && Types.ImageErrorEqualsWithComparer(this, other);
 
             public bool Equals(ImageError obj) => obj is not null && _tag == obj._tag && Types.ImageErrorEquals(this, obj);
 
-            public override bool Equals(object obj) => obj is ImageError a && Equals(a);
+            public override bool Equals(object obj) => obj is ImageError other && Equals(other);
         }
     }
 }
