@@ -15,7 +15,7 @@ namespace Cyvivex.Image
             /// Orders two floats, first with the ordinary operators. If none of &lt;, &gt; or ==
             /// holds, at least one side is NaN, and the supplied comparer decides where NaN sorts.
             /// </summary>
-            private static int CompareTextToVideoSingles(float x, float y, IComparer comp)
+            private static int CompareSingles(float x, float y, IComparer comp)
             {
                 if (x < y) return -1;
                 if (x > y) return 1;
@@ -23,7 +23,7 @@ namespace Cyvivex.Image
                 return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, x, y);
             }
 
-            private static int CombineTextToVideoHash(int hash, int value)
+            private static int CombineHash(int hash, int value)
             {
                 // Folds one field's hash into the running total. The shifts spread the earlier
                 // total's bits so that field order affects the result.
@@ -54,7 +54,7 @@ namespace Cyvivex.Image
                 if (result != 0) return result;
                 result = _steps.CompareTo(other._steps);
                 if (result != 0) return result;
-                result = CompareTextToVideoSingles(_cfgScale, other._cfgScale, comp);
+                result = CompareSingles(_cfgScale, other._cfgScale, comp);
                 if (result != 0) return result;
                 result = _seed.CompareTo(other._seed);
                 if (result != 0) return result;
@@ -71,17 +71,17 @@ namespace Cyvivex.Image
                 // randomized per process on .NET, so the result must not be persisted or shared
                 // between runs.
                 int hash = 0;
-                hash = CombineTextToVideoHash(hash, _fps);
-                hash = CombineTextToVideoHash(hash, _frameCount);
-                hash = CombineTextToVideoHash(hash, _sampler.GetHashCode(comp));
+                hash = CombineHash(hash, _fps);
+                hash = CombineHash(hash, _frameCount);
+                hash = CombineHash(hash, _sampler.GetHashCode(comp));
                 // Folds the high 32 bits of the long into the low 32 bits, so values that differ
                 // only above bit 31 still hash differently. For example, 1L << 32 gives 0 ^ 1 = 1.
-                hash = CombineTextToVideoHash(hash, (int)_seed ^ (int)(_seed >> 32));
-                hash = CombineTextToVideoHash(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _cfgScale));
-                hash = CombineTextToVideoHash(hash, _steps);
-                hash = CombineTextToVideoHash(hash, _size.GetHashCode(comp));
-                hash = CombineTextToVideoHash(hash, _negativePrompt == null ? 0 : _negativePrompt.GetHashCode());
-                hash = CombineTextToVideoHash(hash, _prompt == null ? 0 : _prompt.GetHashCode());
+                hash = CombineHash(hash, (int)_seed ^ (int)(_seed >> 32));
+                hash = CombineHash(hash, LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, _cfgScale));
+                hash = CombineHash(hash, _steps);
+                hash = CombineHash(hash, _size.GetHashCode(comp));
+                hash = CombineHash(hash, _negativePrompt == null ? 0 : _negativePrompt.GetHashCode());
+                hash = CombineHash(hash, _prompt == null ? 0 : _prompt.GetHashCode());
                 return hash;
             }
 
