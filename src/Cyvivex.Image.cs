@@ -146,14 +146,14 @@ public static partial class Types {
                     return num3;
                   }
                   else {
-                    genericComparer = LanguagePrimitives.GenericComparer;
                     int num4;
-                    int num5 = frameSamples;
-                    int num6 = obj.frameSamples;
+                    int leftFrameSamples = frameSamples;
+                    int rightFrameSamples = obj.frameSamples;
                     // Yields -1, 0 or 1 without subtracting, so extreme values cannot overflow:
-                    // num5 = int.MinValue and num6 = 1 gives 0 - 1 = -1, whereas num5 - num6 would
-                    // wrap to int.MaxValue and report the wrong order.
-                    num4 = ((num5 > num6) ? 1 : 0) - ((num5 < num6) ? 1 : 0);
+                    // leftFrameSamples = int.MinValue and rightFrameSamples = 1 gives 0 - 1 = -1,
+                    // whereas leftFrameSamples - rightFrameSamples would wrap to int.MaxValue and
+                    // report the wrong order.
+                    num4 = ((leftFrameSamples > rightFrameSamples) ? 1 : 0) - ((leftFrameSamples < rightFrameSamples) ? 1 : 0);
                     if (num4 < 0) {
                       return num4;
                     }
@@ -161,10 +161,7 @@ public static partial class Types {
                       return num4;
                     }
                     else {
-                      genericComparer = LanguagePrimitives.GenericComparer;
-                      CaptionDetail left = detail;
-                      CaptionDetail right = obj.detail;
-                      int num7 = left.CompareTo(right, genericComparer);
+                      int num7 = detail.CompareTo(obj.detail, genericComparer);
                       if (num7 < 0) {
                         return num7;
                       }
@@ -172,11 +169,10 @@ public static partial class Types {
                         return num7;
                       }
                       else {
-                        genericComparer = LanguagePrimitives.GenericComparer;
                         int num8;
-                        int num9 = maxTokens;
-                        int num10 = obj.maxTokens;
-                        num8 = ((num9 > num10) ? 1 : 0) - ((num9 < num10) ? 1 : 0);
+                        int leftMaxTokens = maxTokens;
+                        int rightMaxTokens = obj.maxTokens;
+                        num8 = ((leftMaxTokens > rightMaxTokens) ? 1 : 0) - ((leftMaxTokens < rightMaxTokens) ? 1 : 0);
                         if (num8 < 0) {
                           return num8;
                         }
@@ -212,13 +208,13 @@ public static partial class Types {
         }
 
         public int CompareTo(object obj, System.Collections.IComparer comp) {
-          CaptionParams obj2 = (CaptionParams)obj;
+          CaptionParams other = (CaptionParams)obj;
           if (this != null) {
-            if ((CaptionParams)obj != null) {
+            if (other != null) {
               // Only videoPath, audioPath, customPrompt and detail use the supplied comparer.
               // imagePath stays ordinal and the int fields are compared directly, whatever comp
               // is.
-              int num = string.CompareOrdinal(imagePath, obj2.imagePath);
+              int num = string.CompareOrdinal(imagePath, other.imagePath);
               if (num < 0) {
                 return num;
               }
@@ -226,7 +222,7 @@ public static partial class Types {
                 return num;
               }
               else {
-                int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, videoPath, obj2.videoPath);
+                int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, videoPath, other.videoPath);
                 if (num2 < 0) {
                   return num2;
                 }
@@ -234,7 +230,7 @@ public static partial class Types {
                   return num2;
                 }
                 else {
-                  int num3 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, audioPath, obj2.audioPath);
+                  int num3 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, audioPath, other.audioPath);
                   if (num3 < 0) {
                     return num3;
                   }
@@ -243,9 +239,9 @@ public static partial class Types {
                   }
                   else {
                     int num4;
-                    int num5 = frameSamples;
-                    int num6 = obj2.frameSamples;
-                    num4 = ((num5 > num6) ? 1 : 0) - ((num5 < num6) ? 1 : 0);
+                    int leftFrameSamples = frameSamples;
+                    int rightFrameSamples = other.frameSamples;
+                    num4 = ((leftFrameSamples > rightFrameSamples) ? 1 : 0) - ((leftFrameSamples < rightFrameSamples) ? 1 : 0);
                     if (num4 < 0) {
                       return num4;
                     }
@@ -253,9 +249,7 @@ public static partial class Types {
                       return num4;
                     }
                     else {
-                      CaptionDetail left = detail;
-                      CaptionDetail right = obj2.detail;
-                      int num7 = left.CompareTo(right, comp);
+                      int num7 = detail.CompareTo(other.detail, comp);
                       if (num7 < 0) {
                         return num7;
                       }
@@ -264,9 +258,9 @@ public static partial class Types {
                       }
                       else {
                         int num8;
-                        int num9 = maxTokens;
-                        int num10 = obj2.maxTokens;
-                        num8 = ((num9 > num10) ? 1 : 0) - ((num9 < num10) ? 1 : 0);
+                        int leftMaxTokens = maxTokens;
+                        int rightMaxTokens = other.maxTokens;
+                        num8 = ((leftMaxTokens > rightMaxTokens) ? 1 : 0) - ((leftMaxTokens < rightMaxTokens) ? 1 : 0);
                         if (num8 < 0) {
                           return num8;
                         }
@@ -274,7 +268,7 @@ public static partial class Types {
                           return num8;
                         }
                         else {
-                          return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, customPrompt, obj2.customPrompt);
+                          return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, customPrompt, other.customPrompt);
                         }
                       }
                     }
@@ -286,7 +280,7 @@ public static partial class Types {
               return 1;
             }
           }
-          else if ((CaptionParams)obj != null) {
+          else if (other != null) {
             return -1;
           }
           else {
@@ -303,13 +297,10 @@ public static partial class Types {
             // on overflow.
             num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, customPrompt) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (maxTokens + ((num << 6) + (num >> 2)));
-            int num2 = -1640531527;
-            CaptionDetail captionDetail = detail;
-            num = num2 + (captionDetail.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (detail.GetHashCode(comp) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (frameSamples + ((num << 6) + (num >> 2)));
             num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, audioPath) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, videoPath) + ((num << 6) + (num >> 2)));
-            int num3 = -1640531527;
             string text = imagePath;
             int num4;
             // A null imagePath hashes as 0 instead of throwing, so a record built with a null path
@@ -323,7 +314,7 @@ public static partial class Types {
               num4 = text.GetHashCode();
             }
 
-            return num3 + (num4 + ((num << 6) + (num >> 2)));
+            return -1640531527 + (num4 + ((num << 6) + (num >> 2)));
           }
           else {
             return 0;
@@ -351,9 +342,7 @@ public static partial class Types {
                 if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, videoPath, obj.videoPath)) {
                   if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, audioPath, obj.audioPath)) {
                     if (frameSamples == obj.frameSamples) {
-                      CaptionDetail captionDetail = detail;
-                      CaptionDetail captionDetail2 = obj.detail;
-                      if (captionDetail.Equals(captionDetail2, comp)) {
+                      if (detail.Equals(obj.detail, comp)) {
                         if (maxTokens == obj.maxTokens) {
                           return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, customPrompt, obj.customPrompt);
                         }
@@ -399,8 +388,7 @@ public static partial class Types {
                 if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(videoPath, obj.videoPath)) {
                   if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(audioPath, obj.audioPath)) {
                     if (frameSamples == obj.frameSamples) {
-                      CaptionDetail captionDetail = detail;
-                      if (captionDetail.Equals(obj.detail)) {
+                      if (detail.Equals(obj.detail)) {
                         if (maxTokens == obj.maxTokens) {
                           return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(customPrompt, obj.customPrompt);
                         }
@@ -538,11 +526,10 @@ public static partial class Types {
               }
               else {
                 int num2;
-                System.Collections.IComparer genericComparer = LanguagePrimitives.GenericComparer;
-                int num3 = width;
-                int num4 = obj.width;
+                int leftWidth = width;
+                int rightWidth = obj.width;
                 // Same overflow-free -1/0/1 sign computation as in CaptionParams.
-                num2 = ((num3 > num4) ? 1 : 0) - ((num3 < num4) ? 1 : 0);
+                num2 = ((leftWidth > rightWidth) ? 1 : 0) - ((leftWidth < rightWidth) ? 1 : 0);
                 if (num2 < 0) {
                   return num2;
                 }
@@ -571,10 +558,10 @@ public static partial class Types {
         }
 
         public int CompareTo(object obj, System.Collections.IComparer comp) {
-          GeneratedImage obj2 = (GeneratedImage)obj;
+          GeneratedImage other = (GeneratedImage)obj;
           if (this != null) {
-            if ((GeneratedImage)obj != null) {
-              int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, imageData, obj2.imageData);
+            if (other != null) {
+              int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, imageData, other.imageData);
               if (num < 0) {
                 return num;
               }
@@ -583,9 +570,9 @@ public static partial class Types {
               }
               else {
                 int num2;
-                int num3 = width;
-                int num4 = obj2.width;
-                num2 = ((num3 > num4) ? 1 : 0) - ((num3 < num4) ? 1 : 0);
+                int leftWidth = width;
+                int rightWidth = other.width;
+                num2 = ((leftWidth > rightWidth) ? 1 : 0) - ((leftWidth < rightWidth) ? 1 : 0);
                 if (num2 < 0) {
                   return num2;
                 }
@@ -593,7 +580,7 @@ public static partial class Types {
                   return num2;
                 }
                 else {
-                  return Types.GeneratedImageCompareTailWithComparer(this, obj2, null);
+                  return Types.GeneratedImageCompareTailWithComparer(this, other, null);
                 }
               }
             }
@@ -601,7 +588,7 @@ public static partial class Types {
               return 1;
             }
           }
-          else if ((GeneratedImage)obj != null) {
+          else if (other != null) {
             return -1;
           }
           else {
@@ -612,16 +599,14 @@ public static partial class Types {
         public int GetHashCode(System.Collections.IEqualityComparer comp) {
           if (this != null) {
             int num = 0;
-            int num2 = -1640531527;
             long num3 = generationTimeMs;
             // Folds the 64-bit value into 32 bits by XOR of its halves. For example, 4294967297
             // has a low half of 1 and a high half of 1, so it contributes 0, the same as a value
             // of 0.
-            num = num2 + (((int)num3 ^ (int)(num3 >> 32)) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (((int)num3 ^ (int)(num3 >> 32)) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (steps + ((num << 6) + (num >> 2)));
-            int num4 = -1640531527;
             num3 = seed;
-            num = num4 + (((int)num3 ^ (int)(num3 >> 32)) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (((int)num3 ^ (int)(num3 >> 32)) + ((num << 6) + (num >> 2)));
             num = -1640531527 + (height + ((num << 6) + (num >> 2)));
             num = -1640531527 + (width + ((num << 6) + (num >> 2)));
             // imageData is folded last, after the scalar fields, and is hashed through the
