@@ -907,14 +907,14 @@ namespace Cyvivex.Image
         // element count must divide by numGroups. In NCHW layout each group then holds consecutive
         // channels with all their spatial positions. Example: 128 channels, 32 groups, 64x64 gives
         // 4 channels x 4096 = 16384 values per group.
-        Tensor x2 = x.reshape(new long[3]{ batch, numGroups, -1L });
-        Tensor mean = x2.mean(new long[1]{ 2L }, true, (ScalarType?)null);
-        Tensor xc = (x2 - mean);
+        Tensor grouped = x.reshape(new long[3]{ batch, numGroups, -1L });
+        Tensor mean = grouped.mean(new long[1]{ 2L }, true, (ScalarType?)null);
+        Tensor xc = (grouped - mean);
         // Variance divides by the count, not count - 1. eps is added before sqrt, so a constant
         // group normalizes to 0 instead of NaN.
-        Tensor var = xc.pow(TorchSharp.ScalarExtensionMethods.ToScalar(2f)).mean(new long[1]{ 2L }, true, (ScalarType?)null);
-        Tensor xn = (xc / (var + eps).sqrt());
-        Tensor xn2 = xn.reshape(shape);
+        Tensor variance = xc.pow(TorchSharp.ScalarExtensionMethods.ToScalar(2f)).mean(new long[1]{ 2L }, true, (ScalarType?)null);
+        Tensor xn = (xc / (variance + eps).sqrt());
+        Tensor normalized = xn.reshape(shape);
         long[] wb;
         int N = shape.Length;
         long[] array = new long[N];
@@ -927,7 +927,7 @@ namespace Cyvivex.Image
           n = n + 1;
         }
         wb = array;
-        return (xn2 * ((Tensor)weight).reshape(wb) + ((Tensor)bias).reshape(wb)).MoveToOuterDisposeScope();
+        return (normalized * ((Tensor)weight).reshape(wb) + ((Tensor)bias).reshape(wb)).MoveToOuterDisposeScope();
       }
     }
     // ===== CLIP-L text encoder (SD 1.5 textual inversion source) =====
@@ -1511,8 +1511,8 @@ namespace Cyvivex.Image
         Tensor eProj = ((Module<Tensor, Tensor>)emb_layers).forward(emb);
         // Turns [batch, C] into [batch, C, 1, 1] so one embedding value per channel is added at
         // every spatial position. emb_layers' output width must equal in_layers' channel count.
-        Tensor eUnsq2 = eProj.unsqueeze(-1L).unsqueeze(-1L);
-        Tensor h2 = h + eUnsq2;
+        Tensor embBroadcast = eProj.unsqueeze(-1L).unsqueeze(-1L);
+        Tensor h2 = h + embBroadcast;
         // skip_connection must produce the same shape as out_layers for the sum to hold.
         return skip_connection.forward(x) + ((Module<Tensor, Tensor>)out_layers).forward(h2);
       }
@@ -1607,8 +1607,8 @@ namespace Cyvivex.Image
         }
         // net[0] must be a Geglu, or UnboxGeneric throws InvalidCastException. net[2] must map a
         // tensor to a tensor.
-        Cyvivex.Image.ScratchSdModels.Geglu gelu = global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<Cyvivex.Image.ScratchSdModels.Geglu>(net[0]);
-        Tensor h = gelu.Forward(x);
+        Cyvivex.Image.ScratchSdModels.Geglu geglu = global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<Cyvivex.Image.ScratchSdModels.Geglu>(net[0]);
+        Tensor h = geglu.Forward(x);
         ModuleList<torch.nn.Module> modules = net;
         return ((Module<Tensor, Tensor>)modules[2]).forward(h);
       }
@@ -1907,12 +1907,12 @@ namespace Cyvivex.Image
       internal int initialized;
       public ClipEncoder(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipEncoder")
       {
-        Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[] array = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[config.numLayers];
-        for (int i = 0; i < array.Length; i++)
+        Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[] encoderLayers = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[config.numLayers];
+        for (int i = 0; i < encoderLayers.Length; i++)
         {
-          array[i] = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer(config);
+          encoderLayers[i] = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer(config);
         }
-        this.layers = new ModuleList<Cyvivex.Image.ScratchSdModels.ClipEncoderLayer>(array);
+        this.layers = new ModuleList<Cyvivex.Image.ScratchSdModels.ClipEncoderLayer>(encoderLayers);
         this.RegisterComponents();
         this.initialized = 1;
       }
@@ -1935,17 +1935,17 @@ namespace Cyvivex.Image
     /// </summary>
     internal static ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> vaeResBlocks(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int count, int inCh, int outCh)
     {
-      Cyvivex.Image.ScratchSdModels.VaeResBlock[] array = new Cyvivex.Image.ScratchSdModels.VaeResBlock[count];
-      for (int i = 0; i < array.Length; i++)
+      Cyvivex.Image.ScratchSdModels.VaeResBlock[] blocks = new Cyvivex.Image.ScratchSdModels.VaeResBlock[count];
+      for (int i = 0; i < blocks.Length; i++)
       {
-        array[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
+        blocks[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
       }
-      return new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(array);
+      return new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(blocks);
     }
-    internal static Tensor runVaeResBlocks(ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> block, Tensor x)
+    internal static Tensor runVaeResBlocks(ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> blocks, Tensor x)
     {
       Tensor h = x;
-      foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in block)
+      foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in blocks)
       {
         // One scope per block keeps a full-resolution level's peak to a single block's tensors.
         using (torch.NewDisposeScope())
