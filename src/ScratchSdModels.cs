@@ -35,14 +35,14 @@ namespace Cyvivex.Image
       long d = q.shape[2];
       // Integer division, so any remainder of d / numHeads is dropped here and only caught by the
       // view at the end.
-      long dh = d / ((long)numHeads);
+      long dh = d / numHeads;
       Tensor qh = Cyvivex.Image.ScratchSdModels.splitHeads(numHeads, batch, dh, q, L1);
       Tensor kh = Cyvivex.Image.ScratchSdModels.splitHeads(numHeads, batch, dh, k, L2);
       Tensor vh = Cyvivex.Image.ScratchSdModels.splitHeads(numHeads, batch, dh, v, L2);
       // Scores are scaled by 1 / sqrt(dh) before softmax. CLIP Sd15: 768 / 12 = 64, scale 0.125.
       // U-Net Sd15 first level: 320 / 8 = 40, scale about 0.158. Single-head VAE attention at 512
       // channels: about 0.0442.
-      float scale = 1f / (float)Math.Sqrt((double)((float)dh));
+      float scale = 1f / (float)Math.Sqrt((float)dh);
       Tensor scores = (qh.matmul(kh.transpose(-2L, -1L)) * scale);
       Tensor scores2;
       if (causalMask)
@@ -58,8 +58,7 @@ namespace Cyvivex.Image
       {
         scores2 = scores;
       }
-      Tensor scores3 = scores2;
-      Tensor attn = torch.nn.functional.softmax(scores3, -1L, (ScalarType?)null);
+      Tensor attn = torch.nn.functional.softmax(scores2, -1L, (ScalarType?)null);
       // The transpose(1, 2) expects splitHeads to put heads on axis 1, so [batch, heads, L1, dh]
       // becomes [batch, L1, heads, dh]. contiguous() is required because view cannot reshape the
       // strided result of a transpose. The final view needs numHeads * dh == d. Since dh comes
@@ -99,7 +98,7 @@ namespace Cyvivex.Image
     /// </summary>
     internal static Tensor splitHeads(int numHeads, long batch, long dh, Tensor x, long L)
     {
-      return x.reshape(new long[4]{ batch, L, (long)numHeads, dh }).transpose(1L, 2L);
+      return x.reshape(new long[4]{ batch, L, numHeads, dh }).transpose(1L, 2L);
     }
     /// <summary>
     /// [batch, ch, H, W] to [batch, H * W, ch]: one token per spatial position, row by row.
@@ -114,8 +113,8 @@ namespace Cyvivex.Image
     /// </summary>
     internal static Tensor timestepEmbedding(Tensor timesteps, int dim)
     {
-      long half = (long)(dim / 2);
-      Tensor freqs = torch.exp(torch.arange(0L, half, 1L, ScalarType.Float32, timesteps.device, false) * (float)(-Math.Log(10000.0) / (double)half));
+      long half = dim / 2;
+      Tensor freqs = torch.exp(torch.arange(0L, half, 1L, ScalarType.Float32, timesteps.device, false) * (float)(-Math.Log(10000.0) / half));
       Tensor args = timesteps.to_type(ScalarType.Float32).unsqueeze(1L) * freqs.unsqueeze(0L);
       return torch.cat(new Tensor[2]{ torch.cos(args), torch.sin(args) }, -1L);
     }
@@ -335,7 +334,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareClipConfigFields(this, obj, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareClipConfigFields(this, obj, null);
       }
       public int CompareTo(object obj)
       {
@@ -357,7 +356,7 @@ namespace Cyvivex.Image
           result = -1;
           return result;
         }
-        if ((Cyvivex.Image.ScratchSdModels.SdClipConfig)obj == null)
+        if (sdClipConfig == null)
         {
           return 1;
         }
@@ -373,7 +372,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareClipConfigFieldsStructural(this, sdClipConfig, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareClipConfigFieldsStructural(this, sdClipConfig, null);
       }
       public int GetHashCode(IEqualityComparer comp)
       {
@@ -408,11 +407,10 @@ namespace Cyvivex.Image
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
-        Cyvivex.Image.ScratchSdModels.SdClipConfig sdClipConfig = this;
-        Cyvivex.Image.ScratchSdModels.SdClipConfig sdClipConfig2 = obj as Cyvivex.Image.ScratchSdModels.SdClipConfig;
-        if (sdClipConfig2 != null)
+        Cyvivex.Image.ScratchSdModels.SdClipConfig other = obj as Cyvivex.Image.ScratchSdModels.SdClipConfig;
+        if (other != null)
         {
-          return sdClipConfig.Equals(sdClipConfig2, comp);
+          return this.Equals(other, comp);
         }
         return false;
       }
@@ -548,7 +546,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFields(this, obj, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFields(this, obj, null);
       }
       public int CompareTo(object obj)
       {
@@ -568,7 +566,7 @@ namespace Cyvivex.Image
           result = -1;
           return result;
         }
-        if ((Cyvivex.Image.ScratchSdModels.SdVaeConfig)obj == null)
+        if (sdVaeConfig == null)
         {
           return 1;
         }
@@ -584,7 +582,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFieldsStructural(comp, this, sdVaeConfig, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFieldsStructural(comp, this, sdVaeConfig, null);
       }
       public int GetHashCode(IEqualityComparer comp)
       {
@@ -619,11 +617,10 @@ namespace Cyvivex.Image
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
-        Cyvivex.Image.ScratchSdModels.SdVaeConfig sdVaeConfig = this;
-        Cyvivex.Image.ScratchSdModels.SdVaeConfig sdVaeConfig2 = obj as Cyvivex.Image.ScratchSdModels.SdVaeConfig;
-        if (sdVaeConfig2 != null)
+        Cyvivex.Image.ScratchSdModels.SdVaeConfig other = obj as Cyvivex.Image.ScratchSdModels.SdVaeConfig;
+        if (other != null)
         {
-          return sdVaeConfig.Equals(sdVaeConfig2, comp);
+          return this.Equals(other, comp);
         }
         return false;
       }
@@ -784,7 +781,7 @@ namespace Cyvivex.Image
         {
           return 1;
         }
-        return Cyvivex.Image.ScratchSdModels.compareUnetConfig(this, obj, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareUnetConfig(this, obj, null);
       }
       public int CompareTo(object obj)
       {
@@ -804,11 +801,11 @@ namespace Cyvivex.Image
           result = -1;
           return result;
         }
-        if ((Cyvivex.Image.ScratchSdModels.SdUnetConfig)obj == null)
+        if (sdUnetConfig == null)
         {
           return 1;
         }
-        return Cyvivex.Image.ScratchSdModels.compareUnetConfigStructural(comp, this, sdUnetConfig, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareUnetConfigStructural(comp, this, sdUnetConfig, null);
       }
       public int GetHashCode(IEqualityComparer comp)
       {
@@ -816,7 +813,7 @@ namespace Cyvivex.Image
         {
           return 0;
         }
-        return Cyvivex.Image.ScratchSdModels.hashUnetConfig(comp, this, (Unit)null);
+        return Cyvivex.Image.ScratchSdModels.hashUnetConfig(comp, this, null);
       }
       public sealed override int GetHashCode()
       {
@@ -826,17 +823,16 @@ namespace Cyvivex.Image
       {
         if (this != null)
         {
-          return Cyvivex.Image.ScratchSdModels.equalsUnetConfig(this, obj, comp, (Unit)null);
+          return Cyvivex.Image.ScratchSdModels.equalsUnetConfig(this, obj, comp, null);
         }
         return !(obj != null);
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
-        Cyvivex.Image.ScratchSdModels.SdUnetConfig sdUnetConfig = this;
-        Cyvivex.Image.ScratchSdModels.SdUnetConfig sdUnetConfig2 = obj as Cyvivex.Image.ScratchSdModels.SdUnetConfig;
-        if (sdUnetConfig2 != null)
+        Cyvivex.Image.ScratchSdModels.SdUnetConfig other = obj as Cyvivex.Image.ScratchSdModels.SdUnetConfig;
+        if (other != null)
         {
-          return sdUnetConfig.Equals(sdUnetConfig2, comp);
+          return this.Equals(other, comp);
         }
         return false;
       }
@@ -1021,7 +1017,6 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Linear fc2 = this.fc2;
         Tensor preAct = ((Module<Tensor, Tensor>)fc1).forward(x);
         // x * sigmoid(1.702 * x) is the sigmoid approximation of GELU. Swapping in exact gelu
         // shifts the outputs slightly.
@@ -1390,10 +1385,9 @@ namespace Cyvivex.Image
         // conv_in lifts the latent channels, then the mid block (with attention) runs at latent
         // resolution before any upsampling.
         Tensor h = mid.Forward(((Module<Tensor, Tensor>)conv_in).forward(z));
-        int upLevels = numLevels - 1;
         // Levels run from the highest index down to 0, mirroring the encoder's order. up must hold
         // numLevels entries; with numLevels 0 the loop does not run.
-        for (int level = upLevels; level >= 0; level--)
+        for (int level = numLevels - 1; level >= 0; level--)
         {
           h = up[level].Forward(h);
         }
@@ -1609,8 +1603,7 @@ namespace Cyvivex.Image
         // tensor to a tensor.
         Cyvivex.Image.ScratchSdModels.Geglu geglu = global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<Cyvivex.Image.ScratchSdModels.Geglu>(net[0]);
         Tensor h = geglu.Forward(x);
-        ModuleList<torch.nn.Module> modules = net;
-        return ((Module<Tensor, Tensor>)modules[2]).forward(h);
+        return ((Module<Tensor, Tensor>)net[2]).forward(h);
       }
     }
     [Serializable]
