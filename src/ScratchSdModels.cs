@@ -403,7 +403,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
@@ -420,7 +420,7 @@ namespace Cyvivex.Image
         {
           // Sd15 text encoder: 49408 tokens, 77 positions, width 768, 12 layers, 12 heads (64 wide
           // each). Each get builds a new instance; equality compares values, not references.
-          return new Cyvivex.Image.ScratchSdModels.SdClipConfig(49408, 77, 768, 12, 12);
+          return new Cyvivex.Image.ScratchSdModels.SdClipConfig(49408, Cyvivex.Image.ScratchSdTokenizer.ClipMaxTokens, 768, 12, 12);
         }
       }
       public bool Equals(Cyvivex.Image.ScratchSdModels.SdClipConfig obj)
@@ -433,7 +433,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public sealed override bool Equals(object obj)
       {
@@ -613,7 +613,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
@@ -644,7 +644,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public sealed override bool Equals(object obj)
       {
@@ -825,7 +825,7 @@ namespace Cyvivex.Image
         {
           return Cyvivex.Image.ScratchSdModels.equalsUnetConfig(this, obj, comp, null);
         }
-        return !(obj != null);
+        return obj == null;
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
@@ -856,7 +856,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public sealed override bool Equals(object obj)
       {
@@ -926,7 +926,7 @@ namespace Cyvivex.Image
         return (normalized * ((Tensor)weight).reshape(wb) + ((Tensor)bias).reshape(wb)).MoveToOuterDisposeScope();
       }
     }
-    // ===== CLIP-L text encoder (SD 1.5 textual inversion source) =====
+    // ===== CLIP-L text encoder (SD 1.5 prompt conditioning) =====
     // Token embedding lookup; encoder layers with
     // causal-masked self-attention; final layer is hidden_states
     // (not pooled_output) for SD 1.5's CLIP-L. Output shape:
@@ -1822,21 +1822,21 @@ namespace Cyvivex.Image
         foreach (torch.nn.Module m in block)
         {
           using DisposeScope scope = torch.NewDisposeScope();
-          if (m is Cyvivex.Image.ScratchSdModels.UnetResBlock)
+          if (m is Cyvivex.Image.ScratchSdModels.UnetResBlock resBlock)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.UnetResBlock)m).Forward(h, emb);
+            h = resBlock.Forward(h, emb);
           }
-          else if (m is Cyvivex.Image.ScratchSdModels.SpatialTransformer)
+          else if (m is Cyvivex.Image.ScratchSdModels.SpatialTransformer transformer)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.SpatialTransformer)m).Forward(h, context);
+            h = transformer.Forward(h, context);
           }
-          else if (m is Cyvivex.Image.ScratchSdModels.UnetDownsample)
+          else if (m is Cyvivex.Image.ScratchSdModels.UnetDownsample downsample)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.UnetDownsample)m).Forward(h);
+            h = downsample.Forward(h);
           }
-          else if (m is Cyvivex.Image.ScratchSdModels.UnetUpsample)
+          else if (m is Cyvivex.Image.ScratchSdModels.UnetUpsample upsample)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.UnetUpsample)m).Forward(h);
+            h = upsample.Forward(h);
           }
           else
           {
