@@ -957,8 +957,8 @@ namespace Cyvivex.Image
         }
         // Pre-norm residual: the layer norm feeds the sublayer, and the raw input is added back.
         // The MLP step repeats this on the attention result, so the order matters.
-        Tensor attn = x + self_attn.Forward(((Module<Tensor, Tensor>)layer_norm1).forward(x));
-        return attn + mlp.Forward(((Module<Tensor, Tensor>)layer_norm2).forward(attn));
+        Tensor attn = x + self_attn.Forward(layer_norm1.forward(x));
+        return attn + mlp.Forward(layer_norm2.forward(attn));
       }
     }
     [Serializable]
@@ -987,11 +987,11 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor q = ((Module<Tensor, Tensor>)q_proj).forward(x);
-        Tensor k = ((Module<Tensor, Tensor>)k_proj).forward(x);
-        Tensor v = ((Module<Tensor, Tensor>)v_proj).forward(x);
+        Tensor q = q_proj.forward(x);
+        Tensor k = k_proj.forward(x);
+        Tensor v = v_proj.forward(x);
         // Causal mask on: each token attends only to itself and earlier tokens.
-        return ((Module<Tensor, Tensor>)out_proj).forward(Cyvivex.Image.ScratchSdModels.attend(config.numHeads, q, k, v, true));
+        return out_proj.forward(Cyvivex.Image.ScratchSdModels.attend(config.numHeads, q, k, v, true));
       }
     }
     [Serializable]
@@ -1017,10 +1017,10 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor preAct = ((Module<Tensor, Tensor>)fc1).forward(x);
+        Tensor preAct = fc1.forward(x);
         // x * sigmoid(1.702 * x) is the sigmoid approximation of GELU. Swapping in exact gelu
         // shifts the outputs slightly.
-        return ((Module<Tensor, Tensor>)fc2).forward(preAct * torch.sigmoid(preAct * 1.702f));
+        return fc2.forward(preAct * torch.sigmoid(preAct * 1.702f));
       }
     }
     [Serializable]
@@ -1048,7 +1048,7 @@ namespace Cyvivex.Image
         // must not exceed position_embedding's rows (77 in Sd15). The [L, dim] positions broadcast
         // over the batch.
         Tensor positionIds = torch.arange(length, (ScalarType?)null, tokens.device, false);
-        return ((Module<Tensor, Tensor>)token_embedding).forward(tokens) + ((Module<Tensor, Tensor>)position_embedding).forward(positionIds);
+        return token_embedding.forward(tokens) + position_embedding.forward(positionIds);
       }
     }
     [Serializable]
@@ -1076,7 +1076,7 @@ namespace Cyvivex.Image
         Tensor h = encoder.Forward(embeddings.Forward(tokens));
         // The final LayerNorm applies to every token's hidden state; the whole sequence is
         // returned, not a single pooled vector.
-        return ((Module<Tensor, Tensor>)final_layer_norm).forward(h);
+        return final_layer_norm.forward(h);
       }
     }
     [Serializable]
@@ -1156,8 +1156,8 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor conv1_out = ((Module<Tensor, Tensor>)conv1).forward(torch.nn.functional.silu(norm1.forward(x), false));
-        return nin_shortcut.forward(x) + ((Module<Tensor, Tensor>)conv2).forward(torch.nn.functional.silu(norm2.forward(conv1_out), false));
+        Tensor conv1_out = conv1.forward(torch.nn.functional.silu(norm1.forward(x), false));
+        return nin_shortcut.forward(x) + conv2.forward(torch.nn.functional.silu(norm2.forward(conv1_out), false));
       }
     }
     [Serializable]
@@ -1191,9 +1191,9 @@ namespace Cyvivex.Image
         long H = x.shape[2];
         long W = x.shape[3];
         Tensor h = norm.forward(x);
-        Tensor qh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)q).forward(h));
-        Tensor kh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)k).forward(h));
-        Tensor vh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)v).forward(h));
+        Tensor qh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, q.forward(h));
+        Tensor kh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, k.forward(h));
+        Tensor vh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, v.forward(h));
         // One head, with channels as the embedding width and every spatial position as a token. At
         // 64x64 that is 4096 tokens and a 4096 x 4096 score matrix per image, about 16.8 million
         // floats.
@@ -1202,7 +1202,7 @@ namespace Cyvivex.Image
         // [batch, ch, H, W].
         Tensor attnT = attn.transpose(1L, 2L);
         Tensor attn2D = attnT.view(new long[4]{ batch, ch, H, W });
-        Tensor projected = ((Module<Tensor, Tensor>)proj_out).forward(attn2D);
+        Tensor projected = proj_out.forward(attn2D);
         // Residual: the attention output is added to the unnormalized input.
         return x + projected;
       }
@@ -1256,7 +1256,7 @@ namespace Cyvivex.Image
         // Pad order is (left, right, top, bottom), so one zero column goes on the right and one
         // zero row at the bottom only. 64x64 becomes 65x65 before the conv, whose settings decide
         // the output size.
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.pad(x, new long[4]{ 0L, 1L, 0L, 1L }, PaddingModes.Constant, 0.0));
+        return conv.forward(torch.nn.functional.pad(x, new long[4]{ 0L, 1L, 0L, 1L }, PaddingModes.Constant, 0.0));
       }
     }
     [Serializable]
@@ -1279,7 +1279,7 @@ namespace Cyvivex.Image
         }
         // Nearest-neighbour doubling, 64x64 to 128x128, then a conv. Three such steps take a 64
         // latent to 512 pixels.
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
+        return conv.forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
       }
     }
     [Serializable]
@@ -1323,13 +1323,13 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = ((Module<Tensor, Tensor>)conv_in).forward(x);
+        Tensor h = conv_in.forward(x);
         for (int level = 0; level < down.Count; level++)
         {
           h = down[level].Forward(h);
         }
         h = mid.Forward(h);
-        return ((Module<Tensor, Tensor>)conv_out).forward(torch.nn.functional.silu(norm_out.forward(h), false));
+        return conv_out.forward(torch.nn.functional.silu(norm_out.forward(h), false));
       }
       /// <summary>
       /// Per-level width: Sd15 gives 128 * 1 = 128 at level 0 and 128 * 4 = 512 at level 3.
@@ -1384,14 +1384,14 @@ namespace Cyvivex.Image
         }
         // conv_in lifts the latent channels, then the mid block (with attention) runs at latent
         // resolution before any upsampling.
-        Tensor h = mid.Forward(((Module<Tensor, Tensor>)conv_in).forward(z));
+        Tensor h = mid.Forward(conv_in.forward(z));
         // Levels run from the highest index down to 0, mirroring the encoder's order. up must hold
         // numLevels entries; with numLevels 0 the loop does not run.
         for (int level = numLevels - 1; level >= 0; level--)
         {
           h = up[level].Forward(h);
         }
-        return ((Module<Tensor, Tensor>)conv_out).forward(torch.nn.functional.silu(norm_out.forward(h), false));
+        return conv_out.forward(torch.nn.functional.silu(norm_out.forward(h), false));
       }
       internal int chAt(int level)
       {
@@ -1424,7 +1424,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor moments = ((Module<Tensor, Tensor>)quant_conv).forward(encoder.Forward(x));
+        Tensor moments = quant_conv.forward(encoder.Forward(x));
         // quant_conv output splits into two equal halves along the channel axis: the first is the
         // mean, the second the log-variance. For 4 latent channels it must output 8, giving 4
         // each.
@@ -1450,7 +1450,7 @@ namespace Cyvivex.Image
         // Undoes Encode's multiplication, so z must already be in scaled latent space. A latent
         // value of 0.18215 becomes 1.0 before post_quant_conv.
         Tensor scaled = z / Cyvivex.Image.ScratchSdModels.LatentScale;
-        return decoder.Forward(((Module<Tensor, Tensor>)post_quant_conv).forward(scaled));
+        return decoder.Forward(post_quant_conv.forward(scaled));
       }
       public Cyvivex.Image.ScratchSdModels.SdVaeConfig Config
       {
@@ -1501,14 +1501,14 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = ((Module<Tensor, Tensor>)in_layers).forward(x);
-        Tensor eProj = ((Module<Tensor, Tensor>)emb_layers).forward(emb);
+        Tensor h = in_layers.forward(x);
+        Tensor eProj = emb_layers.forward(emb);
         // Turns [batch, C] into [batch, C, 1, 1] so one embedding value per channel is added at
         // every spatial position. emb_layers' output width must equal in_layers' channel count.
         Tensor embBroadcast = eProj.unsqueeze(-1L).unsqueeze(-1L);
         Tensor h2 = h + embBroadcast;
         // skip_connection must produce the same shape as out_layers for the sum to hold.
-        return skip_connection.forward(x) + ((Module<Tensor, Tensor>)out_layers).forward(h2);
+        return skip_connection.forward(x) + out_layers.forward(h2);
       }
     }
     [Serializable]
@@ -1530,7 +1530,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = ((Module<Tensor, Tensor>)proj).forward(x);
+        Tensor h = proj.forward(x);
         Tensor[] parts = h.chunk(2L, -1L);
         // The first half carries the value and the second half, through gelu, acts as the gate.
         // proj's output width must be even, and the result is half that width. Swapping the halves
@@ -1568,14 +1568,14 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor q = ((Module<Tensor, Tensor>)to_q).forward(x);
+        Tensor q = to_q.forward(x);
         // The context's last axis must match the input width of to_k and to_v (contextDim, 768 in
         // Sd15).
-        Tensor k = ((Module<Tensor, Tensor>)to_k).forward(context);
-        Tensor v = ((Module<Tensor, Tensor>)to_v).forward(context);
+        Tensor k = to_k.forward(context);
+        Tensor v = to_v.forward(context);
         // No causal mask: every image position sees every context token. The context length (77
         // tokens for Sd15 CLIP) need not match the number of positions.
-        return ((Module<Tensor, Tensor>)to_out).forward(Cyvivex.Image.ScratchSdModels.attend(numHeads, q, k, v, false));
+        return to_out.forward(Cyvivex.Image.ScratchSdModels.attend(numHeads, q, k, v, false));
       }
     }
     [Serializable]
@@ -1634,13 +1634,13 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor n1 = ((Module<Tensor, Tensor>)norm1).forward(x);
+        Tensor n1 = norm1.forward(x);
         // attn1 is self-attention, with n1 as both query and context. attn2 then attends to the
         // text context. Each of the three steps normalizes first and adds back its input.
         Tensor x2 = x + attn1.Forward(n1, n1);
-        Tensor n2 = ((Module<Tensor, Tensor>)norm2).forward(x2);
+        Tensor n2 = norm2.forward(x2);
         Tensor x3 = x2 + attn2.Forward(n2, context);
-        Tensor n3 = ((Module<Tensor, Tensor>)norm3).forward(x3);
+        Tensor n3 = norm3.forward(x3);
         return x3 + ff.Forward(n3);
       }
     }
@@ -1676,13 +1676,13 @@ namespace Cyvivex.Image
         long ch = x.shape[1];
         long H = x.shape[2];
         long W = x.shape[3];
-        Tensor h = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)proj_in).forward(norm.forward(x)));
+        Tensor h = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, proj_in.forward(norm.forward(x)));
         foreach (Cyvivex.Image.ScratchSdModels.BasicTransformerBlock block in transformer_blocks)
         {
           h = block.Forward(h, context);
         }
         Tensor h2D = h.transpose(1L, 2L).reshape(new long[4]{ batch, ch, H, W });
-        return x + ((Module<Tensor, Tensor>)proj_out).forward(h2D);
+        return x + proj_out.forward(h2D);
       }
     }
     [Serializable]
@@ -1704,7 +1704,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        return ((Module<Tensor, Tensor>)op).forward(x);
+        return op.forward(x);
       }
     }
     [Serializable]
@@ -1726,7 +1726,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
+        return conv.forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
       }
     }
     [Serializable]
@@ -1856,7 +1856,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor emb = ((Module<Tensor, Tensor>)time_embed).forward(Cyvivex.Image.ScratchSdModels.timestepEmbedding(timesteps, modelCh));
+        Tensor emb = time_embed.forward(Cyvivex.Image.ScratchSdModels.timestepEmbedding(timesteps, modelCh));
         Stack<Tensor> skips = new Stack<Tensor>();
         Tensor h = x;
         foreach (torch.nn.Module block in input_blocks)
@@ -1869,7 +1869,7 @@ namespace Cyvivex.Image
         {
           h = Cyvivex.Image.ScratchSdModels.UnetModel.runBlock((ModuleList<torch.nn.Module>)block, torch.cat(new Tensor[2]{ h, skips.Pop() }, 1L), emb, context);
         }
-        return ((Module<Tensor, Tensor>)@out).forward(h);
+        return @out.forward(h);
       }
       public Cyvivex.Image.ScratchSdModels.SdUnetConfig Config
       {
