@@ -66,16 +66,16 @@ namespace Cyvivex.Image
     /// </summary>
     public static VideoFormat parseVideoFormat(string s)
     {
-      string p = s.ToLowerInvariant();
-      if (string.Equals(p, "mp4"))
+      string lowered = s.ToLowerInvariant();
+      if (lowered == "mp4")
         return VideoFormat.Mp4;
-      if (string.Equals(p, "gif"))
+      if (lowered == "gif")
         return VideoFormat.Gif;
-      if (string.Equals(p, "webp"))
+      if (lowered == "webp")
         return VideoFormat.Webp;
-      if (string.Equals(p, "png"))
+      if (lowered == "png")
         return VideoFormat.ImageSequence;
-      throw new Exception("Unknown video format: " + p + " (expected mp4, gif, webp or png)");
+      throw new Exception("Unknown video format: " + lowered + " (expected mp4, gif, webp or png)");
     }
 
     /// <summary>
