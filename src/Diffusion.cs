@@ -412,20 +412,20 @@ public static partial class Diffusion
         var dir = Directory.CreateDirectory(tmp);
         // Declared outside the try so the loaded images outlive the temp directory; each frame is
         // fully loaded before the directory is deleted in the finally block.
-        Image<ColorRGB>[] controlImages;
+        Image<ColorRGB>[] images;
         try
         {
             // The collection expression forces the lazy Select to run inside the try, so every
             // file is written and read before cleanup. A deferred sequence would be enumerated
             // after the directory was gone.
-            controlImages = [
+            images = [
                 .. sampled.Select((png, i) =>
                 {
                     // A six-digit zero-padded index keeps the file names unique and in sample
                     // order, for example cf_000000.png, cf_000001.png.
-                    var fp = Path.Combine(tmp, $"cf_{i:D6}.png");
-                    File.WriteAllBytes(fp, png);
-                    return ImageIO.loadImage(fp);
+                    var framePath = Path.Combine(tmp, $"cf_{i:D6}.png");
+                    File.WriteAllBytes(framePath, png);
+                    return ImageIO.loadImage(framePath);
                 })];
         }
         finally
@@ -435,7 +435,7 @@ public static partial class Diffusion
             try { Directory.Delete(tmp, recursive: true); }
             catch (Exception) { /* best effort */ }
         }
-        return controlImages;
+        return images;
     }
 
     // ------------------------------------------------------------------

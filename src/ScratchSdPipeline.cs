@@ -244,8 +244,8 @@ namespace Cyvivex.Image
       double acc = 1.0;
       for (int t = 0; t < TrainSteps; t++)
       {
-        double root = lo + (hi - lo) * (double)t / (double)(TrainSteps - 1);
-        acc = acc * (1.0 - root * root);
+        double sqrtBeta = lo + (hi - lo) * t / (TrainSteps - 1);
+        acc = acc * (1.0 - sqrtBeta * sqrtBeta);
         result[t] = acc;
       }
       return result;
@@ -371,17 +371,17 @@ namespace Cyvivex.Image
           throw new Exception("Checkpoint tensor '" + key + "' has shape " + Cyvivex.Image.ScratchSdPipeline.shapeText(entry.Item2) + ", the model expects " + Cyvivex.Image.ScratchSdPipeline.shapeText(param.shape));
         }
         long count = param.numel();
-        int width = (entry.Item1 == "F32") ? 4 : ((entry.Item1 == "F16" || entry.Item1 == "BF16") ? 2 : 0);
-        if (width == 0)
+        int bytesPerValue = (entry.Item1 == "F32") ? 4 : ((entry.Item1 == "F16" || entry.Item1 == "BF16") ? 2 : 0);
+        if (bytesPerValue == 0)
         {
           throw new Exception("Checkpoint tensor '" + key + "' has dtype " + entry.Item1 + "; only F32, F16 and BF16 are read");
         }
-        if (entry.Item4 - entry.Item3 != count * (long)width)
+        if (entry.Item4 - entry.Item3 != count * bytesPerValue)
         {
           throw new Exception("Checkpoint tensor '" + key + "' has " + (entry.Item4 - entry.Item3).ToString() + " bytes for " + count.ToString() + " " + entry.Item1 + " values");
         }
         fs.Position = dataStart + entry.Item3;
-        byte[] raw = new byte[count * (long)width];
+        byte[] raw = new byte[count * bytesPerValue];
         fs.ReadExactly(raw, 0, raw.Length);
         ScalarType dtype = (entry.Item1 == "F32") ? ScalarType.Float32 : ((entry.Item1 == "F16") ? ScalarType.Float16 : ScalarType.BFloat16);
         using (torch.no_grad())

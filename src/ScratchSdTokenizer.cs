@@ -78,18 +78,18 @@ namespace Cyvivex.Image
 
             public static ClipTokenizer FromTables(FSharpList<Tuple<string, int>> vocab, FSharpList<Tuple<string, string>> merges)
             {
-                var d = new Dictionary<string, int>();
-                foreach (var kv in vocab) d[kv.Item1] = kv.Item2;
-                var m = new Dictionary<Tuple<string, string>, int>();
+                var pieceIds = new Dictionary<string, int>();
+                foreach (var kv in vocab) pieceIds[kv.Item1] = kv.Item2;
+                var ranks = new Dictionary<Tuple<string, string>, int>();
                 int i = 0;
-                foreach (var ks in merges)
+                foreach (var pair in merges)
                 {
                     // A merge's rank is its position in the list. A repeated pair keeps its later,
                     // higher rank.
-                    m[ks] = i;
+                    ranks[pair] = i;
                     i = i + 1;
                 }
-                return new ClipTokenizer(d, m);
+                return new ClipTokenizer(pieceIds, ranks);
             }
 
             /// Standard CLIP BPE on a single word.
@@ -125,17 +125,17 @@ namespace Cyvivex.Image
                     }
                     if (best == null) break;
 
-                    string f = best.Item1;
-                    string s = best.Item2;
+                    string first = best.Item1;
+                    string second = best.Item2;
                     int i = 0;
                     var acc = new List<string>();
                     while (i < word.Count)
                     {
                         // Merging scans left to right without overlap, so "a","a","a" with pair
                         // (a,a) becomes "aa","a".
-                        if (i < word.Count - 1 && word[i] == f && word[i + 1] == s)
+                        if (i < word.Count - 1 && word[i] == first && word[i + 1] == second)
                         {
-                            acc.Add(f + s);
+                            acc.Add(first + second);
                             i = i + 2;
                         }
                         else
