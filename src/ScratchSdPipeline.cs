@@ -226,7 +226,7 @@ namespace Cyvivex.Image
     {
       get
       {
-        return new Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams("", "", 20, 7.5f, -1L, 512, 512, (FSharpOption<string>)null, 0.75f, Cyvivex.Image.ScratchSdPipeline.ScratchSamplerKind.Ddim, 0);
+        return new Cyvivex.Image.ScratchSdPipeline.ScratchGenerateParams("", "", 20, 7.5f, -1L, 512, 512, null, 0.75f, Cyvivex.Image.ScratchSdPipeline.ScratchSamplerKind.Ddim, 0);
       }
     }
     // ===== Noise schedule and sampler steps =====
@@ -278,7 +278,7 @@ namespace Cyvivex.Image
     /// </summary>
     internal static int startStep(int steps, float strength)
     {
-      int initSteps = Math.Min((int)((double)steps * (double)strength), steps);
+      int initSteps = Math.Min((int)((double)steps * strength), steps);
       return Math.Max(steps - initSteps, 0);
     }
     /// <summary>
@@ -464,7 +464,7 @@ namespace Cyvivex.Image
         using (SKCanvas canvas = new SKCanvas(dst))
         using (SKPaint paint = new SKPaint { FilterQuality = SKFilterQuality.High })
         {
-          canvas.DrawBitmap(src, new SKRect(0f, 0f, (float)width, (float)height), paint);
+          canvas.DrawBitmap(src, new SKRect(0f, 0f, width, height), paint);
           canvas.Flush();
           rgba = dst.Bytes;
         }
@@ -475,10 +475,10 @@ namespace Cyvivex.Image
       {
         for (int c = 0; c < 3; c++)
         {
-          chw[c * plane + i] = (float)rgba[4 * i + c] / 127.5f - 1f;
+          chw[c * plane + i] = rgba[4 * i + c] / 127.5f - 1f;
         }
       }
-      return torch.tensor(chw, new long[4]{ 1L, 3L, (long)height, (long)width }, (ScalarType?)null, (Device)null, false, (string[])null);
+      return torch.tensor(chw, new long[4]{ 1L, 3L, height, width }, (ScalarType?)null, (Device)null, false, (string[])null);
     }
     // ===== Generation =====
     /// <summary>
@@ -490,7 +490,7 @@ namespace Cyvivex.Image
       int i = 0;
       foreach (int id in Cyvivex.Image.ScratchSdTokenizer.encode(tok, text))
       {
-        ids[i] = (long)id;
+        ids[i] = id;
         i = i + 1;
       }
       return ids;
@@ -552,7 +552,7 @@ namespace Cyvivex.Image
     {
       Cyvivex.Image.ScratchSdPipeline.checkParams(p, vae.Config, unet.Config);
       int vaeFactor = 1 << (vae.Config.channelMult.Length - 1);
-      long[] latentShape = new long[4]{ 1L, (long)unet.Config.latentChannels, (long)(p.height / vaeFactor), (long)(p.width / vaeFactor) };
+      long[] latentShape = new long[4]{ 1L, unet.Config.latentChannels, p.height / vaeFactor, p.width / vaeFactor };
       int[] ts = Cyvivex.Image.ScratchSdPipeline.timesteps(p.steps);
       int start = (p.initImage == null) ? 0 : Cyvivex.Image.ScratchSdPipeline.startStep(p.steps, p.strength);
       using (torch.no_grad())
@@ -561,7 +561,7 @@ namespace Cyvivex.Image
         torch.Generator gen = new torch.Generator((ulong)p.seed, (Device)null);
         long[] negIds = Cyvivex.Image.ScratchSdPipeline.encodePrompt(tok, p.negative);
         long[] posIds = Cyvivex.Image.ScratchSdPipeline.encodePrompt(tok, p.prompt);
-        Tensor tokens = torch.tensor(negIds.Concat(posIds).ToArray(), new long[2]{ 2L, (long)negIds.Length }, (ScalarType?)null, (Device)null, false, (string[])null);
+        Tensor tokens = torch.tensor(negIds.Concat(posIds).ToArray(), new long[2]{ 2L, negIds.Length }, (ScalarType?)null, (Device)null, false, (string[])null);
         Tensor context = clip.Forward(tokens);
         Tensor noise = torch.randn(latentShape, ScalarType.Float32, (Device)null, false, gen, (string[])null);
         Tensor x;
@@ -591,7 +591,7 @@ namespace Cyvivex.Image
           {
             double acT = alphasCumprod[ts[i]];
             double acPrev = Cyvivex.Image.ScratchSdPipeline.alphaPrev(ts, i);
-            Tensor t = torch.tensor(new float[2]{ (float)ts[i], (float)ts[i] }, (ScalarType?)null, (Device)null, false, (string[])null);
+            Tensor t = torch.tensor(new float[2]{ ts[i], ts[i] }, (ScalarType?)null, (Device)null, false, (string[])null);
             Tensor[] epsPair = unet.Forward(torch.cat(new Tensor[2]{ x, x }, 0L), t, context).chunk(2L, 0L);
             Tensor eps = epsPair[0] + (epsPair[1] - epsPair[0]) * p.cfg;
             Tuple<Tensor, Tensor> stepped;
@@ -604,7 +604,7 @@ namespace Cyvivex.Image
               stepped = Cyvivex.Image.ScratchSdPipeline.ddimStep(x, eps, acT, acPrev);
             }
             int step = i - start + 1;
-            FSharpOption<byte[]> preview = (p.previewEvery > 0 && step % p.previewEvery == 0) ? FSharpOption<byte[]>.Some(Cyvivex.Image.ScratchSdPipeline.encodePng(vae.Decode(stepped.Item2))) : (FSharpOption<byte[]>)null;
+            FSharpOption<byte[]> preview = (p.previewEvery > 0 && step % p.previewEvery == 0) ? FSharpOption<byte[]>.Some(Cyvivex.Image.ScratchSdPipeline.encodePng(vae.Decode(stepped.Item2))) : null;
             Tensor previous = x;
             x = stepped.Item1.MoveToOuterDisposeScope();
             previous.Dispose();
@@ -629,7 +629,7 @@ namespace Cyvivex.Image
       Cyvivex.Image.ScratchSdTokenizer.ClipTokenizer tok = Cyvivex.Image.ScratchSdTokenizer.ClipTokenizer.FromFolder(tokenizerDir);
       System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
       Tuple<Cyvivex.Image.ScratchSdModels.ClipTextModel, Cyvivex.Image.ScratchSdModels.VaeModel, Cyvivex.Image.ScratchSdModels.UnetModel> models = Cyvivex.Image.ScratchSdPipeline.loadModels(modelPath, Cyvivex.Image.ScratchSdModels.SdClipConfig.Sd15, Cyvivex.Image.ScratchSdModels.SdVaeConfig.Sd15, Cyvivex.Image.ScratchSdModels.SdUnetConfig.Sd15);
-      long seed = (p.seed == -1L) ? (long)new Random().Next() : p.seed;
+      long seed = (p.seed == -1L) ? new Random().Next() : p.seed;
       if (verbose)
       {
         PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<long, Unit>>(Console.Error, new PrintfFormat<FSharpFunc<long, Unit>, TextWriter, Unit, Unit, long>("Loaded checkpoint in %dms")).Invoke(watch.ElapsedMilliseconds);
