@@ -369,7 +369,7 @@ public static partial class Diffusion
     /// <summary>
     /// Orchestrates video-to-video: extracts frames from the source, keeps an evenly
     /// spaced sample, writes each to a temp directory and loads it as an Image, runs the
-    /// existing generation engine with VACE control frames, and cleans up the temp directory.
+    /// generation engine with VACE control frames, and cleans up the temp directory.
     /// </summary>
     public static Types.GeneratedVideo videoToVideo(
         DiffusionModelHandle handle,
@@ -409,7 +409,7 @@ public static partial class Diffusion
         // A fresh GUID per call keeps concurrent video-to-video runs from sharing or clobbering
         // each other's control-frame files.
         var tmp = Path.Combine(Path.GetTempPath(), $"cyvivex-vace-{Guid.NewGuid():N}");
-        var dir = Directory.CreateDirectory(tmp);
+        Directory.CreateDirectory(tmp);
         // Declared outside the try so the loaded images outlive the temp directory; each frame is
         // fully loaded before the directory is deleted in the finally block.
         Image<ColorRGB>[] images;
