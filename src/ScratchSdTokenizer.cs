@@ -95,8 +95,7 @@ namespace Cyvivex.Image
             /// Standard CLIP BPE on a single word.
             internal FSharpList<string> bpe(string token)
             {
-                FSharpList<string> cached = null;
-                if (cache.TryGetValue(token, out cached)) return cached;
+                if (cache.TryGetValue(token, out FSharpList<string> cached)) return cached;
 
                 var word = new List<string>();
                 // An empty token yields an empty list, which is cached too. Otherwise the last
@@ -115,11 +114,11 @@ namespace Cyvivex.Image
                     int bestRank = 0;
                     for (int p = 0; p < word.Count - 1; p++)
                     {
-                        int r = 0;
-                        if (mergeRanks.TryGetValue(new Tuple<string, string>(word[p], word[p + 1]), out r)
+                        var pair = new Tuple<string, string>(word[p], word[p + 1]);
+                        if (mergeRanks.TryGetValue(pair, out int r)
                             && (best == null || r < bestRank))
                         {
-                            best = new Tuple<string, string>(word[p], word[p + 1]);
+                            best = pair;
                             bestRank = r;
                         }
                     }
