@@ -35,14 +35,14 @@ namespace Cyvivex.Image
       long d = q.shape[2];
       // Integer division, so any remainder of d / numHeads is dropped here and only caught by the
       // view at the end.
-      long dh = d / ((long)numHeads);
+      long dh = d / numHeads;
       Tensor qh = Cyvivex.Image.ScratchSdModels.splitHeads(numHeads, batch, dh, q, L1);
       Tensor kh = Cyvivex.Image.ScratchSdModels.splitHeads(numHeads, batch, dh, k, L2);
       Tensor vh = Cyvivex.Image.ScratchSdModels.splitHeads(numHeads, batch, dh, v, L2);
       // Scores are scaled by 1 / sqrt(dh) before softmax. CLIP Sd15: 768 / 12 = 64, scale 0.125.
       // U-Net Sd15 first level: 320 / 8 = 40, scale about 0.158. Single-head VAE attention at 512
       // channels: about 0.0442.
-      float scale = 1f / (float)Math.Sqrt((double)((float)dh));
+      float scale = 1f / (float)Math.Sqrt((float)dh);
       Tensor scores = (qh.matmul(kh.transpose(-2L, -1L)) * scale);
       Tensor scores2;
       if (causalMask)
@@ -58,8 +58,7 @@ namespace Cyvivex.Image
       {
         scores2 = scores;
       }
-      Tensor scores3 = scores2;
-      Tensor attn = torch.nn.functional.softmax(scores3, -1L, (ScalarType?)null);
+      Tensor attn = torch.nn.functional.softmax(scores2, -1L, (ScalarType?)null);
       // The transpose(1, 2) expects splitHeads to put heads on axis 1, so [batch, heads, L1, dh]
       // becomes [batch, L1, heads, dh]. contiguous() is required because view cannot reshape the
       // strided result of a transpose. The final view needs numHeads * dh == d. Since dh comes
@@ -99,7 +98,7 @@ namespace Cyvivex.Image
     /// </summary>
     internal static Tensor splitHeads(int numHeads, long batch, long dh, Tensor x, long L)
     {
-      return x.reshape(new long[4]{ batch, L, (long)numHeads, dh }).transpose(1L, 2L);
+      return x.reshape(new long[4]{ batch, L, numHeads, dh }).transpose(1L, 2L);
     }
     /// <summary>
     /// [batch, ch, H, W] to [batch, H * W, ch]: one token per spatial position, row by row.
@@ -114,8 +113,8 @@ namespace Cyvivex.Image
     /// </summary>
     internal static Tensor timestepEmbedding(Tensor timesteps, int dim)
     {
-      long half = (long)(dim / 2);
-      Tensor freqs = torch.exp(torch.arange(0L, half, 1L, ScalarType.Float32, timesteps.device, false) * (float)(-Math.Log(10000.0) / (double)half));
+      long half = dim / 2;
+      Tensor freqs = torch.exp(torch.arange(0L, half, 1L, ScalarType.Float32, timesteps.device, false) * (float)(-Math.Log(10000.0) / half));
       Tensor args = timesteps.to_type(ScalarType.Float32).unsqueeze(1L) * freqs.unsqueeze(0L);
       return torch.cat(new Tensor[2]{ torch.cos(args), torch.sin(args) }, -1L);
     }
@@ -335,7 +334,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareClipConfigFields(this, obj, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareClipConfigFields(this, obj, null);
       }
       public int CompareTo(object obj)
       {
@@ -357,7 +356,7 @@ namespace Cyvivex.Image
           result = -1;
           return result;
         }
-        if ((Cyvivex.Image.ScratchSdModels.SdClipConfig)obj == null)
+        if (sdClipConfig == null)
         {
           return 1;
         }
@@ -373,7 +372,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareClipConfigFieldsStructural(this, sdClipConfig, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareClipConfigFieldsStructural(this, sdClipConfig, null);
       }
       public int GetHashCode(IEqualityComparer comp)
       {
@@ -404,15 +403,14 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
-        Cyvivex.Image.ScratchSdModels.SdClipConfig sdClipConfig = this;
-        Cyvivex.Image.ScratchSdModels.SdClipConfig sdClipConfig2 = obj as Cyvivex.Image.ScratchSdModels.SdClipConfig;
-        if (sdClipConfig2 != null)
+        Cyvivex.Image.ScratchSdModels.SdClipConfig other = obj as Cyvivex.Image.ScratchSdModels.SdClipConfig;
+        if (other != null)
         {
-          return sdClipConfig.Equals(sdClipConfig2, comp);
+          return this.Equals(other, comp);
         }
         return false;
       }
@@ -422,7 +420,7 @@ namespace Cyvivex.Image
         {
           // Sd15 text encoder: 49408 tokens, 77 positions, width 768, 12 layers, 12 heads (64 wide
           // each). Each get builds a new instance; equality compares values, not references.
-          return new Cyvivex.Image.ScratchSdModels.SdClipConfig(49408, 77, 768, 12, 12);
+          return new Cyvivex.Image.ScratchSdModels.SdClipConfig(49408, Cyvivex.Image.ScratchSdTokenizer.ClipMaxTokens, 768, 12, 12);
         }
       }
       public bool Equals(Cyvivex.Image.ScratchSdModels.SdClipConfig obj)
@@ -435,7 +433,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public sealed override bool Equals(object obj)
       {
@@ -548,7 +546,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFields(this, obj, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFields(this, obj, null);
       }
       public int CompareTo(object obj)
       {
@@ -568,7 +566,7 @@ namespace Cyvivex.Image
           result = -1;
           return result;
         }
-        if ((Cyvivex.Image.ScratchSdModels.SdVaeConfig)obj == null)
+        if (sdVaeConfig == null)
         {
           return 1;
         }
@@ -584,7 +582,7 @@ namespace Cyvivex.Image
         {
           return num;
         }
-        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFieldsStructural(comp, this, sdVaeConfig, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareVaeConfigFieldsStructural(comp, this, sdVaeConfig, null);
       }
       public int GetHashCode(IEqualityComparer comp)
       {
@@ -615,15 +613,14 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
-        Cyvivex.Image.ScratchSdModels.SdVaeConfig sdVaeConfig = this;
-        Cyvivex.Image.ScratchSdModels.SdVaeConfig sdVaeConfig2 = obj as Cyvivex.Image.ScratchSdModels.SdVaeConfig;
-        if (sdVaeConfig2 != null)
+        Cyvivex.Image.ScratchSdModels.SdVaeConfig other = obj as Cyvivex.Image.ScratchSdModels.SdVaeConfig;
+        if (other != null)
         {
-          return sdVaeConfig.Equals(sdVaeConfig2, comp);
+          return this.Equals(other, comp);
         }
         return false;
       }
@@ -647,7 +644,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public sealed override bool Equals(object obj)
       {
@@ -784,7 +781,7 @@ namespace Cyvivex.Image
         {
           return 1;
         }
-        return Cyvivex.Image.ScratchSdModels.compareUnetConfig(this, obj, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareUnetConfig(this, obj, null);
       }
       public int CompareTo(object obj)
       {
@@ -804,11 +801,11 @@ namespace Cyvivex.Image
           result = -1;
           return result;
         }
-        if ((Cyvivex.Image.ScratchSdModels.SdUnetConfig)obj == null)
+        if (sdUnetConfig == null)
         {
           return 1;
         }
-        return Cyvivex.Image.ScratchSdModels.compareUnetConfigStructural(comp, this, sdUnetConfig, (IComparer)null);
+        return Cyvivex.Image.ScratchSdModels.compareUnetConfigStructural(comp, this, sdUnetConfig, null);
       }
       public int GetHashCode(IEqualityComparer comp)
       {
@@ -816,7 +813,7 @@ namespace Cyvivex.Image
         {
           return 0;
         }
-        return Cyvivex.Image.ScratchSdModels.hashUnetConfig(comp, this, (Unit)null);
+        return Cyvivex.Image.ScratchSdModels.hashUnetConfig(comp, this, null);
       }
       public sealed override int GetHashCode()
       {
@@ -826,17 +823,16 @@ namespace Cyvivex.Image
       {
         if (this != null)
         {
-          return Cyvivex.Image.ScratchSdModels.equalsUnetConfig(this, obj, comp, (Unit)null);
+          return Cyvivex.Image.ScratchSdModels.equalsUnetConfig(this, obj, comp, null);
         }
-        return !(obj != null);
+        return obj == null;
       }
       public bool Equals(object obj, IEqualityComparer comp)
       {
-        Cyvivex.Image.ScratchSdModels.SdUnetConfig sdUnetConfig = this;
-        Cyvivex.Image.ScratchSdModels.SdUnetConfig sdUnetConfig2 = obj as Cyvivex.Image.ScratchSdModels.SdUnetConfig;
-        if (sdUnetConfig2 != null)
+        Cyvivex.Image.ScratchSdModels.SdUnetConfig other = obj as Cyvivex.Image.ScratchSdModels.SdUnetConfig;
+        if (other != null)
         {
-          return sdUnetConfig.Equals(sdUnetConfig2, comp);
+          return this.Equals(other, comp);
         }
         return false;
       }
@@ -860,7 +856,7 @@ namespace Cyvivex.Image
           }
           return false;
         }
-        return !(obj != null);
+        return obj == null;
       }
       public sealed override bool Equals(object obj)
       {
@@ -907,14 +903,14 @@ namespace Cyvivex.Image
         // element count must divide by numGroups. In NCHW layout each group then holds consecutive
         // channels with all their spatial positions. Example: 128 channels, 32 groups, 64x64 gives
         // 4 channels x 4096 = 16384 values per group.
-        Tensor x2 = x.reshape(new long[3]{ batch, numGroups, -1L });
-        Tensor mean = x2.mean(new long[1]{ 2L }, true, (ScalarType?)null);
-        Tensor xc = (x2 - mean);
+        Tensor grouped = x.reshape(new long[3]{ batch, numGroups, -1L });
+        Tensor mean = grouped.mean(new long[1]{ 2L }, true, (ScalarType?)null);
+        Tensor xc = (grouped - mean);
         // Variance divides by the count, not count - 1. eps is added before sqrt, so a constant
         // group normalizes to 0 instead of NaN.
-        Tensor var = xc.pow(TorchSharp.ScalarExtensionMethods.ToScalar(2f)).mean(new long[1]{ 2L }, true, (ScalarType?)null);
-        Tensor xn = (xc / (var + eps).sqrt());
-        Tensor xn2 = xn.reshape(shape);
+        Tensor variance = xc.pow(TorchSharp.ScalarExtensionMethods.ToScalar(2f)).mean(new long[1]{ 2L }, true, (ScalarType?)null);
+        Tensor xn = (xc / (variance + eps).sqrt());
+        Tensor normalized = xn.reshape(shape);
         long[] wb;
         int N = shape.Length;
         long[] array = new long[N];
@@ -927,10 +923,10 @@ namespace Cyvivex.Image
           n = n + 1;
         }
         wb = array;
-        return (xn2 * ((Tensor)weight).reshape(wb) + ((Tensor)bias).reshape(wb)).MoveToOuterDisposeScope();
+        return (normalized * ((Tensor)weight).reshape(wb) + ((Tensor)bias).reshape(wb)).MoveToOuterDisposeScope();
       }
     }
-    // ===== CLIP-L text encoder (SD 1.5 textual inversion source) =====
+    // ===== CLIP-L text encoder (SD 1.5 prompt conditioning) =====
     // Token embedding lookup; encoder layers with
     // causal-masked self-attention; final layer is hidden_states
     // (not pooled_output) for SD 1.5's CLIP-L. Output shape:
@@ -961,8 +957,8 @@ namespace Cyvivex.Image
         }
         // Pre-norm residual: the layer norm feeds the sublayer, and the raw input is added back.
         // The MLP step repeats this on the attention result, so the order matters.
-        Tensor attn = x + self_attn.Forward(((Module<Tensor, Tensor>)layer_norm1).forward(x));
-        return attn + mlp.Forward(((Module<Tensor, Tensor>)layer_norm2).forward(attn));
+        Tensor attn = x + self_attn.Forward(layer_norm1.forward(x));
+        return attn + mlp.Forward(layer_norm2.forward(attn));
       }
     }
     [Serializable]
@@ -991,11 +987,11 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor q = ((Module<Tensor, Tensor>)q_proj).forward(x);
-        Tensor k = ((Module<Tensor, Tensor>)k_proj).forward(x);
-        Tensor v = ((Module<Tensor, Tensor>)v_proj).forward(x);
+        Tensor q = q_proj.forward(x);
+        Tensor k = k_proj.forward(x);
+        Tensor v = v_proj.forward(x);
         // Causal mask on: each token attends only to itself and earlier tokens.
-        return ((Module<Tensor, Tensor>)out_proj).forward(Cyvivex.Image.ScratchSdModels.attend(config.numHeads, q, k, v, true));
+        return out_proj.forward(Cyvivex.Image.ScratchSdModels.attend(config.numHeads, q, k, v, true));
       }
     }
     [Serializable]
@@ -1021,11 +1017,10 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Linear fc2 = this.fc2;
-        Tensor preAct = ((Module<Tensor, Tensor>)fc1).forward(x);
+        Tensor preAct = fc1.forward(x);
         // x * sigmoid(1.702 * x) is the sigmoid approximation of GELU. Swapping in exact gelu
         // shifts the outputs slightly.
-        return ((Module<Tensor, Tensor>)fc2).forward(preAct * torch.sigmoid(preAct * 1.702f));
+        return fc2.forward(preAct * torch.sigmoid(preAct * 1.702f));
       }
     }
     [Serializable]
@@ -1053,7 +1048,7 @@ namespace Cyvivex.Image
         // must not exceed position_embedding's rows (77 in Sd15). The [L, dim] positions broadcast
         // over the batch.
         Tensor positionIds = torch.arange(length, (ScalarType?)null, tokens.device, false);
-        return ((Module<Tensor, Tensor>)token_embedding).forward(tokens) + ((Module<Tensor, Tensor>)position_embedding).forward(positionIds);
+        return token_embedding.forward(tokens) + position_embedding.forward(positionIds);
       }
     }
     [Serializable]
@@ -1081,7 +1076,7 @@ namespace Cyvivex.Image
         Tensor h = encoder.Forward(embeddings.Forward(tokens));
         // The final LayerNorm applies to every token's hidden state; the whole sequence is
         // returned, not a single pooled vector.
-        return ((Module<Tensor, Tensor>)final_layer_norm).forward(h);
+        return final_layer_norm.forward(h);
       }
     }
     [Serializable]
@@ -1161,8 +1156,8 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor conv1_out = ((Module<Tensor, Tensor>)conv1).forward(torch.nn.functional.silu(norm1.forward(x), false));
-        return nin_shortcut.forward(x) + ((Module<Tensor, Tensor>)conv2).forward(torch.nn.functional.silu(norm2.forward(conv1_out), false));
+        Tensor conv1_out = conv1.forward(torch.nn.functional.silu(norm1.forward(x), false));
+        return nin_shortcut.forward(x) + conv2.forward(torch.nn.functional.silu(norm2.forward(conv1_out), false));
       }
     }
     [Serializable]
@@ -1196,9 +1191,9 @@ namespace Cyvivex.Image
         long H = x.shape[2];
         long W = x.shape[3];
         Tensor h = norm.forward(x);
-        Tensor qh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)q).forward(h));
-        Tensor kh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)k).forward(h));
-        Tensor vh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)v).forward(h));
+        Tensor qh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, q.forward(h));
+        Tensor kh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, k.forward(h));
+        Tensor vh = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, v.forward(h));
         // One head, with channels as the embedding width and every spatial position as a token. At
         // 64x64 that is 4096 tokens and a 4096 x 4096 score matrix per image, about 16.8 million
         // floats.
@@ -1207,7 +1202,7 @@ namespace Cyvivex.Image
         // [batch, ch, H, W].
         Tensor attnT = attn.transpose(1L, 2L);
         Tensor attn2D = attnT.view(new long[4]{ batch, ch, H, W });
-        Tensor projected = ((Module<Tensor, Tensor>)proj_out).forward(attn2D);
+        Tensor projected = proj_out.forward(attn2D);
         // Residual: the attention output is added to the unnormalized input.
         return x + projected;
       }
@@ -1261,7 +1256,7 @@ namespace Cyvivex.Image
         // Pad order is (left, right, top, bottom), so one zero column goes on the right and one
         // zero row at the bottom only. 64x64 becomes 65x65 before the conv, whose settings decide
         // the output size.
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.pad(x, new long[4]{ 0L, 1L, 0L, 1L }, PaddingModes.Constant, 0.0));
+        return conv.forward(torch.nn.functional.pad(x, new long[4]{ 0L, 1L, 0L, 1L }, PaddingModes.Constant, 0.0));
       }
     }
     [Serializable]
@@ -1284,7 +1279,7 @@ namespace Cyvivex.Image
         }
         // Nearest-neighbour doubling, 64x64 to 128x128, then a conv. Three such steps take a 64
         // latent to 512 pixels.
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
+        return conv.forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
       }
     }
     [Serializable]
@@ -1328,13 +1323,13 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = ((Module<Tensor, Tensor>)conv_in).forward(x);
+        Tensor h = conv_in.forward(x);
         for (int level = 0; level < down.Count; level++)
         {
           h = down[level].Forward(h);
         }
         h = mid.Forward(h);
-        return ((Module<Tensor, Tensor>)conv_out).forward(torch.nn.functional.silu(norm_out.forward(h), false));
+        return conv_out.forward(torch.nn.functional.silu(norm_out.forward(h), false));
       }
       /// <summary>
       /// Per-level width: Sd15 gives 128 * 1 = 128 at level 0 and 128 * 4 = 512 at level 3.
@@ -1389,15 +1384,14 @@ namespace Cyvivex.Image
         }
         // conv_in lifts the latent channels, then the mid block (with attention) runs at latent
         // resolution before any upsampling.
-        Tensor h = mid.Forward(((Module<Tensor, Tensor>)conv_in).forward(z));
-        int upLevels = numLevels - 1;
+        Tensor h = mid.Forward(conv_in.forward(z));
         // Levels run from the highest index down to 0, mirroring the encoder's order. up must hold
         // numLevels entries; with numLevels 0 the loop does not run.
-        for (int level = upLevels; level >= 0; level--)
+        for (int level = numLevels - 1; level >= 0; level--)
         {
           h = up[level].Forward(h);
         }
-        return ((Module<Tensor, Tensor>)conv_out).forward(torch.nn.functional.silu(norm_out.forward(h), false));
+        return conv_out.forward(torch.nn.functional.silu(norm_out.forward(h), false));
       }
       internal int chAt(int level)
       {
@@ -1430,7 +1424,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor moments = ((Module<Tensor, Tensor>)quant_conv).forward(encoder.Forward(x));
+        Tensor moments = quant_conv.forward(encoder.Forward(x));
         // quant_conv output splits into two equal halves along the channel axis: the first is the
         // mean, the second the log-variance. For 4 latent channels it must output 8, giving 4
         // each.
@@ -1456,7 +1450,7 @@ namespace Cyvivex.Image
         // Undoes Encode's multiplication, so z must already be in scaled latent space. A latent
         // value of 0.18215 becomes 1.0 before post_quant_conv.
         Tensor scaled = z / Cyvivex.Image.ScratchSdModels.LatentScale;
-        return decoder.Forward(((Module<Tensor, Tensor>)post_quant_conv).forward(scaled));
+        return decoder.Forward(post_quant_conv.forward(scaled));
       }
       public Cyvivex.Image.ScratchSdModels.SdVaeConfig Config
       {
@@ -1507,14 +1501,14 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = ((Module<Tensor, Tensor>)in_layers).forward(x);
-        Tensor eProj = ((Module<Tensor, Tensor>)emb_layers).forward(emb);
+        Tensor h = in_layers.forward(x);
+        Tensor eProj = emb_layers.forward(emb);
         // Turns [batch, C] into [batch, C, 1, 1] so one embedding value per channel is added at
         // every spatial position. emb_layers' output width must equal in_layers' channel count.
-        Tensor eUnsq2 = eProj.unsqueeze(-1L).unsqueeze(-1L);
-        Tensor h2 = h + eUnsq2;
+        Tensor embBroadcast = eProj.unsqueeze(-1L).unsqueeze(-1L);
+        Tensor h2 = h + embBroadcast;
         // skip_connection must produce the same shape as out_layers for the sum to hold.
-        return skip_connection.forward(x) + ((Module<Tensor, Tensor>)out_layers).forward(h2);
+        return skip_connection.forward(x) + out_layers.forward(h2);
       }
     }
     [Serializable]
@@ -1536,7 +1530,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor h = ((Module<Tensor, Tensor>)proj).forward(x);
+        Tensor h = proj.forward(x);
         Tensor[] parts = h.chunk(2L, -1L);
         // The first half carries the value and the second half, through gelu, acts as the gate.
         // proj's output width must be even, and the result is half that width. Swapping the halves
@@ -1574,14 +1568,14 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor q = ((Module<Tensor, Tensor>)to_q).forward(x);
+        Tensor q = to_q.forward(x);
         // The context's last axis must match the input width of to_k and to_v (contextDim, 768 in
         // Sd15).
-        Tensor k = ((Module<Tensor, Tensor>)to_k).forward(context);
-        Tensor v = ((Module<Tensor, Tensor>)to_v).forward(context);
+        Tensor k = to_k.forward(context);
+        Tensor v = to_v.forward(context);
         // No causal mask: every image position sees every context token. The context length (77
         // tokens for Sd15 CLIP) need not match the number of positions.
-        return ((Module<Tensor, Tensor>)to_out).forward(Cyvivex.Image.ScratchSdModels.attend(numHeads, q, k, v, false));
+        return to_out.forward(Cyvivex.Image.ScratchSdModels.attend(numHeads, q, k, v, false));
       }
     }
     [Serializable]
@@ -1607,10 +1601,9 @@ namespace Cyvivex.Image
         }
         // net[0] must be a Geglu, or UnboxGeneric throws InvalidCastException. net[2] must map a
         // tensor to a tensor.
-        Cyvivex.Image.ScratchSdModels.Geglu gelu = global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<Cyvivex.Image.ScratchSdModels.Geglu>(net[0]);
-        Tensor h = gelu.Forward(x);
-        ModuleList<torch.nn.Module> modules = net;
-        return ((Module<Tensor, Tensor>)modules[2]).forward(h);
+        Cyvivex.Image.ScratchSdModels.Geglu geglu = global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<Cyvivex.Image.ScratchSdModels.Geglu>(net[0]);
+        Tensor h = geglu.Forward(x);
+        return ((Module<Tensor, Tensor>)net[2]).forward(h);
       }
     }
     [Serializable]
@@ -1641,13 +1634,13 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor n1 = ((Module<Tensor, Tensor>)norm1).forward(x);
+        Tensor n1 = norm1.forward(x);
         // attn1 is self-attention, with n1 as both query and context. attn2 then attends to the
         // text context. Each of the three steps normalizes first and adds back its input.
         Tensor x2 = x + attn1.Forward(n1, n1);
-        Tensor n2 = ((Module<Tensor, Tensor>)norm2).forward(x2);
+        Tensor n2 = norm2.forward(x2);
         Tensor x3 = x2 + attn2.Forward(n2, context);
-        Tensor n3 = ((Module<Tensor, Tensor>)norm3).forward(x3);
+        Tensor n3 = norm3.forward(x3);
         return x3 + ff.Forward(n3);
       }
     }
@@ -1683,13 +1676,13 @@ namespace Cyvivex.Image
         long ch = x.shape[1];
         long H = x.shape[2];
         long W = x.shape[3];
-        Tensor h = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, ((Module<Tensor, Tensor>)proj_in).forward(norm.forward(x)));
+        Tensor h = Cyvivex.Image.ScratchSdModels.flattenSpatial(batch, ch, H, W, proj_in.forward(norm.forward(x)));
         foreach (Cyvivex.Image.ScratchSdModels.BasicTransformerBlock block in transformer_blocks)
         {
           h = block.Forward(h, context);
         }
         Tensor h2D = h.transpose(1L, 2L).reshape(new long[4]{ batch, ch, H, W });
-        return x + ((Module<Tensor, Tensor>)proj_out).forward(h2D);
+        return x + proj_out.forward(h2D);
       }
     }
     [Serializable]
@@ -1711,7 +1704,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        return ((Module<Tensor, Tensor>)op).forward(x);
+        return op.forward(x);
       }
     }
     [Serializable]
@@ -1733,7 +1726,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        return ((Module<Tensor, Tensor>)conv).forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
+        return conv.forward(torch.nn.functional.interpolate(x, (long[])null, new double[2]{ 2.0, 2.0 }, InterpolationMode.Nearest, (bool?)null, false));
       }
     }
     [Serializable]
@@ -1829,21 +1822,21 @@ namespace Cyvivex.Image
         foreach (torch.nn.Module m in block)
         {
           using DisposeScope scope = torch.NewDisposeScope();
-          if (m is Cyvivex.Image.ScratchSdModels.UnetResBlock)
+          if (m is Cyvivex.Image.ScratchSdModels.UnetResBlock resBlock)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.UnetResBlock)m).Forward(h, emb);
+            h = resBlock.Forward(h, emb);
           }
-          else if (m is Cyvivex.Image.ScratchSdModels.SpatialTransformer)
+          else if (m is Cyvivex.Image.ScratchSdModels.SpatialTransformer transformer)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.SpatialTransformer)m).Forward(h, context);
+            h = transformer.Forward(h, context);
           }
-          else if (m is Cyvivex.Image.ScratchSdModels.UnetDownsample)
+          else if (m is Cyvivex.Image.ScratchSdModels.UnetDownsample downsample)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.UnetDownsample)m).Forward(h);
+            h = downsample.Forward(h);
           }
-          else if (m is Cyvivex.Image.ScratchSdModels.UnetUpsample)
+          else if (m is Cyvivex.Image.ScratchSdModels.UnetUpsample upsample)
           {
-            h = ((Cyvivex.Image.ScratchSdModels.UnetUpsample)m).Forward(h);
+            h = upsample.Forward(h);
           }
           else
           {
@@ -1863,7 +1856,7 @@ namespace Cyvivex.Image
         {
           global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
         }
-        Tensor emb = ((Module<Tensor, Tensor>)time_embed).forward(Cyvivex.Image.ScratchSdModels.timestepEmbedding(timesteps, modelCh));
+        Tensor emb = time_embed.forward(Cyvivex.Image.ScratchSdModels.timestepEmbedding(timesteps, modelCh));
         Stack<Tensor> skips = new Stack<Tensor>();
         Tensor h = x;
         foreach (torch.nn.Module block in input_blocks)
@@ -1876,7 +1869,7 @@ namespace Cyvivex.Image
         {
           h = Cyvivex.Image.ScratchSdModels.UnetModel.runBlock((ModuleList<torch.nn.Module>)block, torch.cat(new Tensor[2]{ h, skips.Pop() }, 1L), emb, context);
         }
-        return ((Module<Tensor, Tensor>)@out).forward(h);
+        return @out.forward(h);
       }
       public Cyvivex.Image.ScratchSdModels.SdUnetConfig Config
       {
@@ -1907,12 +1900,12 @@ namespace Cyvivex.Image
       internal int initialized;
       public ClipEncoder(Cyvivex.Image.ScratchSdModels.SdClipConfig config) : base("ClipEncoder")
       {
-        Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[] array = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[config.numLayers];
-        for (int i = 0; i < array.Length; i++)
+        Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[] encoderLayers = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer[config.numLayers];
+        for (int i = 0; i < encoderLayers.Length; i++)
         {
-          array[i] = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer(config);
+          encoderLayers[i] = new Cyvivex.Image.ScratchSdModels.ClipEncoderLayer(config);
         }
-        this.layers = new ModuleList<Cyvivex.Image.ScratchSdModels.ClipEncoderLayer>(array);
+        this.layers = new ModuleList<Cyvivex.Image.ScratchSdModels.ClipEncoderLayer>(encoderLayers);
         this.RegisterComponents();
         this.initialized = 1;
       }
@@ -1935,17 +1928,17 @@ namespace Cyvivex.Image
     /// </summary>
     internal static ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> vaeResBlocks(Cyvivex.Image.ScratchSdModels.SdVaeConfig config, int count, int inCh, int outCh)
     {
-      Cyvivex.Image.ScratchSdModels.VaeResBlock[] array = new Cyvivex.Image.ScratchSdModels.VaeResBlock[count];
-      for (int i = 0; i < array.Length; i++)
+      Cyvivex.Image.ScratchSdModels.VaeResBlock[] blocks = new Cyvivex.Image.ScratchSdModels.VaeResBlock[count];
+      for (int i = 0; i < blocks.Length; i++)
       {
-        array[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
+        blocks[i] = new Cyvivex.Image.ScratchSdModels.VaeResBlock(config, (i == 0) ? inCh : outCh, outCh);
       }
-      return new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(array);
+      return new ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock>(blocks);
     }
-    internal static Tensor runVaeResBlocks(ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> block, Tensor x)
+    internal static Tensor runVaeResBlocks(ModuleList<Cyvivex.Image.ScratchSdModels.VaeResBlock> blocks, Tensor x)
     {
       Tensor h = x;
-      foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in block)
+      foreach (Cyvivex.Image.ScratchSdModels.VaeResBlock b in blocks)
       {
         // One scope per block keeps a full-resolution level's peak to a single block's tensors.
         using (torch.NewDisposeScope())
