@@ -322,10 +322,10 @@ namespace Cyvivex.Image
           return 1;
         }
         int num;
-        int num2 = this.vocabSize;
-        int num3 = obj.vocabSize;
+        int leftVocabSize = this.vocabSize;
+        int rightVocabSize = obj.vocabSize;
         // vocabSize decides first; only a tie falls through to the remaining fields.
-        num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+        num = ((leftVocabSize > rightVocabSize) ? 1 : 0) - ((leftVocabSize < rightVocabSize) ? 1 : 0);
         if (num < 0)
         {
           return num;
@@ -361,9 +361,9 @@ namespace Cyvivex.Image
           return 1;
         }
         int num;
-        int num2 = this.vocabSize;
-        int num3 = sdClipConfig.vocabSize;
-        num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+        int leftVocabSize = this.vocabSize;
+        int rightVocabSize = sdClipConfig.vocabSize;
+        num = ((leftVocabSize > rightVocabSize) ? 1 : 0) - ((leftVocabSize < rightVocabSize) ? 1 : 0);
         if (num < 0)
         {
           return num;
@@ -535,9 +535,9 @@ namespace Cyvivex.Image
           return 1;
         }
         int num;
-        int num2 = this.baseChannels;
-        int num3 = obj.baseChannels;
-        num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+        int leftBaseChannels = this.baseChannels;
+        int rightBaseChannels = obj.baseChannels;
+        num = ((leftBaseChannels > rightBaseChannels) ? 1 : 0) - ((leftBaseChannels < rightBaseChannels) ? 1 : 0);
         if (num < 0)
         {
           return num;
@@ -571,9 +571,9 @@ namespace Cyvivex.Image
           return 1;
         }
         int num;
-        int num2 = this.baseChannels;
-        int num3 = sdVaeConfig.baseChannels;
-        num = ((num2 > num3) ? 1 : 0) - ((num2 < num3) ? 1 : 0);
+        int leftBaseChannels = this.baseChannels;
+        int rightBaseChannels = sdVaeConfig.baseChannels;
+        num = ((leftBaseChannels > rightBaseChannels) ? 1 : 0) - ((leftBaseChannels < rightBaseChannels) ? 1 : 0);
         if (num < 0)
         {
           return num;
